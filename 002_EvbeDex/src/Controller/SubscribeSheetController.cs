@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EvbeDex.RenleTec;
+using Excel;
+using RenleTec.API.Client;
+using System.Windows.Forms;
+using EvbeDex.Entity;
+using EvbeDex.Interface;
+using EvbeDex.Utils;
+
+namespace EvbeDex.Controller
+{
+    public class SubscribeSheetController : EditGridProcessController
+    {
+        public SubscribeSheetController(EditGridMenu egMenu, EditGridSession egSession)
+        {
+            this.editGridMenu = egMenu;
+            this.egSession = egSession;
+        }
+
+        public override void Process(object param)
+        {
+            
+            // The parameter is a resource path with at least three slash-separated parts; the
+            // first three name the spreadsheet, and the full path names the sheet inside it.
+            String resourcePath = (String)param;
+            logger.Debug("Now going to subscribe worksheet :: " + resourcePath);
+
+            String[] splittedResourcePath = resourcePath.Split('/');
+            String sheetResourcePath = splittedResourcePath[0] + "/" + splittedResourcePath[1] + "/" + splittedResourcePath[2];
+
+            Spreadsheet spreadsheet = egSession.GetSpreadsheetByResourcePath(sheetResourcePath);
+            Sheet sheet = null;
+
+            //Checking permission
+            String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+
+            // Only the two protected permission strings are rejected here; any other value,
+            // including an unrecognized one, falls through to linking.
+            if ((String.Equals(filePermission, "Protected Read Only")) ||
+                (String.Equals(filePermission, "Proected Read and Write")))
+            {
+                throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
+            }
+            else
+            {
+                foreach (Sheet sh in spreadsheet.GetSheets())
+                {
+                    if (sh.ResourcePath.Equals(resourcePath))
+                    {
+                        sheet = sh;
+                        break;
+                    }
+                }
+
+                // A path that matches no sheet leaves sheet null and the method returns without
+                // creating anything or reporting an error.
+                if (sheet != null)
+                {
+                    Worksheet configsheet;
+                    configsheet =  getConfigWorksheet();
+                    string alterSheetName = "EG-" + sheet.SheetName;
+                    int i = 1;
+                    Workbook targetBookName = editGridMenu.getCurrentWorkbook();
+                    //Check if sheet is exist
+                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                    {
+                        String islength = "(" + i + ")";
+                        alterSheetName += islength;
+                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                        {
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - islength.Length);
+                            i++;
+                            islength = "(" + i + ")";
+                            alterSheetName += islength;
+                        }
+                    }
+                    // Truncation happens after the uniqueness check, so a name cut to 30
+                    // characters may again match an existing sheet.
+                    if (alterSheetName.Length > 30)
+                        alterSheetName = alterSheetName.Substring(0, 30);
+                    // The new sheet is placed after the current last worksheet.
+                    Worksheet tbase = excelService.GetWorksheetByIndex(targetBookName, targetBookName.Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(targetBookName, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    if (ws != null)
+                    {
+                        // The sheet is protected so that its cells are changed only through the
+                        // mapping rather than by hand.
+                        ws.Protect(Missing.Value, true, true,
+                            Missing.Value, true, true, true, true,
+                            false, false, false, false, false, false, false, false);
+                        // Type 2 marks a subscribed sheet. The region formulas end at column IV on
+                        // the last row, so the entry covers the whole sheet.
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, 2, "=CELL(\"address\", '" + ws.Name + "'!A1)", "=CELL(\"row\", '" + ws.Name + "'!A1)", "=CELL(\"col\", '" + ws.Name + "'!A1)",
+                            "=CELL(\"row\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
+                            "=CELL(\"col\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
+                            spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
+
+                        // These fields must be set before addEntry, which rejects a null BookName
+                        // and keys its list by Workbook.
+                        entry.BookName = targetBookName.Name;
+                        entry.SheetName = ws.Name;
+                        entry.SetWorkSheet(ws);
+                        entry.Workbook = targetBookName;
+
+                        Spreadsheet bookSpreadSheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(entry.BookId);
+                        entry.BookRevId = bookSpreadSheet.SpreadsheetRevisionId;
+                        EditGridExcelAddin.ConfigTable.addEntry(entry);
+
+                        List<ConfigEntry> initializingList = new List<ConfigEntry>();
+                        initializingList.Add(entry);
+
+                        MappingInitializer initializer = new MappingInitializer(initializingList, targetBookName);
+                        // This call blocks in a modal dialog until every mapping reports
+                        // completion or a request fails.
+                        initializer.StartInitializeMappings();
+                        editGridMenu.RefreshManageMappingForm();
+                    }
+                    else
+                    {
+                        throw new System.Exception("Sorry we got problem subscribing the selected EditGrid worksheet, please try again later");
+                    }
+                }
+            }
+        }
+    }
+}

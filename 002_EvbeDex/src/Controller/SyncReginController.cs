@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using EditGridExcelAddin;
+using EvbeDex.RenleTec;
+using EvbeDex.Entity;
+using System.Windows.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
+using RenleTec.API.Client;
+using EvbeDex.Interface;
+using EvbeDex.Utils;
+
+
+namespace EvbeDex.Controller
+{
+    /// <summary>
+    /// Links a selected Excel range to one sheet of a remote spreadsheet, records the link as a
+    /// config entry, and starts loading its mapping.
+    /// </summary>
+    public class SyncReginController : EditGridProcessController
+    {
+        public SyncReginController(EditGridMenu egMenu, EditGridSession egSession)
+        {
+            editGridMenu = egMenu;
+            this.egSession = egSession;
+        }
+
+        /// <summary>
+        /// Expects a Hashtable with "SelectedRange", "SelectedWorkbook", "SpreadsheetObject" and
+        /// "SheetObject"; a missing key surfaces as a cast or null failure here.
+        /// </summary>
+        public override void Process(object param)
+        {
+            Hashtable ht = (Hashtable)param;
+            Excel.Range syncRangeObj = (Excel.Range)ht["SelectedRange"];
+            Excel.Worksheet selectedSheet = (Excel.Worksheet)syncRangeObj.Worksheet;
+            Excel.Workbook excelWorkbook = (Excel.Workbook)ht["SelectedWorkbook"];
+
+            string sheetName = selectedSheet.Name;
+
+            string excelName = excelWorkbook.Name;
+            string topRightCell, bottomLeftCell;
+            Spreadsheet ess = (Spreadsheet)ht["SpreadsheetObject"];
+            Sheet essheet = (Sheet)ht["SheetObject"];
+            // Despite the names, this is the top-left corner of the selection, e.g. column 2, row
+            // 3 gives "B3".
+            topRightCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column) + syncRangeObj.Row;
+            // The bottom-right corner is the start plus count minus one, so a 3x4 selection from
+            // B3 ends at E5.
+            bottomLeftCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column + syncRangeObj.Columns.Count - 1) + (syncRangeObj.Row + syncRangeObj.Rows.Count - 1);
+            string name = selectedSheet.Name+"!"+topRightCell + ":" + bottomLeftCell;
+            string permission = EvbeDex.Utils.ExcelUtils.ReadEditGirdSpreadsheetPermission(ess);
+            // Protected permissions are rejected before anything is written to the config sheet,
+            // so a refused link leaves no entry behind.
+            if (permission.Equals("Protected Read Only") || permission.Equals("Proected Read and Write")
+                )
+            {
+                throw new Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, "
+                    + "please select another spreadsheet and try again");
+            }
+            Excel.Worksheet createdWorksheet = getConfigWorksheet();
+            // The corners are stored as CELL formulas rather than fixed numbers, so Excel keeps
+            // them current when rows or columns are inserted or deleted above or left of the
+            // region.
+            ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(createdWorksheet, this.egSession, "Synced Region / " + name, 7, "=CELL(\"address\", '" + 
+                sheetName + "'!A1)", "=CELL(\"row\", '" + sheetName + "'!" + topRightCell + ")"
+                , "=CELL(\"col\", '" + sheetName + "'!" + topRightCell + ")", 
+                "=CELL(\"row\", '" + sheetName + "'!" + bottomLeftCell + ")",
+                "=CELL(\"col\", '" + sheetName + "'!" + bottomLeftCell + ")"
+                , ess.SpreadsheetId, essheet.SheetId, false, false,true); 
+           
+            // Permissions that allow only reading still create the link, but mark it read-only.
+            if (permission.Equals("Read Only") || permission.Equals("Read and Protected Write"))
+            {
+                createdEntry.ReadOnly = true;
+            } 
+            createdEntry.BookName = excelName;
+            createdEntry.SheetName = sheetName;
+            createdEntry.SetWorkSheet(selectedSheet);
+            createdEntry.Workbook = excelWorkbook;
+            createdEntry.BookRevId = ess.SpreadsheetRevisionId;
+            // The entry is registered before initialization, so remote updates arriving during
+            // loading can find it.
+            ConfigTable.addEntry(createdEntry);
+            List<ConfigEntry> enlst = new List<ConfigEntry>();
+            enlst.Add(createdEntry);
+            MappingInitializer mapInit = new MappingInitializer(enlst, editGridMenu.getCurrentWorkbook());
+            mapInit.StartInitializeMappings();
+            editGridMenu.UpdateMenu(editGridMenu.getCurrentWorkbook());
+            editGridMenu.RefreshManageMappingForm();
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EvbeDex.RenleTec;
+using Excel;
+using RenleTec.API.Client;
+using System.Windows.Forms;
+using EvbeDex.Entity;
+using EvbeDex.Interface;
+using EvbeDex.Utils;
+
+namespace EvbeDex.Controller
+{
+    public class SyncSheetController : EditGridProcessController
+    {
+
+        public SyncSheetController(EditGridMenu egMenu, EditGridSession egSession)
+        {
+            this.editGridMenu = egMenu;
+            this.egSession = egSession;
+        }
+
+        public override void Process(object param)
+        {
+            // The parameter is a slash-separated resource path; its first three parts identify the
+            // spreadsheet.
+            String resourcePath=(String)param;
+            logger.Debug("Now going to sync worksheet :: " + resourcePath);
+
+            String[] splittedResourcePath = resourcePath.Split('/');
+            String sheetResourcePath = splittedResourcePath[0] + "/" + splittedResourcePath[1] + "/" + splittedResourcePath[2];
+
+            Spreadsheet spreadsheet = egSession.GetSpreadsheetByResourcePath(sheetResourcePath);
+            Sheet sheet = null;
+
+            String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+
+            if ((String.Equals(filePermission, "Protected Read Only")) ||
+                (String.Equals(filePermission, "Proected Read and Write")))
+            {
+                throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
+            }
+            else
+            {
+                foreach (Sheet sh in spreadsheet.GetSheets())
+                {
+                    if (sh.ResourcePath.Equals(resourcePath))
+                    {
+                        sheet = sh;
+                        break;
+                    }
+                }
+
+                // Nothing is done if no sheet matches the full path.
+                if (sheet != null)
+                {
+                    Worksheet configsheet;
+                    configsheet = getConfigWorksheet();
+                    // The base name is "Sync -" plus the remote name. Duplicate names get a
+                    // numbered suffix such as "(1)" or "(2)", and the name is cut to 30 characters
+                    // only after the uniqueness check.
+                    string alterSheetName = "Sync -" + sheet.SheetName;
+                    int i = 1;
+                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
+                    {
+                        String setlength = "(" + i + ")";
+                        alterSheetName += setlength;
+                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
+                        {
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - setlength.Length);
+                            i++;
+                            setlength = "(" + i + ")";
+                            alterSheetName += setlength;
+                        }
+                    }
+
+                    if (alterSheetName.Length > 30)
+                        alterSheetName = alterSheetName.Substring(0, 30);
+                    Worksheet tbase = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    if (ws != null)
+                    {
+                        // Type 4 marks a synced sheet; its region is set to A1 through J12.
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, 4, "=CELL(\"address\", '" + ws.Name + "'!A1)", "=CELL(\"row\", '" + ws.Name + "'!A1)", "=CELL(\"col\", '" + ws.Name + "'!A1)",
+                        "=CELL(\"row\", '" + ws.Name + "'!J12)",
+                        "=CELL(\"col\", '" + ws.Name + "'!J12)",
+                        spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
+
+                        // Remote permissions without full write access mark the entry ReadOnly.
+                        // Unlike the subscribed sheet, this sheet is left unprotected.
+                        if ((String.Equals(filePermission, "Read Only"))||
+                            (String.Equals(filePermission, "Read and Protected Write")))
+                        {
+                            entry.ReadOnly = true;
+                        }
+
+                        entry.BookName = editGridMenu.getCurrentWorkbook().Name;
+                        entry.SheetName = ws.Name;
+                        entry.SetWorkSheet(ws);
+                        entry.Workbook = editGridMenu.getCurrentWorkbook();
+
+                        // BookRevId is taken from the spreadsheet that the session finds by the
+                        // entry's BookId.
+                        Spreadsheet bookSpreadSheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(entry.BookId);
+                        entry.BookRevId = bookSpreadSheet.SpreadsheetRevisionId;
+                        EditGridExcelAddin.ConfigTable.addEntry(entry);
+
+                        List<ConfigEntry> initializingList = new List<ConfigEntry>();
+                        initializingList.Add(entry);
+
+                        MappingInitializer initializer = new MappingInitializer(initializingList, editGridMenu.getCurrentWorkbook());
+                        initializer.StartInitializeMappings();
+                        editGridMenu.RefreshManageMappingForm();
+                    }
+                    else
+                    {
+                        throw new System.Exception("Sorry we got problem opening the selected EditGrid worksheet, please try again later");
+                    }
+                }
+            }
+
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using Excel;
+using EvbeDex.Entity;
+
+namespace EvbeDex.Entity
+{
+    /// <summary>
+    /// The table maps a Workbook to a List of ConfigEntry for that workbook.
+    /// </summary>
+    public class ConfigTable:System.Collections.Hashtable
+    {
+        private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(ConfigTable));
+
+        public delegate void OnEntryAddedHandler(Workbook workbook);
+        public OnEntryAddedHandler OnEntryAdded;
+
+
+        public ConfigTable():base()
+        {
+        }
+
+        
+
+        public List<ConfigEntry> getBookEntryList(Workbook workbook)
+        {
+            // A book without entries returns null here, whereas the ByType lookups return an empty
+            // list.
+            if (this.ContainsKey(workbook))
+                return (List<ConfigEntry>)this[workbook];
+            else
+                return null;
+        }
+
+        public List<ConfigEntry> getSheetEntryListByType(String bookname, String sheetname,int type)
+        {
+            List<ConfigEntry> entryList = new List<ConfigEntry>();
+            // This method and RemoveEntry look up by book name, but addEntry stores lists under
+            // the Workbook object, so the key type must match for these lookups to find anything.
+            if (this.ContainsKey(bookname))
+            {
+                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[bookname];
+                
+                foreach (ConfigEntry entry in bookEntires)
+                {
+                    String targetSheetname = entry.GetWorksheet().Name;
+                    
+                    if ((sheetname.Equals(targetSheetname))&&(entry.Type == type))
+                        entryList.Add(entry);
+                }
+            }
+            return entryList;
+        }
+
+        public List<ConfigEntry> getBookEntryListByType(Workbook workbook, int type)
+        {
+            List<ConfigEntry> entryList = new List<ConfigEntry >();
+            if (this.ContainsKey(workbook))
+            {
+                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[workbook];
+                
+                foreach (ConfigEntry entry in bookEntires)
+                {
+                    if (entry.Type == type)
+                        entryList.Add(entry);
+                }
+            }
+            return entryList;
+        }
+
+        public void RemoveEntry(ConfigEntry entry)
+        {
+            if(this.ContainsKey(entry.BookName))
+            {
+                List<ConfigEntry> bookEntry = (List<ConfigEntry>)this[entry.BookName];
+                bookEntry.Remove(entry);
+            }
+        }
+
+        public void RemoveBookEntries(Workbook workbook)
+        {
+           this.Remove(workbook);
+        }
+
+        /// <summary>
+        /// Requires a non-null BookName and a set Workbook. Listeners are notified after each
+        /// successful add.
+        /// </summary>
+        public void addEntry(ConfigEntry entry)
+        {
+            if ((entry != null) && (entry.BookName != null))
+            {
+                List<ConfigEntry> existedEntries = getBookEntryList(entry.Workbook);
+                if (existedEntries != null)
+                    existedEntries.Add(entry);
+                else
+                {
+                    existedEntries = new List<ConfigEntry>();
+                    existedEntries.Add(entry);
+                    this[entry.Workbook] = existedEntries;
+                }
+                if (OnEntryAdded != null)
+                    OnEntryAdded(entry.Workbook);
+            }
+            else
+                throw new System.Exception("There is not enough info to add the entry to the config table");
+        }
+    }
+}
