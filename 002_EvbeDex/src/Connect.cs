@@ -5,6 +5,7 @@ using System.Resources;
 using System.Windows.Forms;
 using log4net;
 using log4net.Config;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace EvbeDex
 {

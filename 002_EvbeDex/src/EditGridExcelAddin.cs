@@ -13,9 +13,9 @@ using Excel = Microsoft.Office.Interop.Excel;
 // editgrid excel addin component
 using EvbeDex.Entity;
 using EvbeDex.RenleTec;
-using EvbeDex.RenleTec.Error;
+using RenleTec.API.Client;
 using EvbeDex.Interface;
-using EvbeDex.RenleTec.Command;
+using static EvbeDex.RenleTec.Command;
 using System.Diagnostics;
 
 namespace EvbeDex
@@ -371,7 +371,7 @@ namespace EvbeDex
                             entry = new SyncedRegionEntry(Session);
 
                             //extract the range from excelWS description cell 
-                            ((ExcelRegionEntry)entry).readExcelSheetInfo(
+                            ((ConfigEntry)entry).readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -452,7 +452,7 @@ namespace EvbeDex
                             }
 
                             //extract the range from excelWS description cell 
-                            ((ExcelRegionEntry)entry).readExcelSheetInfo(
+                            ((ConfigEntry)entry).readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -492,11 +492,11 @@ namespace EvbeDex
                                     (int)ConfigWorksheetMappingColumn.EditGridSheetId,
                                     (int)TableRangeRow.Content));
 
-                            ((SyncedSheetEntry)entry).UpdateMappingStatus();
+                            entry.UpdateMappingStatus();
                             // Each sheet mapping re-checks its status when the user logs in or
                             // out, the same way regions do.
-                            Session.OnUserLogin +=new EditGridSession.LoginHandler(((SyncedSheetEntry)entry).UpdateMappingStatus);
-                            Session.OnUserLogout += new EditGridSession.LogoutHandler(((SyncedSheetEntry)entry).UpdateMappingStatus);
+                            Session.OnUserLogin +=new EditGridSession.LoginHandler(entry.UpdateMappingStatus);
+                            Session.OnUserLogout += new EditGridSession.LogoutHandler(entry.UpdateMappingStatus);
 
 
                             //push into array
@@ -597,6 +597,29 @@ namespace EvbeDex
 
             //make sure menu would be visible
             editgridMenu.UpdateMenu(workbook);
+        }
+
+        private bool excelEventsJoined = false;
+
+        /// <summary>
+        /// On the first connection, joins Excel's workbook and sheet events and connects the
+        /// workbooks already open; a reconnection leaves them joined.
+        /// </summary>
+        private void OnEditGridConnected()
+        {
+            if (excelEventsJoined)
+                return;
+            excelEventsJoined = true;
+
+            excel.WorkbookOpen += wb_WorkbookOpen;
+            excel.WorkbookBeforeClose += wb_WorkbookBeforeClose;
+            excel.WorkbookActivate += wb_WorkbookActivate;
+            excel.SheetActivate += ws_WorksheetActivate;
+
+            foreach (Excel.Workbook workbook in excel.Workbooks)
+            {
+                connectWorkbook(workbook);
+            }
         }
 
         private void wb_WorkbookOpen(Excel.Workbook Workbook)

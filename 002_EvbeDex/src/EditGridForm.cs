@@ -87,7 +87,7 @@ namespace EvbeDex
         }
 
 
-        protected void InvokeShowErrorMsg(String msg, Control control)
+        protected void InvokeShowErrorMsg(String msg, System.Windows.Forms.Control control)
         {
             Invoke(new EditGridMenu.UpdateUIDelegate(() =>
             {
@@ -105,7 +105,7 @@ namespace EvbeDex
         /// <summary>
         /// Same as InvokeShowErrorMsg but without marshalling, so call it only on the UI thread.
         /// </summary>
-        protected void ShowErrorMsg(String msg, Control control)
+        protected void ShowErrorMsg(String msg, System.Windows.Forms.Control control)
         {
             if (control != null)
             {

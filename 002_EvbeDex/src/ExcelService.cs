@@ -1240,7 +1240,8 @@ namespace EvbeDex
         /// </summary>
         private void disposeWorkbooksReference()
         {
-            Marshal.ReleaseComObject(workbooks);
+            if (Marshal.IsComObject(workbooks))
+                Marshal.ReleaseComObject(workbooks);
             workbooks = null;
             needDisposeExcelApplication = true;
         }
@@ -1251,7 +1252,8 @@ namespace EvbeDex
         /// </summary>
         public void DisposeExcelApplication()
         {
-            Marshal.ReleaseComObject(excelApplication);
+            if (Marshal.IsComObject(excelApplication))
+                Marshal.ReleaseComObject(excelApplication);
         }
     }
 }

@@ -434,7 +434,7 @@ namespace EvbeDex
 					
 					Invoke(new EditGridMenu.UpdateUIDelegate(repaintWorksheetListView));
 				}
-				catch(EditGridServiceException)
+				catch(RenleTecServiceException)
                 {
 					loadedWorksheetList = new List<Sheet>();
 					Invoke(new EditGridMenu.UpdateUIDelegate(delegate() {
@@ -1082,11 +1082,11 @@ namespace EvbeDex
 								}
 							}
 						}
-						catch(EditGridServiceException egException)
+						catch(RenleTecServiceException egException)
 						{
 							// NoPermission gets the login hint; every other service error is
 							// reported as a bad URL.
-							if(egException.Type == EditGridServiceExceptionType.NoPermission) 
+							if(egException.Type == RenleTecServiceExceptionType.PermissionDenied) 
 							{
 								MessageBox.Show("Sorry you do not have permission to access the specified EditGrid Spreadsheet, please login and try again");
 							}
@@ -1133,9 +1133,9 @@ namespace EvbeDex
 								MessageBox.Show("The URL is not pointing to a valid EditGrid Worksheet, please check the URL and try again.");
 							}	
 						}
-						catch(EditGridServiceException egException)
+						catch(RenleTecServiceException egException)
 						{
-							if(egException.Type == EditGridServiceExceptionType.NoPermission) 
+							if(egException.Type == RenleTecServiceExceptionType.PermissionDenied) 
 							{
 								MessageBox.Show("Sorry you do not have permission to access the specified EditGrid Spreadsheet, please login and try again");
 							}
@@ -1220,7 +1220,7 @@ namespace EvbeDex
 					break;
 				}
 			} 
-			catch(EditGridServiceException)
+			catch(RenleTecServiceException)
 			{
 				MessageBox.Show("The requested location is no longer accessible");
 			}

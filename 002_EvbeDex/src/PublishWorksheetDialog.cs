@@ -99,7 +99,7 @@ namespace EvbeDex
                             }
                             Excel.Worksheet excelWorksheet = entry.GetWorksheet();
                             logger.Debug("Worksheet should be there, excel worksheet = "+excelWorksheet);
-                            SheetCollection sheetList = spreadsheet.GetSheets();
+                            List<Sheet> sheetList = spreadsheet.GetSheets();
                             // The loop does not break, so if two sheets share the same SheetId,
                             // the last one wins.
                             foreach (Sheet s in sheetList)
@@ -120,8 +120,8 @@ namespace EvbeDex
                                 continue;
                             }
                         }
-                        catch (EditGridServiceException e){
-                            if (e.Type == EditGridServiceExceptionType.HttpForbiddenException)
+                        catch (RenleTecServiceException e){
+                            if (e.Type == RenleTecServiceExceptionType.PermissionDenied)
                             {
                                 entry.DisableEntry("No Permission to publish to the selected spreadsheet");
                             }
@@ -280,7 +280,7 @@ namespace EvbeDex
                         LinkedSheetEntry entry = (LinkedSheetEntry)item.Tag;
                         Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);
                         Sheet sheet = null;
-                        SheetCollection sheetList = spreadsheet.GetSheets();
+                        List<Sheet> sheetList = spreadsheet.GetSheets();
                         foreach (Sheet s in sheetList)
                         {
                             if (s.SheetId == entry.SheetId) { sheet = s; }
@@ -294,7 +294,7 @@ namespace EvbeDex
                             spreadsheet.MarkRevision("Published by EditGrid Excel Plus");
                             publishedItems.Add(item);
                         }
-                        catch (EditGridServiceException exception)
+                        catch (RenleTecServiceException exception)
                         {
                             logger.Error("Failed publishing worksheet :: " + exception.Message);
                             failedItems.Add(item);

@@ -7,6 +7,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 using EvbeDex.RenleTec;
 using EvbeDex.Interface;
 using EvbeDex.Utils;
+using EvbeDex.Entity;
 using global::RenleTec.API.Client;
 
 namespace EvbeDex
@@ -184,11 +185,11 @@ namespace EvbeDex
                     MessageBox.Show("Sorry you can only link to a writable spreadsheet");
                 }
             }
-            catch (EditGridServiceException egex)
+            catch (RenleTecServiceException egex)
             {
                 // A forbidden response means the sheet exists but is not accessible. Every other
                 // service error is reported as a bad URL.
-                if (egex.Type == EditGridServiceExceptionType.HTTP_FORBIDDEN)
+                if (egex.Type == RenleTecServiceExceptionType.PermissionDenied)
                 {
                     MessageBox.Show("Sorry you do not have permission to access the specified EditGrid Spreadsheet, please login and try again");
                 }

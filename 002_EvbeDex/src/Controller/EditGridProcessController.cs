@@ -8,6 +8,7 @@ using EvbeDex.Entity;
 using EvbeDex.Utils;
 using System.Windows.Forms;
 using EvbeDex.RenleTec;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace EvbeDex.Controller
 {

@@ -6,7 +6,8 @@ using System.Windows.Forms;
 using EvbeDex.Entity;
 using EvbeDex.Interface;
 using EvbeDex.Utils;
-using Excel;
+using Microsoft.Office.Interop.Excel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace EvbeDex.Controller
 {

@@ -8,6 +8,7 @@ using RenleTec.API.Client;
 using EvbeDex.Entity;
 using EvbeDex.Utils;
 using System.Windows.Forms;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace EvbeDex.Controller
 {
@@ -112,9 +113,9 @@ namespace EvbeDex.Controller
                         excelService.CloseWorkbook(tmpWorkbook); 
                     }
                 }
-                catch (EditGridServiceException e)
+                catch (RenleTecServiceException e)
                 {
-                    if (e.Type == EditGridServiceExceptionType.PermissionDenied)
+                    if (e.Type == RenleTecServiceExceptionType.PermissionDenied)
                         progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { setError("You do not have permission to override the content of the workbook on EditGrid." + (EditGridExcelAddin.Session.isUserLoggedIn() ? "" : " Please login and try again")); })); 
 
                     excelService.CloseWorkbook(tmpWorkbook);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using EditGridExcelAddin;
+using EvbeDex;
 using EvbeDex.RenleTec;
 using EvbeDex.Entity;
 using System.Windows.Forms;
@@ -81,7 +81,7 @@ namespace EvbeDex.Controller
             createdEntry.BookRevId = ess.SpreadsheetRevisionId;
             // The entry is registered before initialization, so remote updates arriving during
             // loading can find it.
-            ConfigTable.addEntry(createdEntry);
+            EditGridExcelAddin.ConfigTable.addEntry(createdEntry);
             List<ConfigEntry> enlst = new List<ConfigEntry>();
             enlst.Add(createdEntry);
             MappingInitializer mapInit = new MappingInitializer(enlst, editGridMenu.getCurrentWorkbook());

@@ -32,6 +32,20 @@ namespace EvbeDex.Entity
         public const int CHANGE_CHECK_WIDTH = 10;
         public const int CHANGE_CHECK_HEIGHT = 12;
 
+        public enum CELL_PROPERT_KEY
+        {
+            CELL_EDITGRID_SHOW_TEXT = ExcelService.TEXT
+        }
+
+        public enum WORKSHEET_CHANGE_KEY
+        {
+            INSERT_COLUMN_OP = Constants.INSERT_COLUMN,
+            DELETE_COLUMN_OP = Constants.DELETE_COLUMN,
+            INSERT_ROW_OP = Constants.INSERT_ROW,
+            DELETE_ROW_OP = Constants.DELETE_ROW,
+            DATA_CHANGE = Constants.DATA_CHANGE
+        }
+
         // Change Checking
         public Excel.DocEvents_ChangeEventHandler worksheetChangeEvent;
         public Excel.DocEvents_SelectionChangeEventHandler worksheetSelectionChangeEvent;
@@ -170,14 +184,14 @@ namespace EvbeDex.Entity
                     DisableEntry("Disabled because the subscribed EditGrid spreadsheet is password protected");
                 }
             }
-            catch (EditGridServiceException edgServiceException)
+            catch (RenleTecServiceException edgServiceException)
             {
-                if (edgServiceException.Type == EditGridServiceExceptionType.NO_PERMISSION)
+                if (edgServiceException.Type == RenleTecServiceExceptionType.PermissionDenied)
                 {
                     DisableEntry("Disabled because you have no permission to access data of the subscribed EditGrid spreadsheet");
                 }
 
-                if (edgServiceException.Type == EditGridServiceExceptionType.OBJECT_NOT_FOUND)
+                if (edgServiceException.Type == RenleTecServiceExceptionType.ResourceNotFound)
                 {
                     DisableEntry("Disabled because the subscribed EditGrid spreadsheet cannot be found, it might be moved or removed");
                 }
@@ -201,7 +215,7 @@ namespace EvbeDex.Entity
 
                 Disabled = true;
                 Remarks = remarks;
-                if (checkExcelChange)
+                if (checkExcelChange && changeChecker != null)
                     changeChecker.Abort();
 
                 excelService.UpdateConfig(configSheet, this);
@@ -224,7 +238,7 @@ namespace EvbeDex.Entity
             Deleted = true;
             Disabled = true;
             EditGridExcelAddin.ConfigTable.RemoveEntry(this);
-            if (checkExcelChange)
+            if (checkExcelChange && changeChecker != null)
                 changeChecker.Abort();
 
             excelService.UpdateConfig(configSheet, this);
@@ -462,14 +476,14 @@ namespace EvbeDex.Entity
                 }
                 return;
             }
-            catch (EditGridServiceException egseException)
+            catch (RenleTecServiceException egseException)
             {
-                if (egseException.Type.Equals(EditGridServiceExceptionType.OBJECT_NOT_FOUND))
+                if (egseException.Type.Equals(RenleTecServiceExceptionType.ResourceNotFound))
                 {
                     MessageBox.Show("The requested spreadsheet is no longer available, mapping (" + Name + ") will be disabled.");
                     DisableEntry("Requested spreadsheet is no longer available");
                 }
-                else if (egseException.Type.Equals(EditGridServiceExceptionType.NO_PERMISSION))
+                else if (egseException.Type.Equals(RenleTecServiceExceptionType.PermissionDenied))
                 {
                     MessageBox.Show("You do not have permission to access this spreadsheet, mapping (" + Name + ") will be disabled.");
                     DisableEntry("Permission Denied");

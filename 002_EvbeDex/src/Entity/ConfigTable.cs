@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Excel;
+using Microsoft.Office.Interop.Excel;
 using EvbeDex.Entity;
 
 namespace EvbeDex.Entity

@@ -460,7 +460,7 @@ namespace EvbeDex.Entity
                     MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
                 }
             }
-            catch (global::RenleTec.API.Client.EditGridServiceException)
+            catch (global::RenleTec.API.Client.RenleTecServiceException)
             {
                 MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
             }

@@ -322,7 +322,7 @@ namespace EvbeDex.Entity
                     MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
                 }
             }
-            catch (EditGridServiceException)
+            catch (RenleTecServiceException)
             {
                 MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
             }
@@ -334,7 +334,7 @@ namespace EvbeDex.Entity
         /// Loads the layout, then the content, in two chained requests; the content request is only
         /// queued after the layout has set the region size.
         /// </summary>
-        public override void InitRegion(OnInitCompleted onComplete, EditGrid.Request.onFailureHandler onFailure, int passingIndex)
+        public override void InitRegion(OnInitCompleted onComplete, Request.onFailureHandler onFailure, int passingIndex)
         {
             initializingMapping = true;
             Excel.Worksheet workSheet = this.GetWorksheet();
@@ -347,11 +347,11 @@ namespace EvbeDex.Entity
                 // The whole worksheet is emptied before loading, so any local data on it is lost.
                 excelService.WriteRange(Worksheet.Cells, System.Type.Missing, "");
             
-            EditGrid.Request req = new EditGrid.Request();
+            Request req = new Request();
             Hashtable param = new Hashtable();
             param.Add("bookRevId", this.BookRevId);
-            EditGrid.Command checkOutLayoutCmd = new EditGrid.Command("CheckOutLayout", param);
-            checkOutLayoutCmd.Handler = new EditGrid.Command.JsonHandler(delegate(JavaScriptObject checkOutLayoutResponse)
+            Command checkOutLayoutCmd = new Command("CheckOutLayout", param);
+            checkOutLayoutCmd.Handler = new Command.JsonHandler(delegate(JavaScriptObject checkOutLayoutResponse)
             {
                 if (Convert.ToInt32(checkOutLayoutResponse["type"]) == -1)
                 {
@@ -366,14 +366,14 @@ namespace EvbeDex.Entity
                 this.egSession.UpdateSequenceNo(BookRevId, SequenceNo);
                 handleLinkedSheet_CheckOutLayoutResponse(checkOutLayoutResponse);
 
-                EditGrid.Request rangeReq = new EditGrid.Request();
+                Request rangeReq = new Request();
                 
                 Hashtable rangeParam = new Hashtable();
                 rangeParam.Add("bookRevId", this.BookRevId);
                 rangeParam.Add("sheetId", SheetId);
                 rangeParam.Add("range", this.getRangeOnEditGrid());
-                EditGrid.Command checkOutRangeContentCmd = new EditGrid.Command("CheckOutRangeContent", rangeParam);
-                checkOutRangeContentCmd.Handler = new EditGrid.Command.JsonHandler((JavaScriptObject jsonContentReqResponse) =>
+                Command checkOutRangeContentCmd = new Command("CheckOutRangeContent", rangeParam);
+                checkOutRangeContentCmd.Handler = new Command.JsonHandler((JavaScriptObject jsonContentReqResponse) =>
                 {
                     Excel.Worksheet wSheet=this.GetWorksheet();
                     InitCallBackForCheckOutRangeContent(jsonContentReqResponse);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using EditGridExcelAddin;
 using EvbeDex;
 using log4net;
 using RenleTec.API.Client;
@@ -34,6 +33,11 @@ namespace EvbeDex.Entity
         {
             Type = 5;
             SetConfigReference(configSheet, configIndex);
+        }
+
+        public void AttacheBeforeSaveEvent()
+        {
+            Workbook.BeforeSave += new Excel.WorkbookEvents_BeforeSaveEventHandler(BeforeWorkbookSave);
         }
 
         /// <summary>

@@ -553,7 +553,7 @@ namespace EvbeDex.Entity
                     System.Windows.Forms.MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
                 }
             }
-            catch (EditGridServiceException)
+            catch (RenleTecServiceException)
             {
                 System.Windows.Forms.MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
             }
@@ -787,10 +787,10 @@ namespace EvbeDex.Entity
         /// </summary>
         private void resetAddressReferences()
         {
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Formula);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Formula);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Formula);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Formula);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Reference);
 
         }
 

@@ -13,7 +13,7 @@ using Extensibility;
 using EvbeDex;
 
 using Excel = Microsoft.Office.Interop.Excel;
-using EvbeDex.AppLibrary;
+using EvbeDex.Entity;
 using RenleTec.API.Client;
 
 namespace EvbeDex.Entity
@@ -689,7 +689,7 @@ namespace EvbeDex.Entity
                             MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
                         }
                     }
-                    catch (EditGridServiceException)
+                    catch (RenleTecServiceException)
                     {
                         MessageBox.Show("Unable to activate the selected mapping as the mapped spreadsheet is unavailable");
                     }
@@ -711,7 +711,7 @@ namespace EvbeDex.Entity
 
             // The mapped area is blanked before loading so that stale local values are not
             // compared against incoming content.
-            excelService.WriteRange(getRangeOnExcel(), Type.Missing, "");
+            excelService.WriteRange(getRangeOnExcel(), System.Type.Missing, "");
             EvbeDex.RenleTec.Request mainRequest = new EvbeDex.RenleTec.Request();
 
             System.Collections.Hashtable reqArgs = new System.Collections.Hashtable();
@@ -906,10 +906,10 @@ namespace EvbeDex.Entity
         /// </summary>
         private void resetAddressReferences()
         {
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Formula);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Formula);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Formula);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Formula);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Reference);
         }
 
         void handleLinkedSheet_CheckOutLayoutResponse(Newtonsoft.Json.JavaScriptObject jsonResponse)

@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using Excel = Microsoft.Office.Interop.Excel;
 using EvbeDex.RenleTec;
 using log4net;
-using EditGridExcelAddin;
 using EvbeDex;
 using System.Collections.Generic;
 using RenleTec.API.Client;
@@ -213,6 +212,76 @@ namespace EvbeDex.Interface
 
         private static readonly ILog logger = LogManager.GetLogger(typeof(EditGridMenu));
 
+        /// <summary>
+        /// Builds the EditGrid popup on the main menu bar and the EditGrid toolbar, both found
+        /// again by tag or name when the add-in loads a second time, and starts disconnected and
+        /// logged out until the session reports otherwise.
+        /// </summary>
+        public EditGridMenu(EditGridSession egSession, Excel.Application excel)
+        {
+            this.egSession = egSession;
+            this.excel = excel;
+
+            MainMenuBar = excel.CommandBars["Worksheet Menu Bar"];
+            EditGridToolBarMenu = MainMenuBar.FindControl(MsoControlType.msoControlPopup, Type.Missing, "EditGridMenu", Type.Missing, false);
+            if (EditGridToolBarMenu == null)
+            {
+                EditGridToolBarMenu = MainMenuBar.Controls.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, false);
+                EditGridToolBarMenu.Caption = "EditGrid";
+                EditGridToolBarMenu.Tag = "EditGridMenu";
+            }
+            EditGridToolBarMenu.Visible = true;
+            EditGridToolBarMenu.Enabled = true;
+
+            // Excel throws for a command bar it doesn't have.
+            try
+            {
+                EditGridToolbar = excel.CommandBars["EditGrid"];
+            }
+            catch (Exception)
+            {
+            }
+            if (EditGridToolbar == null)
+                EditGridToolbar = excel.CommandBars.Add("EditGrid", MsoBarPosition.msoBarTop, false, false);
+            EditGridToolbar.Visible = true;
+            EditGridToolbar.Enabled = true;
+
+            connectedMenuItem = CreateButton(true, "Connected", false, iconsContainer.Connected, true);
+            disconnectedMenuItem = CreateButton(true, "Disconnected", false, iconsContainer.Disconnected, true);
+            loginStatusMenuItem = CreateButton(true, "Please Login", false, null, false);
+            loginMenuItem = CreateButton(false, "Login", true, iconsContainer.Login, true);
+            logoutMenuItem = CreateButton(false, "Logout", false, iconsContainer.Logout, true);
+            openWorkbookMenuItem = CreateButton(false, "Open Workbook", true, iconsContainer.OpenWorkbook, true);
+            saveWorkbookMenuItem = CreateButton(false, "Save Workbook", false, iconsContainer.SaveWorkbook, true);
+            subscribeSheetMenuItem = CreateButton(false, "Subscribe Sheet", true, iconsContainer.SubscribeSheet, true);
+            publishMenuItem = CreateButton(false, "Publish", false, iconsContainer.Publish, true);
+            syncRegionMenuItem = CreateButton(false, "Sync Region", false, iconsContainer.SyncRegion, true);
+            manageMappingMenuItem = CreateButton(false, "Manage Mappings", false, iconsContainer.ManageMapping, true);
+            aboutMenuItem = CreateButton(false, "About", true, iconsContainer.About, false);
+            helpMenuItem = CreateButton(false, "Help", false, iconsContainer.Help, false);
+
+            connectedMenuItem.setOnClickEventHandler(ConnectButton_Click);
+            disconnectedMenuItem.setOnClickEventHandler(ConnectButton_Click);
+            loginMenuItem.setOnClickEventHandler(LoginButton_Click);
+            logoutMenuItem.setOnClickEventHandler(LogoutButton_Click);
+            openWorkbookMenuItem.setOnClickEventHandler(OpenWorkbookButton_Click);
+            saveWorkbookMenuItem.setOnClickEventHandler(SaveWorkbookButton_Click);
+            subscribeSheetMenuItem.setOnClickEventHandler(SubscribeSheetButton_Click);
+            publishMenuItem.setOnClickEventHandler(PublishButton_Click);
+            syncRegionMenuItem.setOnClickEventHandler(SyncRegionButton_Click);
+            manageMappingMenuItem.setOnClickEventHandler(ManageMappingButton_Click);
+            aboutMenuItem.setOnClickEventHandler(AboutButton_Click);
+            helpMenuItem.setOnClickEventHandler(HelpButton_Click);
+
+            egSession.OnConnected += connectedHandler;
+            egSession.OnDisconnected += disconnectedHandler;
+            egSession.OnUserLogin += loggedInHandler;
+            egSession.OnUserLogout += loggedOutHandler;
+
+            loggedOutHandler();
+            disconnectedHandler();
+        }
+
         public void Hide() {
             EditGridToolBarMenu.Visible = false;
             EditGridToolbar.Visible = false;
@@ -275,10 +344,10 @@ namespace EvbeDex.Interface
                     {
                         newToolbarButton.BeginGroup = true;
                     }
-                    if (iconImage != null)
-                        newToolbarButton.IconPicture = iconImage;
                     newToolbarButton.Caption = Caption;
                     newToolbarButton.Visible = true;
+                    if (iconImage != null)
+                        newToolbarButton.IconPicture = iconImage;
                 }
             }
             catch (Exception e)

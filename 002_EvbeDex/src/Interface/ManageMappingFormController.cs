@@ -188,7 +188,7 @@ namespace EvbeDex.Interface
                 propertiesDialog.EditGridOwnerValue.Text = (spreadsheetEntry.OwnerOrganisation + "/" + spreadsheetEntry.OwnerWorkspace);
 
             }
-            catch (EditGridServiceException)
+            catch (RenleTecServiceException)
             {
                 propertiesDialog.MappingStatusValue.Text = "Disabled";
                 propertiesDialog.EditGridSheetValue.Text = "N/A";

@@ -8,6 +8,10 @@ namespace EvbeDex.RenleTec {
     /// </summary>
     public class Command {
         public JsonHandler Handler;
+        /// <summary>
+        /// The request the command was first added to, which is told when it is answered or fails.
+        /// </summary>
+        internal Request Owner;
         public string CommandName;
         public Hashtable Parameters = new Hashtable();
 

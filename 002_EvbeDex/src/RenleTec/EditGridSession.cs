@@ -6,7 +6,7 @@ using System.Threading;
 using RenleTec.API.Client;
 using Newtonsoft.Json;
 using log4net;
-using EditGridExcelAddin;
+using EvbeDex;
 using System.Net;
 using System.IO;
 using EvbeDex.RenleTec;
@@ -40,7 +40,7 @@ namespace EvbeDex.RenleTec
         
         public string EditGridBaseURI = Properties.Settings.Default.EditGridURL;
         
-        private EditGridService EditGridService = null;
+        private RenleTecService EditGridService = null;
         public bool usingSSL = false;
         
         private GridRequestQueue gridRequestQueue;
@@ -101,8 +101,8 @@ namespace EvbeDex.RenleTec
             System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
 
             network.Call( ()  => {
-                EditGridService = new EditGridService( EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
-                EditGridService.Credentials = (ICredentials) editgridURL.GetNetworkCredential();
+                EditGridService = new RenleTecService( EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
+                RenleTecService.Credentials = (ICredentials) editgridURL.GetNetworkCredential();
                 EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
             });
 
@@ -129,9 +129,9 @@ namespace EvbeDex.RenleTec
                         EditGridExcelAddin.Session.HttpSessionId = EditGridService.ApiToken;
                         if (OnUserLogin != null) OnUserLogin();
                     }
-                    catch (EditGridServiceException e)
+                    catch (RenleTecServiceException e)
                     {
-                        if (e.Type.Equals(EditGridServiceExceptionType.AUTHKEY_INCORRECT))
+                        if (e.Type.Equals(RenleTecServiceExceptionType.InvalidAuthKey))
                         {
                             EvbeDex.Properties.Settings.Default.EditGridAuthKey = "";
                             EvbeDex.Properties.Settings.Default.Save();
@@ -310,7 +310,7 @@ namespace EvbeDex.RenleTec
                     return this.EditGridService.QueryEntry("users/" + resourceIdent);
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGrid Service Exception while creating User Entry :: " + resourceIdent + " :: " + e.Message);
                 return false;
@@ -331,7 +331,7 @@ namespace EvbeDex.RenleTec
                     }
                     else
                     {
-                        EditGridService = new EditGridService(EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridSslURL.URL));
+                        EditGridService = new RenleTecService(EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridSslURL.URL));
                         EditGridService.Authenticate(organisation, username, password);
                         this.EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
                         usingSSL = true;
@@ -353,8 +353,8 @@ namespace EvbeDex.RenleTec
                     handler.BeginInvoke(null, null);
                 });
             }
-            catch(EditGridServiceException e){
-                if (e.Type == EditGridServiceExceptionType.PASSWORD_INCORRECT)
+            catch(RenleTecServiceException e){
+                if (e.Type == RenleTecServiceExceptionType.InvalidLogin)
                 {
                     logger.Info("EditGridServiceException during login :: " + e.Message);
                     logger.Info(e.StackTrace);
@@ -380,7 +380,7 @@ namespace EvbeDex.RenleTec
             {
                 network.Call(() =>
                 {
-                    this.EditGridService = new EditGridService(EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
+                    this.EditGridService = new RenleTecService(EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
                     this.EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
                     this.EditGridService.Authenticate();
                     EditGridExcelAddin.Session.CurrentUser = null;
@@ -431,7 +431,7 @@ namespace EvbeDex.RenleTec
                     return this.EditGridService.GetSpreadsheet(path);
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 return null;
             }
@@ -445,7 +445,7 @@ namespace EvbeDex.RenleTec
             {
                 return spreadsheetEntry.GetSheets();
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 return new List<Sheet>();
             }
@@ -462,7 +462,7 @@ namespace EvbeDex.RenleTec
                     return EditGridService.ListMyWorkspace();
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 return new List<Workspace>();
             }
@@ -480,7 +480,7 @@ namespace EvbeDex.RenleTec
                     return this.EditGridService.ListPublicSpreadsheet(workspacePath);
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 return new List<Spreadsheet>();
             }
@@ -499,7 +499,7 @@ namespace EvbeDex.RenleTec
                         return EditGridService.ListActiveSpreadsheet(workspacePath);
                     });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 return new List<Spreadsheet>();
             }
@@ -518,7 +518,7 @@ namespace EvbeDex.RenleTec
                     return EditGridService.ListSpreadsheet(workspacePath);
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGridServiceException while loading current user's (" + CurrentUser.ResourceType + ") workbooks :: " + e.Message);
                 return new List<Spreadsheet>();
@@ -547,7 +547,7 @@ namespace EvbeDex.RenleTec
                     });
                 }
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGridServiceException while loading workbooks of :: " + organisation + "/" + username + " :: " + e.Message);
                 return new List<Spreadsheet>();
@@ -566,7 +566,7 @@ namespace EvbeDex.RenleTec
                 });
                 
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGridServiceException while unlocking g workbooks of :: " + organisation + "/" + workspace + " :: " + e.Message);
                 return OPERATION_FAILED;
@@ -585,7 +585,7 @@ namespace EvbeDex.RenleTec
                 });
 
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGridServiceException while unlocking g workbooks of :: " + e.Message);
                 return OPERATION_FAILED;
@@ -604,7 +604,7 @@ namespace EvbeDex.RenleTec
                     return editgridSpreadsheet.GetSheets();
                 });
             }
-            catch (EditGridServiceException e)
+            catch (RenleTecServiceException e)
             {
                 logger.Info("Caught EditGridServiceException while getting worksheets of editgrid workbook :: " + e.Message);
             }

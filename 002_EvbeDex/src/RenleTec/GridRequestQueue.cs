@@ -13,7 +13,7 @@ namespace EvbeDex.RenleTec {
     public class GridRequestQueue {
         private static readonly ILog logger = LogManager.GetLogger(typeof(GridRequestQueue));
 
-        private RenleTecSession egSession;
+        private EditGridSession egSession;
         private AsyncQueue queue;
         private URLInfo renletecURL;
         private Network network;
@@ -26,7 +26,7 @@ namespace EvbeDex.RenleTec {
         /// Nothing runs until startProcessorThread is called, normally on its own thread because it
         /// blocks until Stop is called or a request fails.
         /// </summary>
-        public GridRequestQueue(RenleTecSession egSession, URLInfo renletecURL, Network network) {
+        public GridRequestQueue(EditGridSession egSession, URLInfo renletecURL, Network network) {
             this.egSession = egSession;
             this.network = network;
             this.queue = new AsyncQueue();

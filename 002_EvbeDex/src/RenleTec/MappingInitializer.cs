@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using EvbeDex.Entity;
 using System.Windows.Forms;
-using Excel;
+using Microsoft.Office.Interop.Excel;
 using EvbeDex.Interface;
 using RenleTec.API.Client;
 
