@@ -1,3 +1,5 @@
+using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace EvbeDex.Tests
@@ -11,10 +13,105 @@ namespace EvbeDex.Tests
             using (AddinHost host = new AddinHost())
             {
                 host.Login("acme/alice", "alice-pw");
-                Assert.Contains("Logged in as alice", host.Shown());
+                // The session tells the menu of the login asynchronously.
+                AddinHost.WaitFor(() => host.Shown().Contains("Logged in as alice"), "the logged-in menu");
                 Assert.Contains("Logout", host.Shown());
                 Assert.DoesNotContain("Login", host.Shown());
+
+                host.Click("Logout");
+                AddinHost.WaitFor(() => host.Shown().Contains("Login"), "the logged-out menu");
+                Assert.DoesNotContain("Logout", host.Shown());
+                Assert.False(EditGridExcelAddin.Session.isUserLoggedIn());
             }
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedAndTheFormStaysOpen()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                bool stillOpen = false;
+                Dialogs.On<LoginForm>(form =>
+                {
+                    form.fillData("acme/alice", "wrong-pw", false);
+                    // Clicked after the handler returns, so the timer can answer the message box.
+                    form.BeginInvoke((MethodInvoker)delegate
+                    {
+                        Dialogs.Field<Button>(form, "okButton").PerformClick();
+                        stillOpen = form.Visible;
+                        form.Close();
+                    });
+                });
+                host.Click("Login");
+
+                Assert.True(stillOpen);
+                Assert.Equal(new[] { "The login or password is incorrect, please try again." }, Dialogs.Messages);
+                Assert.False(EditGridExcelAddin.Session.isUserLoggedIn());
+                Assert.Contains("Login", host.Shown());
+            }
+        }
+
+        [Fact]
+        public void RememberedKeyLogsInAtTheNextStartAndLogoutClearsIt()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw", true);
+                Assert.NotEmpty(Properties.Settings.Default.EditGridAuthKey);
+                host.Unload();
+
+                host.Load();
+                Assert.Equal("alice", EditGridExcelAddin.Session.CurrentUser.Login);
+                Assert.Contains("Logged in as alice", host.Shown());
+
+                host.Click("Logout");
+                Assert.True(string.IsNullOrEmpty(Properties.Settings.Default.EditGridAuthKey));
+            }
+        }
+
+        [Fact]
+        public void ConnectAfterAFailedStartTurnsTheMenuConnected()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost(false))
+            {
+                host.StopServer();
+                host.Load();
+                Assert.StartsWith("Failed to connect to EditGrid Server.", Assert.Single(Dialogs.Messages));
+                Assert.Contains("Disconnected", host.Shown());
+
+                host.StartServer();
+                host.Click("Disconnected");
+                Assert.True(EditGridExcelAddin.Session.Connected);
+                Assert.Contains("Connected", host.Shown());
+                Assert.DoesNotContain("Disconnected", host.Shown());
+            }
+        }
+
+        [Fact]
+        public void NewerVersionOnTheServiceIsAnnouncedAtStart()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            string seed = Path.GetTempFileName();
+            File.WriteAllText(seed, File.ReadAllText(Path.Combine(AddinHost.Dir, "seed.json"))
+                .Replace("\"version\": [\"" + Properties.Settings.Default.versionNumber + "\", \"false\"", "\"version\": [\"9.9.9\", \"true\""));
+            using (AddinHost host = new AddinHost(false, seed))
+            {
+                string text = null;
+                Dialogs.On<DownloadNewerVersionForm>(form =>
+                {
+                    text = Dialogs.Field<Label>(form, "messageLabel").Text;
+                    form.Close();
+                });
+                host.Load();
+
+                Assert.Contains("(9.9.9)", text);
+                Assert.Contains("must be upgraded", text);
+                Assert.True(EditGridExcelAddin.Session.Connected);
+            }
+            File.Delete(seed);
         }
     }
 }

@@ -106,11 +106,15 @@ namespace EvbeDex.RenleTec
                 EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
             });
 
-            gridQueueProcessorThread = new Thread(new ThreadStart(gridRequestQueue.startProcessorThread));
-            gridQueueProcessorThread.Start();
+            // A processor left running by a failed Connect is reused: one stop marker ends only one.
+            if (gridQueueProcessorThread == null || !gridQueueProcessorThread.IsAlive)
+            {
+                gridQueueProcessorThread = new Thread(new ThreadStart(gridRequestQueue.startProcessorThread));
+                gridQueueProcessorThread.Start();
 
-            Thread checkAliveStatusThread = new Thread(new ThreadStart(checkAliveStatus));
-            checkAliveStatusThread.Start();
+                Thread checkAliveStatusThread = new Thread(new ThreadStart(checkAliveStatus));
+                checkAliveStatusThread.Start();
+            }
 
             foreach (DelegatePair pair in delegateTable.Values)
             {
