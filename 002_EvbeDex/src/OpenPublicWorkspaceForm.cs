@@ -234,6 +234,7 @@ namespace EvbeDex {
                             // Values are cleared only after resourcesPath and workspaceName were
                             // taken, so those fields survive the reset.
                             this.ClearFormValue();
+                            this.DialogResult = DialogResult.OK;
                             this.Hide();
                         }));
                     } else {
@@ -255,6 +256,7 @@ namespace EvbeDex {
 
         private void cancel() {
             ClearFormValue();
+            this.DialogResult = DialogResult.Cancel;
             this.Hide();
         }
 
