@@ -55,7 +55,6 @@ namespace EvbeDex
             this.okButton.Text = "Please wait";
             this.okButton.Click += new EventHandler(this.okButton_Click);
 
-            this.ClientSize = new Size(380, 122);
             this.ControlBox = false;
             this.Controls.Add(this.loadingImage);
             this.Controls.Add(this.checkIcon);
@@ -67,6 +66,8 @@ namespace EvbeDex
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Save EditGrid Workbook";
+            // Last: mono sizes the window for the client area from the border and caption set so far.
+            this.ClientSize = new Size(380, 122);
         }
 
         private void okButton_Click(object sender, EventArgs e)
