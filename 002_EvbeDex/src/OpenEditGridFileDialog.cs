@@ -1052,7 +1052,9 @@ namespace EvbeDex
 								return;
 							}
 							
-							if(goodToOpen(spreadsheetObject)) 
+							// A protected one asks for its password; once unlocked it is fetched again, as its
+							// user-access values then let it open (a Private one needs no unlock and stays refused).
+							if(goodToOpen(spreadsheetObject) || unlockSpreadsheetIfNeeded(spreadsheetObject) && goodToOpen(egSession.GetSpreadsheetByResourcePath(inputtedResourcePath))) 
 							{
 								// The worksheet permalink built later appends to this value.
 								spreadsheetPermalink = egSession.EditGridBaseURI + inputtedPermalink;

@@ -185,21 +185,54 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
-        /// Another user's password-protected spreadsheet is not opened: the dialog says the
-        /// permission is not high enough.
+        /// Another user's password-protected spreadsheet asks for its password (UnlockSpreadsheetForm);
+        /// unlocked, it opens with its values.
         /// </summary>
         [Fact]
-        public void ProtectedSpreadsheetIsNotOpened()
+        public void ProtectedSpreadsheetOpensWithItsPassword()
         {
             Properties.Settings.Default.EditGridAuthKey = "";
             using (AddinHost host = new AddinHost())
             {
                 host.Login("acme/bob", "bob-pw");
+                Unlock("open-sesame", false);
+                Excel.Workbook book = Open(host, "Secret", "acme/alice");
+
+                Assert.StartsWith("tmp_Secret_", book.Name);
+                Assert.Equal("4711", Cell(book, "Sheet1", "B1"));
+            }
+        }
+
+        /// <summary>
+        /// A wrong password is refused and the form stays for another try; cancelled, the spreadsheet
+        /// is not opened: the dialog says the permission is not high enough.
+        /// </summary>
+        [Fact]
+        public void ProtectedSpreadsheetWithAWrongPasswordIsNotOpened()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/bob", "bob-pw");
+                Unlock("guess", true);
                 Excel.Workbook book = Open(host, "Secret", "acme/alice", false);
 
                 Assert.Equal("Book1", book.Name);
+                Assert.Contains("The password is incorrect, please try again.", Dialogs.Messages);
                 Assert.Contains(Dialogs.Messages, m => m.StartsWith("The permission level that you have granted on the selected spreadsheet is not high enough"));
             }
+        }
+
+        /// <summary>Types the password into the next UnlockSpreadsheetForm and presses OK, then Cancel if asked.</summary>
+        static void Unlock(string password, bool thenCancel)
+        {
+            Dialogs.On<UnlockSpreadsheetForm>(form => form.BeginInvoke((MethodInvoker)delegate
+            {
+                Dialogs.Field<TextBox>(form, "passwordTextBox").Text = password;
+                Dialogs.Field<Button>(form, "okButton").PerformClick();
+                if (thenCancel)
+                    Dialogs.Field<Button>(form, "cancelButton").PerformClick();
+            }));
         }
     }
 }
