@@ -162,6 +162,14 @@ namespace EvbeDex.Tests
             {
                 StopServer();
                 Dialogs.Reset();
+                // Forms left undisposed would be finalized at the end of the run, where mono's
+                // Form.Dispose fails on its owner's disposed font.
+                List<Form> left = new List<Form>();
+                foreach (Form form in Application.OpenForms)
+                    left.Add(form);
+                left.Reverse();
+                foreach (Form form in left)
+                    form.Dispose();
             }
         }
     }
