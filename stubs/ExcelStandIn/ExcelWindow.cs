@@ -131,11 +131,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Sets the cells as typed (null clears them) and raises Change.</summary>
         private void Edit(Range target, string text)
         {
-            Try(() =>
-            {
-                target.Formula = text;
-                target.ws.RaiseChange(target);
-            });
+            Try(() => target.TypeText(text));
         }
 
         /// <summary>Inserts or deletes the selected rows or columns and raises Change for them.</summary>
@@ -161,9 +157,8 @@ namespace Microsoft.Office.Interop.Excel
             int[] box = { cells.Min(c => c.RowIndex) + 1, cells.Min(c => c.ColumnIndex) + 1, cells.Max(c => c.RowIndex) + 1, cells.Max(c => c.ColumnIndex) + 1 };
             if (box.SequenceEqual(shown.selection))
                 return;
-            shown.selection = box;
+            Try(() => new Range(shown, box[0], box[1], box[2], box[3]).Select());
             UpdateFormulaBar();
-            Try(() => shown.RaiseSelectionChange(shown.Selection));
         }
 
         private void UpdateFormulaBar()

@@ -182,6 +182,21 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
+        /// <summary>Sets the cells as typed in the window (null clears them) and raises the sheet's Change.</summary>
+        public void TypeText(string text)
+        {
+            Formula = text;
+            ws.RaiseChange(this);
+        }
+
+        /// <summary>Makes these the sheet's selected cells, as the window does, and raises SelectionChange.</summary>
+        public object Select()
+        {
+            ws.selection = new[] { R1, C1, R2, C2 };
+            ws.RaiseSelectionChange(this);
+            return true;
+        }
+
         /// <summary>Inserts as many rows (or columns) as the range has, before it; the sheet's cells shift.</summary>
         public object Insert(object Shift = null, object CopyOrigin = null)
         {
