@@ -731,7 +731,7 @@ namespace EvbeDex.Entity
                                 {
                                     // Everything else is written as rtext through the formula
                                     // property, so Excel parses it as a number or date.
-                                    text = (string)((Dictionary<string, Object>)cellObj)["rtext"];
+                                    checkText = text = (string)((Dictionary<string, Object>)cellObj)["rtext"];
                                     excelService.SetCellProperty(Worksheet, row, col, CellInfo.Formula, text);
                                 }
                             }

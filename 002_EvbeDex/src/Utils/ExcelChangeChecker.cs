@@ -11,8 +11,9 @@ namespace EvbeDex.Utils
     /// <summary>
     /// A thread that compares, every second, the text each cell of a region shows with the text
     /// last recorded for it in the table, holding the entry's mutex so it does not run while the
-    /// entry writes the region. Each cell found changed is recorded and then reported, after the
-    /// mutex is released.
+    /// entry writes the region. Only the part of the region within the sheet's used range is
+    /// read, as a whole-sheet region has millions of cells. Each cell found changed is recorded
+    /// and then reported, after the mutex is released.
     /// </summary>
     public class ExcelChangeChecker
     {
@@ -23,6 +24,7 @@ namespace EvbeDex.Utils
         public delegate void OnChangeDetectedHandler(Excel.Range changedCell);
 
         private Excel.Range range;
+        private Excel.Worksheet worksheet;
         private string name;
         private Mutex mutex;
         private Hashtable table;
@@ -33,6 +35,7 @@ namespace EvbeDex.Utils
         public ExcelChangeChecker(Excel.Range range, string name, Mutex mutex, Hashtable table, Excel.Worksheet worksheet, OnChangeDetectedHandler onChangeDetected)
         {
             this.range = range;
+            this.worksheet = worksheet;
             this.name = name;
             this.mutex = mutex;
             this.table = table;
@@ -65,7 +68,8 @@ namespace EvbeDex.Utils
                 mutex.WaitOne();
                 try
                 {
-                    foreach (Excel.Range cell in range)
+                    Excel.Range inUse = excelService.getIntersection(range, excelService.GetUsedRange(worksheet));
+                    foreach (Excel.Range cell in (IEnumerable)inUse ?? new Excel.Range[0])
                     {
                         string key = ConfigEntry.getCellStateKey(Convert.ToDouble(excelService.GetCellProperty(cell, ExcelService.ROW)),
                             Convert.ToDouble(excelService.GetCellProperty(cell, ExcelService.COLUMN)));
