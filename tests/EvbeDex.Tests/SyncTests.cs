@@ -1,0 +1,210 @@
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using RenleTec.API.Client;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace EvbeDex.Tests
+{
+    /// <summary>Jobs 15 and 16: subscribed sheets, synced regions and synced sheets, kept current both ways.</summary>
+    public class SyncTests
+    {
+        const string Budget = "acme/alice/Budget/Sheet1";
+
+        /// <summary>
+        /// Chooses a service sheet in the next sheet dialog by pasting its link there. Clicks go
+        /// through the form's own loop, so that the timer answers the message boxes they show.
+        /// </summary>
+        static void ChooseSheet(string path)
+        {
+            Dialogs.On<OpenEditGridFileDialog>(dialog =>
+            {
+                Dialogs.Field<TextBox>(dialog, "Permalink").Text = Properties.Settings.Default.EditGridURL + path;
+                dialog.BeginInvoke((MethodInvoker)Dialogs.Field<Button>(dialog, "okayButton").PerformClick);
+            });
+        }
+
+        static void Subscribe(AddinHost host)
+        {
+            host.Login("acme/alice", "alice-pw");
+            ChooseSheet(Budget);
+            host.Click("Subscribe Sheet");
+        }
+
+        /// <summary>
+        /// Selects the cells on the active sheet and links them through Sync Region to the sheet
+        /// given by its URL, or chosen with Browse; cancels the form if it stays open and gives
+        /// its error line.
+        /// </summary>
+        static string SyncRegion(AddinHost host, string cells, string path, bool browse = false)
+        {
+            ((Excel.Worksheet)host.Excel.ActiveSheet).get_Range(cells).Select();
+            string error = null;
+            Dialogs.On<SyncRegionForm>(form => form.BeginInvoke((MethodInvoker)delegate
+            {
+                if (browse)
+                {
+                    ChooseSheet(path);
+                    Dialogs.Field<Button>(form, "browseWorksheetButton").PerformClick();
+                }
+                else
+                    Dialogs.Field<TextBox>(form, "worksheetURLTextBox").Text = Properties.Settings.Default.EditGridURL + path;
+                form.okayButton.PerformClick();
+                Panel errorPanel = Dialogs.Field<Panel>(form, "errorMsgPanel");
+                error = errorPanel.Visible ? errorPanel.Controls[0].Text : "";
+                if (form.Visible)
+                    form.cancelButton.PerformClick();
+            }));
+            host.Click("Sync Region");
+            return error;
+        }
+
+        /// <summary>
+        /// Job 15: Subscribe Sheet adds EG-Sheet1 filled from the service and records it (type 2)
+        /// on the Config sheet; a cell set by another client arrives through the change events.
+        /// </summary>
+        [Fact]
+        public void SubscribedSheetShowsTheServiceSheetAndItsLaterChanges()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                Subscribe(host);
+
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
+                Assert.Equal("Rent", sheet.get_Range("A2").Text);
+                Assert.Equal("1550", sheet.get_Range("B4").Text);
+                Assert.Equal(2.0, ((Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["Config"]).get_Range("M1").Value2);
+
+                host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").SetCellValue("Sheet1", new CellPosition("B2"), "1000");
+                AddinHost.WaitFor(() => "1000".Equals(sheet.get_Range("B2").Text) && "1350".Equals(sheet.get_Range("B4").Text), "the remote change");
+            }
+        }
+
+        /// <summary>Rows and columns inserted or deleted on the service by another client move the subscribed sheet the same way.</summary>
+        [Fact]
+        public void RowsAndColumnsShiftedOnTheServiceShiftTheSubscribedSheet()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                Subscribe(host);
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
+
+                RenleTecService api = host.Api("acme/alice", "alice-pw");
+                Spreadsheet book = api.GetSpreadsheet("acme/alice/Budget");
+                string ids = "bookRevId=\"" + book.SpreadsheetRevisionId + "\" sheetId=\"" + book.GetSheets()[0].SheetId + "\"";
+                using (WebClient client = new WebClient())
+                {
+                    client.Headers[HttpRequestHeader.Cookie] = "renletec_session=" + api.ApiToken;
+                    client.UploadString(host.BaseUrl + "cmd/json", "<InsRow " + ids + " row=\"1\" count=\"2\"/><DelCol " + ids + " col=\"0\" count=\"1\"/>");
+                }
+                AddinHost.WaitFor(() => "Amount".Equals(sheet.get_Range("A1").Text) && "".Equals(sheet.get_Range("A2").Text)
+                    && "1200".Equals(sheet.get_Range("A4").Text), "the rows and columns to move");
+            }
+        }
+
+        /// <summary>
+        /// Job 16: a selected range linked (with Browse) to a service sheet is filled from it; a
+        /// value typed in the range reaches the service, whose worked-out total comes back, and a
+        /// value set on the service reaches the range.
+        /// </summary>
+        [Fact]
+        public void SyncedRegionSendsLocalEditsAndShowsRemoteOnes()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Assert.Equal("", SyncRegion(host, "A1:B4", Budget, true));
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveSheet;
+                Assert.Equal("Rent", sheet.get_Range("A2").Text);
+                Assert.Equal("1550", sheet.get_Range("B4").Text);
+
+                sheet.get_Range("B3").TypeText("400");
+                Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                AddinHost.WaitFor(() => book.GetCellValue("Sheet1", new CellPosition("B3")).Value == "400", "the local edit on the service");
+                AddinHost.WaitFor(() => "1600".Equals(sheet.get_Range("B4").Text), "the total worked out on the service");
+
+                book.SetCellValue("Sheet1", new CellPosition("A3"), "Fuel");
+                AddinHost.WaitFor(() => "Fuel".Equals(sheet.get_Range("A3").Text), "the remote edit in the region");
+            }
+        }
+
+        /// <summary>
+        /// The form refuses a spreadsheet the user may only read; a region linked while writable
+        /// and then made read-only refuses an edit with the alert and gets the service's value back.
+        /// </summary>
+        [Fact]
+        public void RegionOfAReadOnlySpreadsheetRefusesEdits()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("carol", "carol-pw");
+                SyncRegion(host, "A1:B4", Budget);
+                Assert.Contains("Sorry you can only link to a writable spreadsheet", Dialogs.Messages);
+
+                Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                Workspace carol = new Workspace("user", "carol");
+                book.SetSharedWorkspaceReadWrite(carol);
+                SyncRegion(host, "A1:B4", Budget);
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveSheet;
+                book.SetSharedWorkspaceReadOnly(carol);
+
+                bool alerted = false;
+                Dialogs.On<UpdateRegionDeniedAlert>(alert => { alerted = true; alert.AcceptButton.PerformClick(); });
+                sheet.get_Range("B2").TypeText("999");
+                AddinHost.WaitFor(() => alerted && "1200".Equals(sheet.get_Range("B2").Text), "the alert and the service's value");
+                Assert.Equal("1200", book.GetCellValue("Sheet1", new CellPosition("B2")).Value);
+            }
+        }
+
+        /// <summary>A selection of over 200 cells is refused with the form's message, and nothing is linked.</summary>
+        [Fact]
+        public void SelectionOfOver200CellsIsRefused()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Assert.Equal("The region size exceeds to maximum number of cells, which is 200", SyncRegion(host, "A1:J21", Budget));
+                Assert.Equal("", ((Excel.Worksheet)host.Excel.ActiveSheet).get_Range("A2").Text);
+            }
+        }
+
+        /// <summary>
+        /// A workbook whose Config sheet holds a synced sheet (type 4) for Budget's Sheet1 is
+        /// filled on opening; the change checker sends a value typed there to the service, and a
+        /// value set on the service arrives.
+        /// </summary>
+        [Fact]
+        public void SyncedSheetOfAReopenedWorkbookKeepsBothWaysCurrent()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                // The workbook as saved with the mapping: its Config row gives the sheet, corners, ids and type.
+                Excel.Workbook made = host.Excel.Workbooks.Add();
+                Excel.Worksheet config = (Excel.Worksheet)made.Worksheets.Add();
+                config.Name = "Config";
+                config.get_Range("A1:N1").Value2 = new object[,] { { "=CELL(\"address\", 'Sheet1'!A1)", "=CELL(\"row\", 'Sheet1'!A1)", "=CELL(\"col\", 'Sheet1'!A1)",
+                    "=CELL(\"row\", 'Sheet1'!IV65536)", "=CELL(\"col\", 'Sheet1'!IV65536)", 101, 1, null, null, "Synced Sheet / Sheet1", 0, 0, 4, 1 } };
+                string file = Path.Combine(Path.GetTempPath(), "synced-sheet-" + host.Port + ".xls");
+                made.SaveAs(file);
+                made.Close();
+
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.Workbooks.Open(file).Worksheets["Sheet1"];
+                File.Delete(file);
+                AddinHost.WaitFor(() => "Rent".Equals(sheet.get_Range("A2").Text), "the synced sheet filled");
+                sheet.get_Range("B3").TypeText("400");
+                Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                AddinHost.WaitFor(() => book.GetCellValue("Sheet1", new CellPosition("B3")).Value == "400", "the local edit on the service");
+                book.SetCellValue("Sheet1", new CellPosition("A3"), "Fuel");
+                AddinHost.WaitFor(() => "Fuel".Equals(sheet.get_Range("A3").Text), "the remote edit in the synced sheet");
+            }
+        }
+    }
+}
