@@ -389,10 +389,13 @@ namespace Microsoft.Office.Interop.Excel
         {
             lock (Application.Sync)
             {
-                var cells = new List<Tuple<int, int, Xl.Content>>();
-                for (int r = R1; r <= R2; r++)
-                    for (int c = C1; c <= C2; c++)
-                        cells.Add(Tuple.Create(r - R1, c - C1, Xl.Capture(ws, ws.Cell(r, c, false))));
+                // Only cells that exist are visited, as whole rows or a whole sheet hold millions;
+                // a target cell whose source cell is empty is emptied.
+                var cells = ws.CellsIn(R1, C1, R2, C2, false).Select(c => Tuple.Create(c.RowIndex + 1 - R1, c.ColumnIndex + 1 - C1, Xl.Capture(ws, c))).ToList();
+                var taken = new HashSet<Tuple<int, int>>(cells.Select(c => Tuple.Create(c.Item1, c.Item2)));
+                foreach (ICell old in target.ws.CellsIn(target.R1, target.C1, Math.Min(Xl.MaxRows, target.R1 + R2 - R1), Math.Min(Xl.MaxCols, target.C1 + C2 - C1), false).ToList())
+                    if (!taken.Contains(Tuple.Create(old.RowIndex + 1 - target.R1, old.ColumnIndex + 1 - target.C1)))
+                        old.SetCellType(CellType.Blank);
                 foreach (var cell in cells)
                     if (target.R1 + cell.Item1 <= Xl.MaxRows && target.C1 + cell.Item2 <= Xl.MaxCols)
                         Xl.Paste(cell.Item3, target.ws, target.ws.Cell(target.R1 + cell.Item1, target.C1 + cell.Item2, true), valuesOnly);
