@@ -524,13 +524,14 @@ namespace EvbeDex.Entity
                                         }
                                     }
 
-                                    // Every cell in the region is re-read after a shift so the
+                                    // Every cell in use in the region is re-read after a shift so the
                                     // change checker's snapshot matches what now sits at each
                                     // address. Without this the moved cells would be reported as
                                     // local edits.
-                                    for (int i = this.TopLeft_Row.Value; i <= this.BottomRight_Row.Value; i++)
+                                    Excel.Range used = excelService.GetUsedRange(Worksheet);
+                                    for (int i = this.TopLeft_Row.Value; i <= Math.Min(this.BottomRight_Row.Value, used.Row + used.Rows.Count - 1); i++)
                                     {
-                                        for (int j = this.TopLeft_Col.Value; j <= this.BottomRight_Col.Value; j++)
+                                        for (int j = this.TopLeft_Col.Value; j <= Math.Min(this.BottomRight_Col.Value, used.Column + used.Columns.Count - 1); j++)
                                         {
                                             UpdateChangeCheckingTable(i, j, (String)excelService.GetCellProperty(Worksheet, i, j, (int)ConfigEntry.CELL_PROPERT_KEY.CELL_EDITGRID_SHOW_TEXT));
                                         }
@@ -622,9 +623,10 @@ namespace EvbeDex.Entity
                                         }
                                     }
 
-                                    for (int i = this.TopLeft_Row.Value; i <= this.BottomRight_Row.Value; i++)
+                                    Excel.Range used = excelService.GetUsedRange(Worksheet);
+                                    for (int i = this.TopLeft_Row.Value; i <= Math.Min(this.BottomRight_Row.Value, used.Row + used.Rows.Count - 1); i++)
                                     {
-                                        for (int j = this.TopLeft_Col.Value; j <= this.BottomRight_Col.Value; j++)
+                                        for (int j = this.TopLeft_Col.Value; j <= Math.Min(this.BottomRight_Col.Value, used.Column + used.Columns.Count - 1); j++)
                                         {
                                             UpdateChangeCheckingTable(i, j, (String)excelService.GetCellProperty(Worksheet, i, j, (int)ConfigEntry.CELL_PROPERT_KEY.CELL_EDITGRID_SHOW_TEXT));
                                         }
