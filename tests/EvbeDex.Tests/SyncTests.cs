@@ -60,6 +60,17 @@ namespace EvbeDex.Tests
             return error;
         }
 
+        /// <summary>Posts grid commands ({0} for the ids of the spreadsheet's first sheet) to the service, as another client of alice's.</summary>
+        static void PostGridCommands(AddinHost host, Spreadsheet book, string commands)
+        {
+            using (WebClient client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.Cookie] = "renletec_session=" + host.Api("acme/alice", "alice-pw").ApiToken;
+                client.UploadString(host.BaseUrl + "cmd/json", string.Format(commands,
+                    "bookRevId=\"" + book.SpreadsheetRevisionId + "\" sheetId=\"" + book.GetSheets()[0].SheetId + "\""));
+            }
+        }
+
         /// <summary>
         /// Job 15: Subscribe Sheet adds EG-Sheet1 filled from the service and records it (type 2)
         /// on the Config sheet; a cell set by another client arrives through the change events.
@@ -92,14 +103,8 @@ namespace EvbeDex.Tests
                 Subscribe(host);
                 Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
 
-                RenleTecService api = host.Api("acme/alice", "alice-pw");
-                Spreadsheet book = api.GetSpreadsheet("acme/alice/Budget");
-                string ids = "bookRevId=\"" + book.SpreadsheetRevisionId + "\" sheetId=\"" + book.GetSheets()[0].SheetId + "\"";
-                using (WebClient client = new WebClient())
-                {
-                    client.Headers[HttpRequestHeader.Cookie] = "renletec_session=" + api.ApiToken;
-                    client.UploadString(host.BaseUrl + "cmd/json", "<InsRow " + ids + " row=\"1\" count=\"2\"/><DelCol " + ids + " col=\"0\" count=\"1\"/>");
-                }
+                PostGridCommands(host, host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget"),
+                    "<InsRow {0} row=\"1\" count=\"2\"/><DelCol {0} col=\"0\" count=\"1\"/>");
                 AddinHost.WaitFor(() => "Amount".Equals(sheet.get_Range("A1").Text) && "".Equals(sheet.get_Range("A2").Text)
                     && "1200".Equals(sheet.get_Range("A4").Text), "the rows and columns to move");
             }
@@ -177,7 +182,7 @@ namespace EvbeDex.Tests
         /// <summary>
         /// A workbook whose Config sheet holds a synced sheet (type 4) for Budget's Sheet1 is
         /// filled on opening; the change checker sends a value typed there to the service, and a
-        /// value set on the service arrives.
+        /// value set and a row inserted on the service arrive.
         /// </summary>
         [Fact]
         public void SyncedSheetOfAReopenedWorkbookKeepsBothWaysCurrent()
@@ -204,6 +209,8 @@ namespace EvbeDex.Tests
                 AddinHost.WaitFor(() => book.GetCellValue("Sheet1", new CellPosition("B3")).Value == "400", "the local edit on the service");
                 book.SetCellValue("Sheet1", new CellPosition("A3"), "Fuel");
                 AddinHost.WaitFor(() => "Fuel".Equals(sheet.get_Range("A3").Text), "the remote edit in the synced sheet");
+                PostGridCommands(host, book, "<InsRow {0} row=\"1\" count=\"1\"/>");
+                AddinHost.WaitFor(() => "".Equals(sheet.get_Range("A2").Text) && "Fuel".Equals(sheet.get_Range("A4").Text), "the row inserted on the service");
             }
         }
     }
