@@ -247,9 +247,9 @@ namespace EvbeDex
                     Excel.Workbook tmpWorkbook = EditGridExcelAddin.excelService.AddWorkbook(tmpFilename);
 
                     Excel.Worksheet tmpSheet = excelService.GetWorksheetByIndex(tmpWorkbook, 1);
-                    // The source sheet is copied in before sheet 1 of the new workbook. The copy
-                    // therefore becomes sheet 1, and the original blank sheet moves to index 2 as
-                    // destSheet.
+                    // The source sheet is copied in after sheet 1 of the new workbook. The copy
+                    // therefore becomes sheet 2 (destSheet), which gets the values and is the one
+                    // published.
                     excelService.CopyWorksheet(sourceSheet, Type.Missing, tmpSheet);
                     Excel.Worksheet destSheet = excelService.GetWorksheetByIndex(tmpWorkbook, 2);
                     Excel.Range usedRange = excelService.GetUsedRange(sourceSheet);
@@ -290,7 +290,7 @@ namespace EvbeDex
                         // buttons stay disabled.
                         try
                         {
-                            spreadsheet.ReplaceSheetWithFile(sheet.SheetName, fileStream, "application/vnd.ms-excel", 1);
+                            spreadsheet.ReplaceSheetWithFile(sheet.SheetName, fileStream, "application/vnd.ms-excel", 2);
                             spreadsheet.MarkRevision("Published by EditGrid Excel Plus");
                             publishedItems.Add(item);
                         }
