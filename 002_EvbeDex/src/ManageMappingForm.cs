@@ -156,6 +156,7 @@ namespace EvbeDex
 
         private void CloseDialogButton_Click(object sender, EventArgs e)
         {
+            this.DialogResult = DialogResult.Cancel;
             this.Hide();
         }
 

@@ -311,6 +311,7 @@ namespace EvbeDex
         /// </summary>
         private void OkButton_Click(object sender, EventArgs e)
         {
+            DialogResult = DialogResult.OK;
             Hide();
         }
     }
