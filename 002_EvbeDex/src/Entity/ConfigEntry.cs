@@ -148,13 +148,14 @@ namespace EvbeDex.Entity
         }
 
         /// <summary>
-        /// Called on every login and logout. An entry the user disabled is never re-enabled here;
-        /// other disabled entries are checked again against the service.
+        /// Called on every login and logout. An entry the user disabled is never re-enabled here,
+        /// nor one read back disabled from the Config sheet (it has no remark); other disabled
+        /// entries are checked again against the service.
         /// </summary>
         public virtual void UpdateMappingStatus()
         {
             //If the entry is disabled by user, we do not need to check its EditGrid status.
-            if (Disabled && Remarks.Equals(DISABLED_BY_USER))
+            if (Disabled && (Remarks == null || Remarks.Equals(DISABLED_BY_USER)))
                 return;
 
             try
@@ -270,6 +271,9 @@ namespace EvbeDex.Entity
                 // through SetWorkSheet so event handlers get attached.
                 if (Worksheet != null)
                 {
+                    // A sheet no longer found by its name is a lookup failure, handled below.
+                    if (sheetByName == null)
+                        throw new Exception("Worksheet " + SheetName + " not found");
                     if (!Worksheet.Equals(sheetByName))
                         Worksheet = sheetByName;
                     WorksheetDeleted = false;

@@ -35,8 +35,8 @@ namespace EvbeDex.Entity
         public List<ConfigEntry> getSheetEntryListByType(String bookname, String sheetname,int type)
         {
             List<ConfigEntry> entryList = new List<ConfigEntry>();
-            // This method and RemoveEntry look up by book name, but addEntry stores lists under
-            // the Workbook object, so the key type must match for these lookups to find anything.
+            // This method looks up by book name, but addEntry stores lists under
+            // the Workbook object, so the key type must match for this lookup to find anything.
             if (this.ContainsKey(bookname))
             {
                 List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[bookname];
@@ -70,9 +70,9 @@ namespace EvbeDex.Entity
 
         public void RemoveEntry(ConfigEntry entry)
         {
-            if(this.ContainsKey(entry.BookName))
+            if(this.ContainsKey(entry.Workbook))
             {
-                List<ConfigEntry> bookEntry = (List<ConfigEntry>)this[entry.BookName];
+                List<ConfigEntry> bookEntry = (List<ConfigEntry>)this[entry.Workbook];
                 bookEntry.Remove(entry);
             }
         }

@@ -73,6 +73,7 @@ namespace EvbeDex.Interface
 
             // orderedEntryArray must line up with the list box, so the index of an item in the box
             // is the index of its entry.
+            manageMappingForm.orderedEntryArray.Clear();
             manageMappingForm.orderedEntryArray.AddRange(visibleMappings);
 
             manageMappingForm.mappingListBox.Items.Clear();
