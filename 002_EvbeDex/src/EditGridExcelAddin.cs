@@ -521,10 +521,10 @@ namespace EvbeDex
 
                     if (entry.Deleted)
                     {
-                        // Deleting a row shifts the rows below it up, yet r is still incremented
-                        // afterwards, so the row that moved into position r is never read on this
-                        // pass.
+                        // Deleting a row shifts the rows below it up, so r is stepped back to read
+                        // the row that moved into position r.
                         excelService.DeleteRows(configWs, r, r, Excel.XlDeleteShiftDirection.xlShiftUp);
+                        r--;
                     }
                     else
                     {

@@ -88,10 +88,10 @@ namespace EvbeDex.RenleTec
         public void StartInitializeMappings()
         {
               logger.Debug("Start init with Init Dialog");
-             // The delegate runs asynchronously while the dialog is created; the handlers check
-             // initDialog for null because callbacks can arrive before it is assigned.
-             initInvoker.BeginInvoke(null, null);
+             // The delegate runs asynchronously once the dialog shows, so a mapping that completes
+             // at once still finds the dialog there to close.
              initDialog = new InitializeMappingsDialog();
+             initDialog.Shown += delegate { initInvoker.BeginInvoke(null, null); };
              initDialog.ShowDialog();
 
         }
