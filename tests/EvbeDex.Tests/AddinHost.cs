@@ -24,7 +24,7 @@ namespace EvbeDex.Tests
     /// </summary>
     public sealed class AddinHost : IDisposable
     {
-        public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Dir = Path.GetDirectoryName(typeof(AddinHost).Assembly.Location);
         public readonly int Port;
         public Excel.Application Excel;
         private Process server;
@@ -164,12 +164,12 @@ namespace EvbeDex.Tests
                 Dialogs.Reset();
                 // Forms left undisposed would be finalized at the end of the run, where mono's
                 // Form.Dispose fails on its owner's disposed font.
-                List<Form> left = new List<Form>();
                 foreach (Form form in Application.OpenForms)
-                    left.Add(form);
-                left.Reverse();
-                foreach (Form form in left)
+                    Dialogs.Seen.Add(form);
+                Dialogs.Seen.Reverse();
+                foreach (Form form in Dialogs.Seen)
                     form.Dispose();
+                Dialogs.Seen.Clear();
             }
         }
     }
@@ -183,6 +183,8 @@ namespace EvbeDex.Tests
     {
         public static readonly List<string> Messages = new List<string>();
         public static readonly Queue<DialogResult> Answers = new Queue<DialogResult>();
+        /// <summary>Every form seen open, for the host to dispose.</summary>
+        public static readonly List<Form> Seen = new List<Form>();
         private static readonly List<KeyValuePair<Type, Action<Form>>> handlers = new List<KeyValuePair<Type, Action<Form>>>();
         private static readonly HashSet<Form> handled = new HashSet<Form>();
         private static System.Windows.Forms.Timer timer;
@@ -196,7 +198,7 @@ namespace EvbeDex.Tests
             if (timer == null)
             {
                 timer = new System.Windows.Forms.Timer();
-                timer.Interval = 100;
+                timer.Interval = 50;
                 timer.Tick += delegate { Tick(); };
                 timer.Start();
             }
@@ -226,6 +228,8 @@ namespace EvbeDex.Tests
                 open.Add(form);
             foreach (Form form in open)
             {
+                if (!Seen.Contains(form))
+                    Seen.Add(form);
                 if (!form.Visible || handled.Contains(form))
                     continue;
                 if (form.GetType().FullName == "System.Windows.Forms.MessageBox+MessageBoxForm")

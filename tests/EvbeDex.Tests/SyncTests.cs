@@ -126,6 +126,10 @@ namespace EvbeDex.Tests
                 Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveSheet;
                 Assert.Equal("Rent", sheet.get_Range("A2").Text);
                 Assert.Equal("1550", sheet.get_Range("B4").Text);
+                // A sheet takes one synced region, so Sync Region is disabled on it.
+                foreach (Microsoft.Office.Core.CommandBarControl item in host.Menu.Controls)
+                    if (item.Caption == "Sync Region")
+                        Assert.False(item.Enabled);
 
                 sheet.get_Range("B3").TypeText("400");
                 Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");

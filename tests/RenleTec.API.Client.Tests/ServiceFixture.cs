@@ -27,7 +27,7 @@ namespace RenleTec.API.Client.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             // bin/<configuration>/net48 of this project, and the same of the server's.
-            DirectoryInfo output = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            DirectoryInfo output = new DirectoryInfo(Path.GetDirectoryName(typeof(ServiceFixture).Assembly.Location));
             string root = output.Parent.Parent.Parent.Parent.Parent.FullName;
             string exe = Path.Combine(root, "stubs", "RenleTecServer", "bin", output.Parent.Name, output.Name, "RenleTecServer.exe");
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port)

@@ -35,17 +35,17 @@ namespace EvbeDex.Entity
         public List<ConfigEntry> getSheetEntryListByType(String bookname, String sheetname,int type)
         {
             List<ConfigEntry> entryList = new List<ConfigEntry>();
-            // This method looks up by book name, but addEntry stores lists under
-            // the Workbook object, so the key type must match for this lookup to find anything.
-            if (this.ContainsKey(bookname))
+            // addEntry stores lists under the Workbook object, so the book is found by its name.
+            foreach (Workbook workbook in this.Keys)
             {
-                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[bookname];
+                if (!workbook.Name.Equals(bookname))
+                    continue;
+                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[workbook];
                 
                 foreach (ConfigEntry entry in bookEntires)
                 {
-                    String targetSheetname = entry.GetWorksheet().Name;
-                    
-                    if ((sheetname.Equals(targetSheetname))&&(entry.Type == type))
+                    // Only entries of the type are asked for their worksheet; a book entry has none.
+                    if ((entry.Type == type)&&(sheetname.Equals(entry.GetWorksheet().Name)))
                         entryList.Add(entry);
                 }
             }
