@@ -40,7 +40,10 @@ namespace RenleTec.API.Client
             {
                 Stream resStream = res.GetResponseStream();
                 StreamReader bodyReader = new StreamReader(resStream);
-                return bodyReader.ReadToEnd();
+                string text = bodyReader.ReadToEnd();
+                // The body is read: release the connection.
+                res.Close();
+                return text;
             }
         }
 

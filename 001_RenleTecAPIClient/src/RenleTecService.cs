@@ -373,6 +373,7 @@ namespace RenleTec.API.Client {
 			if (response.StatusCode != HttpStatusCode.OK) {
 				throw new RenleTecServiceException(response.ResponseText);
 			}
+			response.Close();
 		}
 	}
 }

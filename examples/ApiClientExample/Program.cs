@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using RenleTec.API.Client;
 
 namespace ApiClientExample
@@ -19,9 +18,6 @@ namespace ApiClientExample
                 Console.Error.WriteLine("usage: ApiClientExample.exe <service base URL> [organisation/login] [password]");
                 return 2;
             }
-            // The client leaves its responses open, so more connections are allowed per host, as the
-            // add-in does before it connects.
-            ServicePointManager.DefaultConnectionLimit = 1000;
             RenleTecService service = new RenleTecService("ApiClientExample", new Uri(args[0]));
             service.Authenticate(args.Length > 1 ? args[1] : "acme/alice", args.Length > 2 ? args[2] : "alice-pw");
             User me = service.GetAuthenticatedUser();

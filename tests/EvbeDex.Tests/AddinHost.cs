@@ -17,7 +17,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace EvbeDex.Tests
 {
     /// <summary>
-    /// Plays Excel's part for a job test, as examples/ExcelHost does: starts the service
+    /// Plays Excel's part for a test, as examples/ExcelHost does: starts the service
     /// replacement on a free loopback port, points the add-in's settings at it, loads the add-in
     /// through Connect in the Excel stand-in, and unloads it and stops the replacement on Dispose.
     /// Dialogs shown meanwhile are answered by Dialogs.
@@ -35,7 +35,6 @@ namespace EvbeDex.Tests
         {
             // The add-in's paths use backslashes; without the mapping it stops at a message box.
             Assert.True(Environment.GetEnvironmentVariable("MONO_IOMAP") == "all", "run the tests with MONO_IOMAP=all");
-            ServicePointManager.DefaultConnectionLimit = 1000;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -19,9 +19,6 @@ namespace RenleTec.API.Client.Tests
 
         public ServiceFixture()
         {
-            // The client leaves its responses open, so more connections are allowed per host, as
-            // the add-in does before it connects.
-            ServicePointManager.DefaultConnectionLimit = 1000;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
