@@ -26,6 +26,12 @@ namespace EvbeDex
             InitializeComponent();
             this.messageLabel.Text = "A newer version (" + latestVersion.Trim() + ") of EditGrid Excel Plus is available."
                 + (forceUpgrade ? " This version must be upgraded." : "");
+            if (forceUpgrade)
+            {
+                // A required upgrade can't be put off.
+                this.Controls.Remove(this.laterButton);
+                this.CancelButton = null;
+            }
         }
 
         private void InitializeComponent()

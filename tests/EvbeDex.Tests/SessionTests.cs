@@ -90,25 +90,31 @@ namespace EvbeDex.Tests
             }
         }
 
-        [Fact]
-        public void NewerVersionOnTheServiceIsAnnouncedAtStart()
+        [Theory]
+        [InlineData("true")]
+        [InlineData("false")]
+        public void NewerVersionOnTheServiceIsAnnouncedAtStart(string required)
         {
             Properties.Settings.Default.EditGridAuthKey = "";
             string seed = Path.GetTempFileName();
             File.WriteAllText(seed, File.ReadAllText(Path.Combine(AddinHost.Dir, "seed.json"))
-                .Replace("\"version\": [\"" + Properties.Settings.Default.versionNumber + "\", \"false\"", "\"version\": [\"9.9.9\", \"true\""));
+                .Replace("\"version\": [\"" + Properties.Settings.Default.versionNumber + "\", \"false\"", "\"version\": [\"9.9.9\", \"" + required + "\""));
             using (AddinHost host = new AddinHost(false, seed))
             {
                 string text = null;
+                bool offersLater = false;
                 Dialogs.On<DownloadNewerVersionForm>(form =>
                 {
                     text = Dialogs.Field<Label>(form, "messageLabel").Text;
+                    offersLater = form.Controls.Contains(Dialogs.Field<Button>(form, "laterButton"));
                     form.Close();
                 });
                 host.Load();
 
                 Assert.Contains("(9.9.9)", text);
-                Assert.Contains("must be upgraded", text);
+                // A required upgrade says so and can't be put off.
+                Assert.Equal(required == "true", text.Contains("must be upgraded"));
+                Assert.Equal(required != "true", offersLater);
                 Assert.True(EditGridExcelAddin.Session.Connected);
             }
             File.Delete(seed);
