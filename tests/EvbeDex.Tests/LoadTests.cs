@@ -6,13 +6,15 @@ namespace EvbeDex.Tests
     public class LoadTests
     {
         /// <summary>
-        /// Job 10: Excel (the stand-in) loads the add-in through Connect; it connects to the service
+        /// Excel (the stand-in) loads the add-in through Connect; it connects to the service
         /// replacement and shows the EditGrid menu, captioned, connected and logged out.
         /// </summary>
         [Fact]
         public void AddinLoadedByExcelConnectsAndShowsItsMenu()
         {
             Properties.Settings.Default.EditGridAuthKey = "";
+            string stamp = Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, "excelplus.STAMP");
+            File.Delete(stamp);
             using (AddinHost host = new AddinHost())
             {
                 Assert.True(EditGridExcelAddin.Session.Connected);
@@ -20,7 +22,7 @@ namespace EvbeDex.Tests
                 Assert.Equal(new[] { "Connected", "Login", "Open Workbook", "Save Workbook", "Subscribe Sheet", "Publish",
                     "Sync Region", "Manage Mappings", "About", "Help" }, host.Shown());
                 Assert.NotNull(host.Excel.CommandBars["EditGrid"]);
-                Assert.True(File.Exists(Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, "excelplus.STAMP")));
+                Assert.True(File.Exists(stamp));
             }
         }
     }

@@ -9,7 +9,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace EvbeDex.Tests
 {
     /// <summary>
-    /// Jobs 17-19: publishing linked worksheets, managing mappings, reopening a workbook with its
+    /// Publishing linked worksheets, managing mappings, reopening a workbook with its
     /// mappings. A dialog's script is posted to its own loop, so the dialogs it opens are answered.
     /// </summary>
     public class MappingTests

@@ -7,7 +7,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace EvbeDex.Tests
 {
-    /// <summary>Jobs 15 and 16: subscribed sheets, synced regions and synced sheets, kept current both ways.</summary>
+    /// <summary>Subscribed sheets, synced regions and synced sheets, kept current both ways.</summary>
     public class SyncTests
     {
         const string Budget = "acme/alice/Budget/Sheet1";
@@ -72,7 +72,7 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
-        /// Job 15: Subscribe Sheet adds EG-Sheet1 filled from the service and records it (type 2)
+        /// Subscribe Sheet adds EG-Sheet1 filled from the service and records it (type 2)
         /// on the Config sheet; a cell set by another client arrives through the change events.
         /// </summary>
         [Fact]
@@ -111,7 +111,7 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
-        /// Job 16: a selected range linked (with Browse) to a service sheet is filled from it; a
+        /// A selected range linked (with Browse) to a service sheet is filled from it; a
         /// value typed in the range reaches the service, whose worked-out total comes back, and a
         /// value set on the service reaches the range.
         /// </summary>

@@ -83,7 +83,7 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
-        /// Jobs 13 and 22: the opened spreadsheet is in Excel with its sheets and values, recorded as
+        /// The opened spreadsheet is in Excel with its sheets and values, recorded as
         /// a type 5 row of the hidden Config sheet, Save Workbook is enabled; on exit the temporary
         /// file is closed and deleted.
         /// </summary>
@@ -115,7 +115,7 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
-        /// Job 14: a cell changed in the opened workbook is saved back through Excel's own Save, which
+        /// A cell changed in the opened workbook is saved back through Excel's own Save, which
         /// offers the upload and then cancels the plain save; the service then has the new value.
         /// </summary>
         [Fact]
