@@ -81,7 +81,7 @@ namespace RenleTec.API.Client {
 		}		
 		public static string GetToken(Uri baseUri, string appId,
 			string organisation, string login, string password) {
-			return GetToken(baseUri, appId, organisation + "/" + login, password);
+			return GetToken(baseUri, appId, login + "@" + organisation, password);
 		}
 
 		public static void RevokeToken(Uri baseUri, string appId, string apiToken) {

@@ -38,7 +38,7 @@ namespace RenleTec.API.Client {
 					}
 					b.Append(',');
 				}
-				if (b.Length > 0)
+				if (ss[i].Length > 0)
 					b.Remove(b.Length-1, 1);
 				b.Append('\n');
 			}

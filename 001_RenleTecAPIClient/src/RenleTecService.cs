@@ -101,13 +101,13 @@ namespace RenleTec.API.Client {
 		}
 
 		public void Authenticate(string organisation, string login, string password) {
-			Authenticate(organisation + "/" + login, password);
+			Authenticate(login + "@" + organisation, password);
 		}
 		public string GetAuthKey(string login, string password) {
 			return Authentication.GetAuthKey(baseUri, appId, login, password);
 		}
 		public string GetAuthKey(string organisation, string login, string password) {
-			return GetAuthKey(organisation + "/" + login, password);
+			return GetAuthKey(login + "@" + organisation, password);
 		}
 		public void Unauthenticate() {
 			if (this.apiToken != null) {
@@ -367,9 +367,14 @@ namespace RenleTec.API.Client {
 		public void UnlockSpreadsheet(string spreadsheetPath, string password) {
 			Dictionary<string, string> parameters = new Dictionary<string, string>();
 			parameters["spreadsheet"] = spreadsheetPath;
-			parameters["password"] = password;
-			RenleTecHttpResponse response = CallAction("spreadsheets/unlock-password",
-				parameters);
+			UriBuilder builder = new UriBuilder(new Uri(baseUri, "rest/1/action/spreadsheets/unlock-password"));
+			builder.Query = new QueryOption(parameters).ToString();
+			RenleTecHttpRequest request = new RenleTecHttpRequest("POST", builder.Uri, appId);
+			request.ApiToken = apiToken;
+			// The password goes in the body of a POST, so it stays out of the URL.
+			request.ContentType = "application/x-www-form-urlencoded";
+			request.SetRequestBody("password=" + HttpUtility.UrlEncode(password));
+			RenleTecHttpResponse response = request.GetResponse();
 			if (response.StatusCode != HttpStatusCode.OK) {
 				throw new RenleTecServiceException(response.ResponseText);
 			}

@@ -243,16 +243,12 @@ namespace RenleTec.API.Client
             service.Update("sheets/" + ResourcePath + "/" + HttpUtility.UrlPathEncode(oldName), entry);
         }
 
-        /// <summary>
-        /// The sheet name is put into the path unencoded here, unlike GetCellValue, so a name with
-        /// reserved characters builds a different path.
-        /// </summary>
         public void SetCellValue(string sheetName, CellPosition cellPosition, string inputValue)
         {
             AtomEntry atomEntry = new AtomEntry();
             atomEntry.SetValue("input", inputValue);
             // CellPosition prints as "R<row>C<col>", so the path ends like ".../Sheet1/R2C3".
-            service.Update("cells/" + ResourcePath + "/" + sheetName + "/" + cellPosition, atomEntry);
+            service.Update("cells/" + ResourcePath + "/" + HttpUtility.UrlPathEncode(sheetName) + "/" + cellPosition, atomEntry);
         }
 
         public Cell GetCellValue(string sheetName, CellPosition cellPosition)
@@ -393,7 +389,7 @@ namespace RenleTec.API.Client
             req.ContentType = "text/x-comma-separated-values";
             req.SetRequestBody(csv);
             RenleTecHttpResponse res = req.GetResponse();
-            // Because the exception is thrown first, the response is not closed on this path.
+            // ResponseText closes the response on the error path.
             if (res.StatusCode != HttpStatusCode.OK)
             {
                 throw new RenleTecServiceException(res.ResponseText);

@@ -404,7 +404,7 @@ namespace RenleTecServer
             {
                 case "unlock-password":
                     b = BookParam(r, "spreadsheet");
-                    if (b.Password == null || b.Password != r.Param("password")) throw new ServiceError(104, "Wrong password");
+                    if (b.Password == null || b.Password != HttpUtility.ParseQueryString(r.Text)["password"]) throw new ServiceError(104, "Wrong password");
                     r.Token.Unlocked.Add(b.Id);
                     return Reply.Text("OK");
                 case "set-column-width":

@@ -207,7 +207,7 @@ namespace RenleTec.API.Client.Atom
         public DateTime GetDateTimeValue(string key)
         {
             // Parses the literal UTC form like "2010-05-01T12:30:00Z"; the Kind is not set to Utc.
-            return DateTime.ParseExact(GetValue(key), "yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'", CultureInfo.CurrentCulture);
+            return DateTime.ParseExact(GetValue(key), "yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'", CultureInfo.InvariantCulture);
         }
 
         public override string ToString()
