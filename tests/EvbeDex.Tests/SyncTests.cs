@@ -110,6 +110,21 @@ namespace EvbeDex.Tests
             }
         }
 
+        /// <summary>A public sheet subscribed without logging in is filled from the service.</summary>
+        [Fact]
+        public void PublicSheetSubscribedWithoutLoginIsFilled()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                ChooseSheet("acme/bob/Prices/Sheet1");
+                host.Click("Subscribe Sheet");
+
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
+                Assert.Equal("Pear", sheet.get_Range("A3").Text);
+            }
+        }
+
         /// <summary>
         /// A selected range linked (with Browse) to a service sheet is filled from it; a
         /// value typed in the range reaches the service, whose worked-out total comes back, and a

@@ -181,7 +181,7 @@ namespace EvbeDex.RenleTec {
                     // Index 1 is the text after the cookie name. For "renletec_session=abc;
                     // path=/" the split gives "abc; path=/", and the split on ';' below leaves
                     // "abc".
-                    newSetting = newSetting.Split(new string[] { "renletec_session=" }, StringSplitOptions.RemoveEmptyEntries)[1];
+                    newSetting = newSetting.Split(new string[] { "renletec_session=" }, StringSplitOptions.None)[1];
                     egSession.HttpSessionId = newSetting.Split(new char[] { ';' })[0];
                 }
 
