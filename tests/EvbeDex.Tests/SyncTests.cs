@@ -1,7 +1,9 @@
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using RenleTec.API.Client;
+using EvbeDex.RenleTec;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -122,6 +124,28 @@ namespace EvbeDex.Tests
 
                 Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
                 Assert.Equal("Pear", sheet.get_Range("A3").Text);
+            }
+        }
+
+        /// <summary>A grid request queued before the queue is stopped is still sent and answered.</summary>
+        [Fact]
+        public void RequestQueuedBeforeStopIsSent()
+        {
+            using (AddinHost host = new AddinHost(false))
+            {
+                URLInfo url = new URLInfo(Properties.Settings.Default.EditGridURL, null, null);
+                GridRequestQueue queue = new GridRequestQueue(new EditGridSession(url, url, url, url), url, new Network(null));
+                Hashtable args = new Hashtable();
+                args.Add("bookRevId", host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/bob/Prices").SpreadsheetRevisionId);
+                args.Add("after", 0);
+                Command command = new Command("SheetDiff", args);
+                bool answered = false;
+                command.Handler = response => answered = true;
+                queue.Enqueue(new Request(command));
+                queue.Stop();
+                queue.startProcessorThread();
+
+                Assert.True(answered);
             }
         }
 

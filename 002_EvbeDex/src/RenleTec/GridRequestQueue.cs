@@ -47,6 +47,7 @@ namespace EvbeDex.RenleTec {
 
         public void startProcessorThread() {
             logger.Info("Grid Request Queue Processor started.");
+            bool stopping = false;
             while (true) {
                 Request request;
 
@@ -60,9 +61,9 @@ namespace EvbeDex.RenleTec {
                     logger.Debug("Request list contains " + requestList.Count + " items");
                     for (int i = 0; i < requestList.Count; i++) {
                         // A null entry is the stop marker from Stop; commands merged before it in
-                        // the same batch are not sent.
+                        // the same batch are still sent.
                         if (requestList[i] == null) {
-                            request = null;
+                            stopping = true;
                             break;
                         }
                         Request r = (Request)requestList[i];
@@ -70,6 +71,8 @@ namespace EvbeDex.RenleTec {
                         if (commandList == null || commandList.Count <= 0) continue;
                         request.addCommands(r.GetAllCommands());
                     }
+                    if (stopping && request.GetAllCommands().Count == 0)
+                        request = null;
                 }
                 // Kept before sending so the merged request is reused instead of draining the
                 // queue again while it is being retried.
@@ -87,6 +90,10 @@ namespace EvbeDex.RenleTec {
                     try {
                         ProcessRequest(request);
                         retryRequest = null;
+                        if (stopping) {
+                            logger.Info("Stopping grid reqeuest queue processor..");
+                            return;
+                        }
                         break; //request successfull, do not retry.
                     }
                     catch (WebException e) {
