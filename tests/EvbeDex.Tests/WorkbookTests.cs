@@ -82,6 +82,17 @@ namespace EvbeDex.Tests
             return Convert.ToString(((Excel.Worksheet)book.Worksheets[sheet]).get_Range(address).Value2);
         }
 
+        /// <summary>Listing one's own spreadsheets while no user is logged in gives an empty list.</summary>
+        [Fact]
+        public void OwnSpreadsheetsListedWithoutLoginAreEmpty()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                Assert.Empty(EditGridExcelAddin.Session.GetAllSpreadsheets("_me"));
+            }
+        }
+
         /// <summary>
         /// The opened spreadsheet is in Excel with its sheets and values, recorded as
         /// a type 5 row of the hidden Config sheet, Save Workbook is enabled; on exit the temporary

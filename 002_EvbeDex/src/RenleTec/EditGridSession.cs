@@ -524,7 +524,7 @@ namespace EvbeDex.RenleTec
             }
             catch (RenleTecServiceException e)
             {
-                logger.Info("Caught EditGridServiceException while loading current user's (" + CurrentUser.ResourceType + ") workbooks :: " + e.Message);
+                logger.Info("Caught EditGridServiceException while loading current user's (" + (CurrentUser == null ? null : CurrentUser.ResourceType) + ") workbooks :: " + e.Message);
                 return new List<Spreadsheet>();
             }
             return spreadsheetEntries;
