@@ -71,6 +71,24 @@ namespace EvbeDex.Tests
             }
         }
 
+        /// <summary>
+        /// A remembered key the service rejects is cleared at start and the session goes on
+        /// anonymously: a spreadsheet unlocked with its password stays unlocked.
+        /// </summary>
+        [Fact]
+        public void RejectedKeyAtStartIsClearedAndTheSessionGoesOnAnonymously()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "no-such-key";
+            using (AddinHost host = new AddinHost())
+            {
+                Assert.True(string.IsNullOrEmpty(Properties.Settings.Default.EditGridAuthKey));
+                Assert.Contains("Login", host.Shown());
+                global::RenleTec.API.Client.Spreadsheet secret = EditGridExcelAddin.Session.GetSpreadsheetByResourcePath("acme/alice/Secret");
+                Assert.Equal(RenleTec.EditGridSession.OPERATION_SUCCESS, EditGridExcelAddin.Session.UnlockWorkbook(secret, "open-sesame"));
+                Assert.Single(EditGridExcelAddin.Session.GetWorksheets(secret));
+            }
+        }
+
         [Fact]
         public void ConnectAfterAFailedStartTurnsTheMenuConnected()
         {

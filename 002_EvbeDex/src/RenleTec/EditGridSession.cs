@@ -140,6 +140,7 @@ namespace EvbeDex.RenleTec
                             EvbeDex.Properties.Settings.Default.EditGridAuthKey = "";
                             EvbeDex.Properties.Settings.Default.Save();
                         }
+                        EditGridService.Authenticate();
                     }
                 });
             }
