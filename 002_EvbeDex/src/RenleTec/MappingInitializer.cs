@@ -88,6 +88,9 @@ namespace EvbeDex.RenleTec
         public void StartInitializeMappings()
         {
               logger.Debug("Start init with Init Dialog");
+             // With no mappings there is nothing to initialise, so no dialog is shown.
+             if (initInvoker == null)
+                 return;
              // The delegate runs asynchronously once the dialog shows, so a mapping that completes
              // at once still finds the dialog there to close.
              initDialog = new InitializeMappingsDialog();
