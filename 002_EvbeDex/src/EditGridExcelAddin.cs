@@ -218,6 +218,8 @@ namespace EvbeDex
             // becomes a relative "\HELP\documentation.html", which normally does not exist, so the
             // documentation URL is returned.
             string installDirPath = regKey != null ? (string)regKey.GetValue("InstallDir", null) : null;
+            if (regKey != null)
+                regKey.Close();
 
             string result = installDirPath + @"\HELP\documentation.html";
 
