@@ -1,7 +1,9 @@
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using RenleTec.API.Client;
+using EvbeDex.RenleTec;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -107,6 +109,43 @@ namespace EvbeDex.Tests
                     "<InsRow {0} row=\"1\" count=\"2\"/><DelCol {0} col=\"0\" count=\"1\"/>");
                 AddinHost.WaitFor(() => "Amount".Equals(sheet.get_Range("A1").Text) && "".Equals(sheet.get_Range("A2").Text)
                     && "1200".Equals(sheet.get_Range("A4").Text), "the rows and columns to move");
+            }
+        }
+
+        /// <summary>A public sheet subscribed without logging in is filled from the service.</summary>
+        [Fact]
+        public void PublicSheetSubscribedWithoutLoginIsFilled()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                ChooseSheet("acme/bob/Prices/Sheet1");
+                host.Click("Subscribe Sheet");
+
+                Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["EG-Sheet1"];
+                Assert.Equal("Pear", sheet.get_Range("A3").Text);
+            }
+        }
+
+        /// <summary>A grid request queued before the queue is stopped is still sent and answered.</summary>
+        [Fact]
+        public void RequestQueuedBeforeStopIsSent()
+        {
+            using (AddinHost host = new AddinHost(false))
+            {
+                URLInfo url = new URLInfo(Properties.Settings.Default.EditGridURL, null, null);
+                GridRequestQueue queue = new GridRequestQueue(new EditGridSession(url, url, url, url), url, new Network(null));
+                Hashtable args = new Hashtable();
+                args.Add("bookRevId", host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/bob/Prices").SpreadsheetRevisionId);
+                args.Add("after", 0);
+                Command command = new Command("SheetDiff", args);
+                bool answered = false;
+                command.Handler = response => answered = true;
+                queue.Enqueue(new Request(command));
+                queue.Stop();
+                queue.startProcessorThread();
+
+                Assert.True(answered);
             }
         }
 
