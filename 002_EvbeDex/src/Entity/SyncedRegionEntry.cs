@@ -139,10 +139,11 @@ namespace EvbeDex.Entity
                     string update_range_start = string.Empty;
                     string update_range_end = string.Empty;
 
-                    // Each command runs between GetMutex and ReleaseMutex. An exception in a
-                    // handler leaves the mutex taken, because nothing releases it in a finally
-                    // block.
+                    // Each command runs between GetMutex and ReleaseMutex. The finally block
+                    // releases the mutex even when a handler throws.
                     this.GetMutex();
+                    try
+                    {
                     switch (Convert.ToInt32(oneSubCommand["type"]))
                     {
                         case 2: //Cell Content Update
@@ -493,7 +494,11 @@ namespace EvbeDex.Entity
                             break;
 
                     }//end of swtich
-                    this.ReleaseMutex();
+                    }
+                    finally
+                    {
+                        this.ReleaseMutex();
+                    }
 
                     // The sequence number moves forward after every command unless the command
                     // sets a nonzero "nop". Skipped commands with a sheetId that does not match

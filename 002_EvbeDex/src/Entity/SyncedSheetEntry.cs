@@ -316,8 +316,10 @@ namespace EvbeDex.Entity
                         String addressZeroCell = String.Empty, addressZeroRowZeroColCell = String.Empty;
 
                         // Every branch of the switch changes the sheet or the mapping bounds under
-                        // this mutex. If a branch throws, ReleaseMutex below is never reached.
+                        // this mutex. The finally block releases it even when a branch throws.
                         this.GetMutex();
+                        try
+                        {
 
                         logger.Debug("-------------- EventD disconnect ------------");
                         logger.Debug("Top left :: " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + TopLeft_Row.Value);
@@ -636,7 +638,11 @@ namespace EvbeDex.Entity
                                 break;
 
                         }
-                        this.ReleaseMutex();
+                        }
+                        finally
+                        {
+                            this.ReleaseMutex();
+                        }
 
                         // The sequence number advances only for subcommands without a nonzero
                         // "nop" flag. A nop subcommand is still applied, but the next batch may
