@@ -293,7 +293,7 @@ namespace EvbeDex.Entity
                                     String syncedRange = "R" + (BottomRight_Row.Value - (deletePosition_start - deletePosition_end))
                                             + "C" + (TopLeft_Col.Value - 1) + ":"
                                             + "R" + (BottomRight_Row.Value - 1)
-                                            + "C" + BottomRight_Col.Value;
+                                            + "C" + (BottomRight_Col.Value - 1);
 
                                     //relocate manaully
                                     Excel.Range unspecified = excelService.Get_Range(sheet,
@@ -330,11 +330,11 @@ namespace EvbeDex.Entity
                                     }
 
                                     // The inserted rows are handed to writeSelectedRegion as a
-                                    // zero-based range. The start row subtracts 1 and the end row
-                                    // does not.
+                                    // zero-based range: rows start to end - 1 become start - 1 to
+                                    // end - 2.
                                     string syncedRange = "R" + (deletePosition_start - 1) + "C" +
                                             (TopLeft_Col.Value - 1) + ":R" +
-                                            (deletePosition_end) + "C" + (BottomRight_Col.Value - 1);
+                                            (deletePosition_end - 2) + "C" + (BottomRight_Col.Value - 1);
 
                                     Excel.Range unspecified = excelService.Get_Range(sheet,
                                             ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + (deletePosition_start),
@@ -402,7 +402,7 @@ namespace EvbeDex.Entity
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
                                             "C" + ((double)BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
                                             "R" + (BottomRight_Row.Value - 1) +
-                                            "C" + BottomRight_Col.Value;
+                                            "C" + (BottomRight_Col.Value - 1);
 
                                     //resolve unspecified range
                                     //relocate manaully
@@ -446,13 +446,12 @@ namespace EvbeDex.Entity
                                             ExcelUtils.ConvertColumnNoToAB((int)deletePosition_end - 1) + BottomRight_Row.Value);
 
 
-                                    // The inserted columns go to writeSelectedRegion. The start
-                                    // column subtracts 1, but the end column and the row bounds
-                                    // mix different offsets.
+                                    // The inserted columns go to writeSelectedRegion as a zero-based
+                                    // range: columns start to end - 1 become start - 1 to end - 2.
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
                                         "C" + (deletePosition_start - 1) + ":" +
                                         "R" + (BottomRight_Row.Value - 1) +
-                                        "C" + deletePosition_end;
+                                        "C" + (deletePosition_end - 2);
 
                                     ClearRangeContentStyleAtOnce(unspecified);
 

@@ -463,7 +463,7 @@ namespace EvbeDex.Entity
                                         // Excel row and column. The row part gives the new bottom
                                         // edge, BottomRight - (from - to).
                                         String newRange = "R" + (BottomRight_Row.Value - (from - to)) + "C" + (TopLeft_Col.Value - 1) +
-                                        ":R" + (BottomRight_Row.Value - 1) + "C" + (BottomRight_Col.Value);
+                                        ":R" + (BottomRight_Row.Value - 1) + "C" + (BottomRight_Col.Value - 1);
 
                                         // After the shift, the last (from - to) rows of the old
                                         // region hold stale copies. Example: bottom = 20 and 3
@@ -505,9 +505,9 @@ namespace EvbeDex.Entity
                                         }
 
                                         // This zero-based range covers the newly opened rows
-                                        // from..to.
+                                        // from..to - 1.
                                         String checkoutRange = "R" + (from - 1) + "C" + (TopLeft_Col.Value - 1) + 
-                                            ":R" + (to) + "C" + (BottomRight_Col.Value - 1);
+                                            ":R" + (to - 2) + "C" + (BottomRight_Col.Value - 1);
                                         logger.Debug("Copying Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + firstRow + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + lastRow);
                                         logger.Debug("Destination Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + to + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + BottomRight_Row.Value);
                                         logger.Debug("clearing Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + from + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + to);
@@ -569,7 +569,7 @@ namespace EvbeDex.Entity
                                             excelService.CutRange(currentFind, nextFind);
                                         }
                                         String newRange = "R" + (this.TopLeft_Row.Value - 1) + "C" + (this.BottomRight_Col.Value - (from - to)) +
-                                            ":R" + (this.BottomRight_Row.Value - 1) + "C" + this.BottomRight_Col.Value;
+                                            ":R" + (this.BottomRight_Row.Value - 1) + "C" + (this.BottomRight_Col.Value - 1);
 
                                         Excel.Range remainingResetRange = excelService.Get_Range(ws, ExcelUtils.ConvertColumnNoToAB((int)(this.BottomRight_Col.Value - (from - to) + 1)) + this.TopLeft_Row.Value,
                                             ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + this.BottomRight_Row.Value);
@@ -610,7 +610,7 @@ namespace EvbeDex.Entity
                                         Excel.Range clearingRange = excelService.Get_Range(ws,
                                                 ExcelUtils.ConvertColumnNoToAB((int)from) + TopLeft_Row.Value,
                                                 ExcelUtils.ConvertColumnNoToAB((int)to - 1) + BottomRight_Row.Value);
-                                        String checkoutRange = "R" + (TopLeft_Row.Value - 1) + "C" + ((int)from - 1) + ":R" + (BottomRight_Row.Value - 1) + "C" + ((int)to);
+                                        String checkoutRange = "R" + (TopLeft_Row.Value - 1) + "C" + ((int)from - 1) + ":R" + (BottomRight_Row.Value - 1) + "C" + ((int)to - 2);
 
                                         logger.Debug("Copying Range = " + ExcelUtils.ConvertColumnNoToAB((int)from) + this.TopLeft_Row.Value + ":" + ExcelUtils.ConvertColumnNoToAB((int)(from + this.BottomRight_Col.Value - to)) + this.BottomRight_Row.Value);
                                         logger.Debug("Destination Range = " + ExcelUtils.ConvertColumnNoToAB((int)to) + this.TopLeft_Row.Value + ":" + ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + this.BottomRight_Row.Value);
