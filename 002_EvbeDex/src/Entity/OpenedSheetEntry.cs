@@ -110,12 +110,13 @@ namespace EvbeDex.Entity
                             insColHashtable.Add("col", Target.Column - 1);
                             insColHashtable.Add("count", selectedColumnCount);
 
+                            int columnCount = selectedColumnCount;
                             Command getInsertCommand = new Command("InsCol", insColHashtable);
                             getInsertCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Column; j < Target.Column + selectedColumnCount; j++)
+                                for (int j = Target.Column; j < Target.Column + columnCount; j++)
                                 {
                                     ColumnState[j] = true;
                                 }
@@ -149,12 +150,13 @@ namespace EvbeDex.Entity
                             insRowHashtable.Add("row", Target.Row - 1);
                             insRowHashtable.Add("count", selectedRowCount);
 
+                            int rowCount = selectedRowCount;
                             Command getInsertCommand = new Command("InsRow", insRowHashtable);
                             getInsertCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Row; j < Target.Row + selectedRowCount; j++)
+                                for (int j = Target.Row; j < Target.Row + rowCount; j++)
                                 {
                                     RowState[j] = true;
                                 }
@@ -182,12 +184,13 @@ namespace EvbeDex.Entity
                             delRowHashtable.Add("row", Target.Row - 1);
                             delRowHashtable.Add("count", selectedRowCount);
 
+                            int rowCount = selectedRowCount;
                             Command getDeleteCommand = new Command("DelRow", delRowHashtable);
                             getDeleteCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Row; j < Target.Row + selectedRowCount; j++)
+                                for (int j = Target.Row; j < Target.Row + rowCount; j++)
                                 {
                                     RowState[j] = true;
                                 }
@@ -215,12 +218,13 @@ namespace EvbeDex.Entity
                             delColHashtable.Add("col", Target.Column - 1);
                             delColHashtable.Add("count", selectedColumnCount);
 
+                            int columnCount = selectedColumnCount;
                             Command getDeleteCommand = new Command("DelCol", delColHashtable);
                             getDeleteCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Column; j < Target.Column + selectedColumnCount; j++)
+                                for (int j = Target.Column; j < Target.Column + columnCount; j++)
                                 {
                                     ColumnState[j] = true;
                                 }

@@ -111,18 +111,18 @@ namespace EvbeDex.Entity
                                 // 1.
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
+                                int rowCount = this.selectedRowCount;
                                 EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("InsRow", reqArgs2);
                                 // This handler runs when the server replies. It refreshes the
                                 // region, advances SequenceNo past the server's own echo of this
-                                // change, and then unlocks the rows. The lambda captures Target
-                                // and selectedRowCount, so a selection change made before the
-                                // reply alters which rows get unlocked.
+                                // change, and then unlocks the rows locked above; rowCount keeps
+                                // their number whatever the selection is by then.
                                 insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Row; i < Target.Row + this.selectedRowCount; i++)
+                                    for (int i = Target.Row; i < Target.Row + rowCount; i++)
                                     {
                                         RowState[i] = true;
                                     }
@@ -161,13 +161,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("sheetId", SheetId);
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
+                                int rowCount = this.selectedRowCount;
                                 EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
                                 insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Row; i < Target.Row + this.selectedRowCount; i++)
+                                    for (int i = Target.Row; i < Target.Row + rowCount; i++)
                                     {
                                         RowState[i] = true;
                                     }
@@ -205,13 +206,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("col", Target.Column - 1);
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
+                                int columnCount = this.selectedColumnCount;
                                 EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("InsCol", reqArgs2);
                                 insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Column; i < Target.Column + this.selectedColumnCount; i++)
+                                    for (int i = Target.Column; i < Target.Column + columnCount; i++)
                                     {
                                         ColumnState[i] = true;
                                     }
@@ -249,13 +251,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("col", Target.Column - 1);
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
+                                int columnCount = this.selectedColumnCount;
                                 EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
                                 insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Column; i < Target.Column + this.selectedColumnCount; i++)
+                                    for (int i = Target.Column; i < Target.Column + columnCount; i++)
                                     {
                                         ColumnState[i] = true;
                                     }
