@@ -336,7 +336,7 @@ namespace EvbeDex.Entity
                                 {
                                     int row = this.convertRow_EditGridToExcel((long)subCommand["row"]);
                                     int col = this.convertColumn_EditGridToExcel((long)subCommand["col"]);
-                                    if (containCell(row, col))
+                                    if (row >= TopLeft_Row.Value && col >= TopLeft_Col.Value)
                                     {
                                         // A remote edit that lies past the bottom-right corner
                                         // grows the mapping. The new corner is written back to the
