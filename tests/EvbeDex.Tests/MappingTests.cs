@@ -255,6 +255,26 @@ namespace EvbeDex.Tests
             }
         }
 
+        /// <summary>A subscribed sheet whose service sheet was removed meanwhile is disabled on reopening, with the message.</summary>
+        [Fact]
+        public void ReopenedSubscribedSheetWhoseServiceSheetWasRemovedIsDisabled()
+        {
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Subscribe(host, "acme/alice/Budget/Notes");
+                Excel.Workbook book = host.Excel.ActiveWorkbook;
+                string file = Path.Combine(AddinHost.Dir, "reopen-removed.xls");
+                book.SaveAs(file);
+                book.Close();
+                host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").DeleteSheet("Notes");
+
+                book = host.Excel.Workbooks.Open(file);
+                Assert.Contains("The requested spreadsheet is no longer available, mapping will be disabled.", Dialogs.Messages);
+                Assert.Equal("1", Cell(book, "Config", 1, 11));
+            }
+        }
+
         [Fact]
         public void ReopenListsDisabledAndReadOnlyMappingsInOneMessageAndDropsDeletedRows()
         {

@@ -475,7 +475,7 @@ namespace EvbeDex.Entity
         {
             // This flag stays set until the content callback finishes, so the local clear and the
             // bulk writes are not forwarded as edits. If a request fails before then, the flag
-            // stays set.
+            // stays set; a layout error clears it.
             initializingMapping = true;
             logger.Debug("Subscribed sheet Initializing Region ....");
             // Clear value on Excel
@@ -494,6 +494,11 @@ namespace EvbeDex.Entity
 
                      Disabled = true;
                      excelService.UpdateConfig(configSheet, this);
+                     initializingMapping = false;
+                     if (onComplete != null)
+                     {
+                         onComplete(passingIndex);
+                     }
 
                      return;
                  }
@@ -660,7 +665,8 @@ namespace EvbeDex.Entity
                             }
                         }
                         // Every cell in the mapped range is marked available. If the layout had no
-                        // sheet with this id, cellRange is still null at this point.
+                        // sheet with this id, cellRange is null and nothing is marked.
+                        if (cellRange != null)
                         foreach (Excel.Range singleCell in cellRange)
                         {
                             CellState[ConfigEntry.getCellStateKey((int)excelService.GetCellProperty(singleCell, Constants.PropRow), (int)excelService.GetCellProperty(singleCell, Constants.PropCol))] = true;

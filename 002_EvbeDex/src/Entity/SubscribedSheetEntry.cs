@@ -358,6 +358,15 @@ namespace EvbeDex.Entity
                     logger.Debug("Error loading data: " + checkOutLayoutResponse["reason"]);
                     this.Disabled = true;
                     excelService.UpdateConfig(this.configSheet, this);
+                    initializingMapping = false;
+                    if (onComplete != null)
+                    {
+                        onComplete(passingIndex);
+                    }
+                    if (protectWorksheet)
+                    {
+                        excelService.ProtectWorksheet(workSheet);
+                    }
                     return;
                 }
                 // The layout's seq becomes the baseline, so later pushed updates up to and
@@ -542,8 +551,9 @@ namespace EvbeDex.Entity
                                 this.BottomRight_Col = new CellInfo(extendCol+1, excelService.GetCellProperty(configSheet, configIndex, 5, 4));
                                }
                         }
-                        // If no listed sheet matches SheetId, sourceRange stays null and this loop
-                        // throws.
+                        // If no listed sheet matches SheetId, sourceRange stays null and no cell is
+                        // marked.
+                        if (sourceRange != null)
                         foreach (Excel.Range range in sourceRange)
                         {
                             this.CellState[getCellStateKey((int)excelService.GetCellProperty(range, 0), (int)excelService.GetCellProperty(range, 1))] = true;

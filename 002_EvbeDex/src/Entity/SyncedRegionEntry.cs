@@ -569,8 +569,8 @@ namespace EvbeDex.Entity
         public override void InitRegion(ConfigEntry.OnInitCompleted onComplete, Request.onFailureHandler onFailure, int passingIndex)
         {
 
-            // This flag stays set until the range content arrives. If either request fails, it is
-            // never cleared, so local edits stay ignored.
+            // This flag stays set until the range content arrives, or the layout is refused. If a
+            // request fails, it is never cleared, so local edits stay ignored.
             initializingMapping = true;
 
 
@@ -601,6 +601,9 @@ namespace EvbeDex.Entity
                     logger.Debug("Error loading data: " + checkOutLayoutResponse["reason"]);
                     this.Disabled = true;
                     this.excelService.UpdateConfig(configSheet, this);
+                    this.initializingMapping = false;
+                    if (onComplete != null)
+                        onComplete(passingIndex);
                     return;
                 }
 

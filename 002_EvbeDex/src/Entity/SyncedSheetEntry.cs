@@ -743,6 +743,11 @@ namespace EvbeDex.Entity
                     this.Disabled = true;
 
                     excelService.UpdateConfig(this.configSheet, this);
+                    this.initializingMapping = false;
+                    if (onComplete != null)
+                    {
+                        onComplete(passingIndex);
+                    }
 
                     return;
                 }
