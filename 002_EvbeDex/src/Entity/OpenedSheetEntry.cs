@@ -617,9 +617,7 @@ namespace EvbeDex.Entity
         }
 
         private void resetReferenceToA1() {
-            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName + "'!A1)");
-            // This line overwrites the address formula just written to the same cell, so the
-            // current row ends up holding the row formula.
+            excelService.SetCellProperty(configSheet, configIndex, 1, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"row\", '" + SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Reference, "=CELL(\"col\", '" + SheetName + "'!A1)");
         }

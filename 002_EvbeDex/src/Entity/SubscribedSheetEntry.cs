@@ -502,7 +502,7 @@ namespace EvbeDex.Entity
 
         private void resetReferenceToA1()
         {
-            excelService.SetCellProperty(configSheet, (double)configIndex, 2d, 4, "=CELL(\"address\", '" + this.SheetName + "'!A1)");
+            excelService.SetCellProperty(configSheet, (double)configIndex, 1d, 4, "=CELL(\"address\", '" + this.SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, (double)configIndex, 2d, 4, "=CELL(\"row\", '" + this.SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, (double)configIndex, 3d, 4, "=CELL(\"col\", '" + this.SheetName + "'!A1)");
         }
