@@ -110,12 +110,13 @@ namespace EvbeDex.Entity
                             insColHashtable.Add("col", Target.Column - 1);
                             insColHashtable.Add("count", selectedColumnCount);
 
+                            int columnCount = selectedColumnCount;
                             Command getInsertCommand = new Command("InsCol", insColHashtable);
                             getInsertCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Column; j < Target.Column + selectedColumnCount; j++)
+                                for (int j = Target.Column; j < Target.Column + columnCount; j++)
                                 {
                                     ColumnState[j] = true;
                                 }
@@ -149,12 +150,13 @@ namespace EvbeDex.Entity
                             insRowHashtable.Add("row", Target.Row - 1);
                             insRowHashtable.Add("count", selectedRowCount);
 
+                            int rowCount = selectedRowCount;
                             Command getInsertCommand = new Command("InsRow", insRowHashtable);
                             getInsertCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Row; j < Target.Row + selectedRowCount; j++)
+                                for (int j = Target.Row; j < Target.Row + rowCount; j++)
                                 {
                                     RowState[j] = true;
                                 }
@@ -182,12 +184,13 @@ namespace EvbeDex.Entity
                             delRowHashtable.Add("row", Target.Row - 1);
                             delRowHashtable.Add("count", selectedRowCount);
 
+                            int rowCount = selectedRowCount;
                             Command getDeleteCommand = new Command("DelRow", delRowHashtable);
                             getDeleteCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Row; j < Target.Row + selectedRowCount; j++)
+                                for (int j = Target.Row; j < Target.Row + rowCount; j++)
                                 {
                                     RowState[j] = true;
                                 }
@@ -215,12 +218,13 @@ namespace EvbeDex.Entity
                             delColHashtable.Add("col", Target.Column - 1);
                             delColHashtable.Add("count", selectedColumnCount);
 
+                            int columnCount = selectedColumnCount;
                             Command getDeleteCommand = new Command("DelCol", delColHashtable);
                             getDeleteCommand.Handler = delegate (JavaScriptObject jsonResponse)
                             {
                                 UpdateRegion();
                                 SequenceNo++;
-                                for (int j = Target.Column; j < Target.Column + selectedColumnCount; j++)
+                                for (int j = Target.Column; j < Target.Column + columnCount; j++)
                                 {
                                     ColumnState[j] = true;
                                 }
@@ -471,7 +475,7 @@ namespace EvbeDex.Entity
         {
             // This flag stays set until the content callback finishes, so the local clear and the
             // bulk writes are not forwarded as edits. If a request fails before then, the flag
-            // stays set.
+            // stays set; a layout error clears it.
             initializingMapping = true;
             logger.Debug("Subscribed sheet Initializing Region ....");
             // Clear value on Excel
@@ -490,6 +494,11 @@ namespace EvbeDex.Entity
 
                      Disabled = true;
                      excelService.UpdateConfig(configSheet, this);
+                     initializingMapping = false;
+                     if (onComplete != null)
+                     {
+                         onComplete(passingIndex);
+                     }
 
                      return;
                  }
@@ -608,9 +617,7 @@ namespace EvbeDex.Entity
         }
 
         private void resetReferenceToA1() {
-            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName + "'!A1)");
-            // This line overwrites the address formula just written to the same cell, so the
-            // current row ends up holding the row formula.
+            excelService.SetCellProperty(configSheet, configIndex, 1, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"row\", '" + SheetName + "'!A1)");
             excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Reference, "=CELL(\"col\", '" + SheetName + "'!A1)");
         }
@@ -656,7 +663,8 @@ namespace EvbeDex.Entity
                             }
                         }
                         // Every cell in the mapped range is marked available. If the layout had no
-                        // sheet with this id, cellRange is still null at this point.
+                        // sheet with this id, cellRange is null and nothing is marked.
+                        if (cellRange != null)
                         foreach (Excel.Range singleCell in cellRange)
                         {
                             CellState[ConfigEntry.getCellStateKey((int)excelService.GetCellProperty(singleCell, Constants.PropRow), (int)excelService.GetCellProperty(singleCell, Constants.PropCol))] = true;

@@ -139,10 +139,11 @@ namespace EvbeDex.Entity
                     string update_range_start = string.Empty;
                     string update_range_end = string.Empty;
 
-                    // Each command runs between GetMutex and ReleaseMutex. An exception in a
-                    // handler leaves the mutex taken, because nothing releases it in a finally
-                    // block.
+                    // Each command runs between GetMutex and ReleaseMutex. The finally block
+                    // releases the mutex even when a handler throws.
                     this.GetMutex();
+                    try
+                    {
                     switch (Convert.ToInt32(oneSubCommand["type"]))
                     {
                         case 2: //Cell Content Update
@@ -292,7 +293,7 @@ namespace EvbeDex.Entity
                                     String syncedRange = "R" + (BottomRight_Row.Value - (deletePosition_start - deletePosition_end))
                                             + "C" + (TopLeft_Col.Value - 1) + ":"
                                             + "R" + (BottomRight_Row.Value - 1)
-                                            + "C" + BottomRight_Col.Value;
+                                            + "C" + (BottomRight_Col.Value - 1);
 
                                     //relocate manaully
                                     Excel.Range unspecified = excelService.Get_Range(sheet,
@@ -329,11 +330,11 @@ namespace EvbeDex.Entity
                                     }
 
                                     // The inserted rows are handed to writeSelectedRegion as a
-                                    // zero-based range. The start row subtracts 1 and the end row
-                                    // does not.
+                                    // zero-based range: rows start to end - 1 become start - 1 to
+                                    // end - 2.
                                     string syncedRange = "R" + (deletePosition_start - 1) + "C" +
                                             (TopLeft_Col.Value - 1) + ":R" +
-                                            (deletePosition_end) + "C" + (BottomRight_Col.Value - 1);
+                                            (deletePosition_end - 2) + "C" + (BottomRight_Col.Value - 1);
 
                                     Excel.Range unspecified = excelService.Get_Range(sheet,
                                             ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + (deletePosition_start),
@@ -401,7 +402,7 @@ namespace EvbeDex.Entity
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
                                             "C" + ((double)BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
                                             "R" + (BottomRight_Row.Value - 1) +
-                                            "C" + BottomRight_Col.Value;
+                                            "C" + (BottomRight_Col.Value - 1);
 
                                     //resolve unspecified range
                                     //relocate manaully
@@ -445,13 +446,12 @@ namespace EvbeDex.Entity
                                             ExcelUtils.ConvertColumnNoToAB((int)deletePosition_end - 1) + BottomRight_Row.Value);
 
 
-                                    // The inserted columns go to writeSelectedRegion. The start
-                                    // column subtracts 1, but the end column and the row bounds
-                                    // mix different offsets.
+                                    // The inserted columns go to writeSelectedRegion as a zero-based
+                                    // range: columns start to end - 1 become start - 1 to end - 2.
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
                                         "C" + (deletePosition_start - 1) + ":" +
                                         "R" + (BottomRight_Row.Value - 1) +
-                                        "C" + deletePosition_end;
+                                        "C" + (deletePosition_end - 2);
 
                                     ClearRangeContentStyleAtOnce(unspecified);
 
@@ -493,7 +493,11 @@ namespace EvbeDex.Entity
                             break;
 
                     }//end of swtich
-                    this.ReleaseMutex();
+                    }
+                    finally
+                    {
+                        this.ReleaseMutex();
+                    }
 
                     // The sequence number moves forward after every command unless the command
                     // sets a nonzero "nop". Skipped commands with a sheetId that does not match
@@ -565,8 +569,8 @@ namespace EvbeDex.Entity
         public override void InitRegion(ConfigEntry.OnInitCompleted onComplete, Request.onFailureHandler onFailure, int passingIndex)
         {
 
-            // This flag stays set until the range content arrives. If either request fails, it is
-            // never cleared, so local edits stay ignored.
+            // This flag stays set until the range content arrives, or the layout is refused. If a
+            // request fails, it is never cleared, so local edits stay ignored.
             initializingMapping = true;
 
 
@@ -597,6 +601,9 @@ namespace EvbeDex.Entity
                     logger.Debug("Error loading data: " + checkOutLayoutResponse["reason"]);
                     this.Disabled = true;
                     this.excelService.UpdateConfig(configSheet, this);
+                    this.initializingMapping = false;
+                    if (onComplete != null)
+                        onComplete(passingIndex);
                     return;
                 }
 

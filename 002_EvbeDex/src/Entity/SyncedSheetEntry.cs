@@ -111,18 +111,18 @@ namespace EvbeDex.Entity
                                 // 1.
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
+                                int rowCount = this.selectedRowCount;
                                 EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("InsRow", reqArgs2);
                                 // This handler runs when the server replies. It refreshes the
                                 // region, advances SequenceNo past the server's own echo of this
-                                // change, and then unlocks the rows. The lambda captures Target
-                                // and selectedRowCount, so a selection change made before the
-                                // reply alters which rows get unlocked.
+                                // change, and then unlocks the rows locked above; rowCount keeps
+                                // their number whatever the selection is by then.
                                 insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Row; i < Target.Row + this.selectedRowCount; i++)
+                                    for (int i = Target.Row; i < Target.Row + rowCount; i++)
                                     {
                                         RowState[i] = true;
                                     }
@@ -161,13 +161,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("sheetId", SheetId);
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
+                                int rowCount = this.selectedRowCount;
                                 EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
                                 insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Row; i < Target.Row + this.selectedRowCount; i++)
+                                    for (int i = Target.Row; i < Target.Row + rowCount; i++)
                                     {
                                         RowState[i] = true;
                                     }
@@ -205,13 +206,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("col", Target.Column - 1);
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
+                                int columnCount = this.selectedColumnCount;
                                 EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("InsCol", reqArgs2);
                                 insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Column; i < Target.Column + this.selectedColumnCount; i++)
+                                    for (int i = Target.Column; i < Target.Column + columnCount; i++)
                                     {
                                         ColumnState[i] = true;
                                     }
@@ -249,13 +251,14 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("col", Target.Column - 1);
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
+                                int columnCount = this.selectedColumnCount;
                                 EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
                                 insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
                                     SequenceNo++;
-                                    for (int i = Target.Column; i < Target.Column + this.selectedColumnCount; i++)
+                                    for (int i = Target.Column; i < Target.Column + columnCount; i++)
                                     {
                                         ColumnState[i] = true;
                                     }
@@ -316,8 +319,10 @@ namespace EvbeDex.Entity
                         String addressZeroCell = String.Empty, addressZeroRowZeroColCell = String.Empty;
 
                         // Every branch of the switch changes the sheet or the mapping bounds under
-                        // this mutex. If a branch throws, ReleaseMutex below is never reached.
+                        // this mutex. The finally block releases it even when a branch throws.
                         this.GetMutex();
+                        try
+                        {
 
                         logger.Debug("-------------- EventD disconnect ------------");
                         logger.Debug("Top left :: " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + TopLeft_Row.Value);
@@ -331,7 +336,7 @@ namespace EvbeDex.Entity
                                 {
                                     int row = this.convertRow_EditGridToExcel((long)subCommand["row"]);
                                     int col = this.convertColumn_EditGridToExcel((long)subCommand["col"]);
-                                    if (containCell(row, col))
+                                    if (row >= TopLeft_Row.Value && col >= TopLeft_Col.Value)
                                     {
                                         // A remote edit that lies past the bottom-right corner
                                         // grows the mapping. The new corner is written back to the
@@ -461,7 +466,7 @@ namespace EvbeDex.Entity
                                         // Excel row and column. The row part gives the new bottom
                                         // edge, BottomRight - (from - to).
                                         String newRange = "R" + (BottomRight_Row.Value - (from - to)) + "C" + (TopLeft_Col.Value - 1) +
-                                        ":R" + (BottomRight_Row.Value - 1) + "C" + (BottomRight_Col.Value);
+                                        ":R" + (BottomRight_Row.Value - 1) + "C" + (BottomRight_Col.Value - 1);
 
                                         // After the shift, the last (from - to) rows of the old
                                         // region hold stale copies. Example: bottom = 20 and 3
@@ -503,9 +508,9 @@ namespace EvbeDex.Entity
                                         }
 
                                         // This zero-based range covers the newly opened rows
-                                        // from..to.
+                                        // from..to - 1.
                                         String checkoutRange = "R" + (from - 1) + "C" + (TopLeft_Col.Value - 1) + 
-                                            ":R" + (to) + "C" + (BottomRight_Col.Value - 1);
+                                            ":R" + (to - 2) + "C" + (BottomRight_Col.Value - 1);
                                         logger.Debug("Copying Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + firstRow + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + lastRow);
                                         logger.Debug("Destination Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + to + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + BottomRight_Row.Value);
                                         logger.Debug("clearing Range = " + ExcelUtils.ConvertColumnNoToAB(TopLeft_Col.Value) + from + ":" + ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + to);
@@ -567,7 +572,7 @@ namespace EvbeDex.Entity
                                             excelService.CutRange(currentFind, nextFind);
                                         }
                                         String newRange = "R" + (this.TopLeft_Row.Value - 1) + "C" + (this.BottomRight_Col.Value - (from - to)) +
-                                            ":R" + (this.BottomRight_Row.Value - 1) + "C" + this.BottomRight_Col.Value;
+                                            ":R" + (this.BottomRight_Row.Value - 1) + "C" + (this.BottomRight_Col.Value - 1);
 
                                         Excel.Range remainingResetRange = excelService.Get_Range(ws, ExcelUtils.ConvertColumnNoToAB((int)(this.BottomRight_Col.Value - (from - to) + 1)) + this.TopLeft_Row.Value,
                                             ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + this.BottomRight_Row.Value);
@@ -608,7 +613,7 @@ namespace EvbeDex.Entity
                                         Excel.Range clearingRange = excelService.Get_Range(ws,
                                                 ExcelUtils.ConvertColumnNoToAB((int)from) + TopLeft_Row.Value,
                                                 ExcelUtils.ConvertColumnNoToAB((int)to - 1) + BottomRight_Row.Value);
-                                        String checkoutRange = "R" + (TopLeft_Row.Value - 1) + "C" + ((int)from - 1) + ":R" + (BottomRight_Row.Value - 1) + "C" + ((int)to);
+                                        String checkoutRange = "R" + (TopLeft_Row.Value - 1) + "C" + ((int)from - 1) + ":R" + (BottomRight_Row.Value - 1) + "C" + ((int)to - 2);
 
                                         logger.Debug("Copying Range = " + ExcelUtils.ConvertColumnNoToAB((int)from) + this.TopLeft_Row.Value + ":" + ExcelUtils.ConvertColumnNoToAB((int)(from + this.BottomRight_Col.Value - to)) + this.BottomRight_Row.Value);
                                         logger.Debug("Destination Range = " + ExcelUtils.ConvertColumnNoToAB((int)to) + this.TopLeft_Row.Value + ":" + ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + this.BottomRight_Row.Value);
@@ -636,7 +641,11 @@ namespace EvbeDex.Entity
                                 break;
 
                         }
-                        this.ReleaseMutex();
+                        }
+                        finally
+                        {
+                            this.ReleaseMutex();
+                        }
 
                         // The sequence number advances only for subcommands without a nonzero
                         // "nop" flag. A nop subcommand is still applied, but the next batch may
@@ -734,6 +743,11 @@ namespace EvbeDex.Entity
                     this.Disabled = true;
 
                     excelService.UpdateConfig(this.configSheet, this);
+                    this.initializingMapping = false;
+                    if (onComplete != null)
+                    {
+                        onComplete(passingIndex);
+                    }
 
                     return;
                 }
