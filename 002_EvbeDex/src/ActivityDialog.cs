@@ -65,25 +65,22 @@ namespace EvbeDex
         public void Shutdown()
         {
             shutdown = true;
-            this.Close();
-            
-
-            // The flag is cleared after Close, and Join waits up to one 500 ms sleep for the
-            // watcher loop to exit.
+            // The flag is cleared before Close, and Join waits up to one 500 ms sleep for the
+            // watcher loop to exit, so it posts nothing to the closed window.
             logWatching = false;
             logWatcher.Join();
+            this.Close();
         }
     
 		private void LogWatcher()
 		{
 			while (logWatching)
 			{
-                LoggingEvent[] logBlock = logger.GetEvents();
+                LoggingEvent[] logBlock = logger.PopAllEvents();
 				if (logBlock != null && logBlock.Length > 0)
 				{
-					// The appender is cleared after the read, so only new events are formatted on
+					// The appender is emptied by the same read, so only new events are formatted on
 					// the next pass.
-					logger.Clear();
 					StringBuilder temp = new StringBuilder();
 					
                     foreach (LoggingEvent ev in logBlock)
@@ -92,13 +89,19 @@ namespace EvbeDex
                         logger.Layout.Format(sw, ev);
                         temp.Append(sw.ToString());
                     }
-					debugLog.Append(temp);
+					lock (padlock)
+					{
+						debugLog.Append(temp);
+					}
 
 					// Make sure the log doesn't grow too big:
 					if (debugLog.Length > 30000)
 					{
-						debugLog.Remove(0,
-							debugLog.ToString().IndexOf('\r', 5000) + 2);
+						lock (padlock)
+						{
+							debugLog.Remove(0,
+								debugLog.ToString().IndexOf('\r', 5000) + 2);
+						}
 						// Updates are skipped until the window handle exists, since BeginInvoke
 						// needs one; DebugLog_Load fills in the full log once the window loads.
 						if (this.IsHandleCreated)
@@ -129,7 +132,10 @@ namespace EvbeDex
 		private void UpdateWholeLog()
 		{
 			ActivityLog.Clear();
-			ActivityLog.AppendText(debugLog.ToString());
+			lock (padlock)
+			{
+				ActivityLog.AppendText(debugLog.ToString());
+			}
 		}
 
 		private void DebugLog_Load(object sender, EventArgs e)
