@@ -177,10 +177,14 @@ namespace EvbeDex
                 if (!ret)
                 {
                     // The new check state is applied only after ItemCheck returns, so the refused
-                    // tick is undone on the next selection change.
+                    // tick is undone once, on the next selection change, where its entry then is.
+                    ConfigEntry refusedEntry = (ConfigEntry)orderedEntryArray[e.Index];
                     onSelectedIndexChange = delegate()
                     {
-                        mappingListBox.SetItemChecked(e.Index, false);
+                        onSelectedIndexChange = null;
+                        int index = orderedEntryArray.IndexOf(refusedEntry);
+                        if (index != -1)
+                            mappingListBox.SetItemChecked(index, false);
                     };
                 }
             }

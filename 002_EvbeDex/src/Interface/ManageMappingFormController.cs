@@ -173,8 +173,8 @@ namespace EvbeDex.Interface
                 }
                 else
                 {
-                    // If no online sheet matches SheetId, EditGridSheetValue keeps the text from
-                    // the previous call.
+                    // If no online sheet matches SheetId, EditGridSheetValue shows N/A.
+                    propertiesDialog.EditGridSheetValue.Text = "N/A";
                     List<Sheet> sheetList = EditGridExcelAddin.Session.GetUserWorksheets(spreadsheetEntry);
                     foreach (Sheet sheet in sheetList)
                     {
