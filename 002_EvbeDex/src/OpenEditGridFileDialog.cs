@@ -797,16 +797,23 @@ namespace EvbeDex
 		{
             showLoadingMsg(SpreadsheetListView, WorksheetListView);
 			MethodInvoker genWorksheetsTask = new MethodInvoker(delegate() {
-                loadedSpreadsheetList = egSession.GetActiveSpreadsheetsByWorkspacePath(selectedWorkspace);
+				try
+				{
+                    loadedSpreadsheetList = egSession.GetActiveSpreadsheetsByWorkspacePath(selectedWorkspace);
 				
-				Invoke(new EditGridMenu.UpdateUIDelegate(delegate() {
-					repaintSpreadsheetListView();
+					Invoke(new EditGridMenu.UpdateUIDelegate(delegate() {
+						repaintSpreadsheetListView();
 					
-					showingAllSpreadsheets = false;
-		            setFilterButtonOnFocus(ShowActiveSpreadsheetButton);
+						showingAllSpreadsheets = false;
+			            setFilterButtonOnFocus(ShowActiveSpreadsheetButton);
 
-					trackHistory(selectedWorkspace, HistoryStack.ACTIVE_WORKSPACE);
-				}));
+						trackHistory(selectedWorkspace, HistoryStack.ACTIVE_WORKSPACE);
+					}));
+				}
+				catch(Exception ex)
+				{
+					InvokeShowErrorMsg(ex.Message);
+				}
 			});
 			genWorksheetsTask.BeginInvoke(null, null);
 		}
@@ -823,23 +830,30 @@ namespace EvbeDex
 			}));
 			
 			MethodInvoker genSpreadsheetsTask = new MethodInvoker(delegate() {
-		        if(isSelectedWorkspacePublic)
+				try
 				{
-                    loadedSpreadsheetList = egSession.GetPublicSpreadsheetsByWorkspacePath(selectedWorkspace);
-				}
-				else
-				{
-                    loadedSpreadsheetList = egSession.GetAllSpreadsheets(selectedWorkspace);
-				}
+			        if(isSelectedWorkspacePublic)
+					{
+                        loadedSpreadsheetList = egSession.GetPublicSpreadsheetsByWorkspacePath(selectedWorkspace);
+					}
+					else
+					{
+                        loadedSpreadsheetList = egSession.GetAllSpreadsheets(selectedWorkspace);
+					}
 
-				Invoke(new EditGridMenu.UpdateUIDelegate(delegate() {
-					repaintSpreadsheetListView();
+					Invoke(new EditGridMenu.UpdateUIDelegate(delegate() {
+						repaintSpreadsheetListView();
 					
-					showingAllSpreadsheets = true;
-		            setFilterButtonOnFocus(ShowAllSpreadsheetsButton);
+						showingAllSpreadsheets = true;
+			            setFilterButtonOnFocus(ShowAllSpreadsheetsButton);
 
-					trackHistory((String)WorkspaceComboBox.SelectedValue, isSelectedWorkspacePublic? HistoryStack.PUBLIC_WORKSPACE : HistoryStack.ALL_WORKSPACE);
-				}));
+						trackHistory((String)WorkspaceComboBox.SelectedValue, isSelectedWorkspacePublic? HistoryStack.PUBLIC_WORKSPACE : HistoryStack.ALL_WORKSPACE);
+					}));
+				}
+				catch(Exception ex)
+				{
+					InvokeShowErrorMsg(ex.Message);
+				}
 			});
 			genSpreadsheetsTask.BeginInvoke(null, null);
 		}
@@ -874,20 +888,27 @@ namespace EvbeDex
 			showLoadingMsg(SpreadsheetListView, WorksheetListView);
 
 			MethodInvoker invoker = new MethodInvoker(delegate() {
-				AddPublicWorkspace(orgName, workspaceName);
-                UpdateSelectedWorkspace(workspacePath, true);
-                
-                Invoke(new EditGridMenu.UpdateUIDelegate(delegate()
+				try
 				{
-					repaintWorkspaceList();
-		            repaintSpreadsheetListView();
-					showingAllSpreadsheets = true;
-					setFilterButtonOnFocus(ShowAllSpreadsheetsButton);
-		            setEnableActiveSpreadsheetButton(false, false);
-					setEnableAllSpreadsheetButton(true, false);
+					AddPublicWorkspace(orgName, workspaceName);
+                    UpdateSelectedWorkspace(workspacePath, true);
+                
+                    Invoke(new EditGridMenu.UpdateUIDelegate(delegate()
+					{
+						repaintWorkspaceList();
+			            repaintSpreadsheetListView();
+						showingAllSpreadsheets = true;
+						setFilterButtonOnFocus(ShowAllSpreadsheetsButton);
+			            setEnableActiveSpreadsheetButton(false, false);
+						setEnableAllSpreadsheetButton(true, false);
 
-					trackHistory(selectedWorkspace, HistoryStack.PUBLIC_WORKSPACE);
-				}));
+						trackHistory(selectedWorkspace, HistoryStack.PUBLIC_WORKSPACE);
+					}));
+				}
+				catch(Exception ex)
+				{
+					InvokeShowErrorMsg(ex.Message);
+				}
 			});
 			
 			invoker.BeginInvoke(null, null);
@@ -943,32 +964,39 @@ namespace EvbeDex
                     isSelectedWorkspacePublic = workspace.isPublicWorkspace;
                     MethodInvoker invoker = new MethodInvoker(delegate()
 					{
-                        showLoadingMsg(SpreadsheetListView, WorksheetListView);
-
-                        UpdateSelectedWorkspace(workspace.ResourcePath, isSelectedWorkspacePublic);
-
-                        Invoke(new EditGridMenu.UpdateUIDelegate(delegate()
+                        try
                         {
+                            showLoadingMsg(SpreadsheetListView, WorksheetListView);
+
+                            UpdateSelectedWorkspace(workspace.ResourcePath, isSelectedWorkspacePublic);
+
+                            Invoke(new EditGridMenu.UpdateUIDelegate(delegate()
                             {
-                                repaintSpreadsheetListView();
-
-                                if (isSelectedWorkspacePublic)
                                 {
-                                    setEnableActiveSpreadsheetButton(false, false);
-                                    setEnableAllSpreadsheetButton(true, true);
+                                    repaintSpreadsheetListView();
 
-                                    trackHistory(selectedWorkspace, HistoryStack.PUBLIC_WORKSPACE);
-                                }
-                                else
-                                {
-                                    setEnableActiveSpreadsheetButton(true, true);
-                                    setEnableAllSpreadsheetButton(true, false);
+                                    if (isSelectedWorkspacePublic)
+                                    {
+                                        setEnableActiveSpreadsheetButton(false, false);
+                                        setEnableAllSpreadsheetButton(true, true);
 
-                                    trackHistory(selectedWorkspace, HistoryStack.ACTIVE_WORKSPACE);
+                                        trackHistory(selectedWorkspace, HistoryStack.PUBLIC_WORKSPACE);
+                                    }
+                                    else
+                                    {
+                                        setEnableActiveSpreadsheetButton(true, true);
+                                        setEnableAllSpreadsheetButton(true, false);
+
+                                        trackHistory(selectedWorkspace, HistoryStack.ACTIVE_WORKSPACE);
+                                    }
                                 }
                             }
+                            ));
                         }
-                        ));
+                        catch(Exception ex)
+                        {
+                            InvokeShowErrorMsg(ex.Message);
+                        }
                     }); 
 
 
@@ -1235,7 +1263,7 @@ namespace EvbeDex
 			// further Back.
 			if(accessStack.getCount() == 0) 
 			{
-				DisabledBackButton.Visible = true;
+				setEnableBackButton(false);
 			}
 		}
 		
@@ -1303,6 +1331,7 @@ namespace EvbeDex
 				{
 					trackStack.Clear();
 				}
+				lastVisitingEntry = null;
 			}
 			
 			public int getCount()
