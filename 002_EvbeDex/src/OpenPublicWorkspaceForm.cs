@@ -219,29 +219,37 @@ namespace EvbeDex {
                 this.organisationName = organisationLogin ? this.organisation.Text : "user";
                 this.workspaceName = this.username.Text;
                 MethodInvoker invoker = delegate {
-                    // Runs off the UI thread; reads username.Text directly, while the form is
-                    // locked so it cannot change.
-                    if (EditGridExcelAddin.Session.isUserExist(this.organisationName, this.username.Text)) {
-                        this.resourcesPath = this.organisationName + "/" + this.username.Text;
-                        this.ignoreInput = false;
-                        if (this.onSubmitCompleted != null) {
-                            // Invoked on the pool thread, before the form is unlocked and hidden,
-                            // so a handler touching controls must marshal itself.
-                            this.onSubmitCompleted.Invoke();
+                    // Runs off the UI thread, so it reads the name taken above, not the text box.
+                    try {
+                        if (EditGridExcelAddin.Session.isUserExist(this.organisationName, this.workspaceName)) {
+                            this.resourcesPath = this.organisationName + "/" + this.workspaceName;
+                            this.ignoreInput = false;
+                            if (this.onSubmitCompleted != null) {
+                                // Invoked on the pool thread, before the form is unlocked and hidden,
+                                // so a handler touching controls must marshal itself.
+                                this.onSubmitCompleted.Invoke();
+                            }
+                            this.Invoke(new EditGridMenu.UpdateUIDelegate(delegate {
+                                this.unlockForm();
+                                // Values are cleared only after resourcesPath and workspaceName were
+                                // taken, so those fields survive the reset.
+                                this.ClearFormValue();
+                                this.DialogResult = DialogResult.OK;
+                                this.Hide();
+                            }));
+                        } else {
+                            this.Invoke(new EditGridMenu.UpdateUIDelegate(delegate {
+                                string userstring = organisationLogin ? (this.organisationName + "/" + this.username.Text) : this.username.Text;
+                                this.errorMsg.SetError(this.username, "User " + userstring + " does not exist");
+                                this.unlockForm();
+                                this.organisation.Enabled = organisationLogin;
+                            }));
                         }
+                    } catch (Exception ex) {
                         this.Invoke(new EditGridMenu.UpdateUIDelegate(delegate {
+                            this.errorMsg.SetError(this.username, ex.Message);
                             this.unlockForm();
-                            // Values are cleared only after resourcesPath and workspaceName were
-                            // taken, so those fields survive the reset.
-                            this.ClearFormValue();
-                            this.DialogResult = DialogResult.OK;
-                            this.Hide();
-                        }));
-                    } else {
-                        this.Invoke(new EditGridMenu.UpdateUIDelegate(delegate {
-                            string userstring = organisationLogin ? (this.organisationName + "/" + this.username.Text) : this.username.Text;
-                            this.errorMsg.SetError(this.username, "User " + userstring + " does not exist");
-                            this.unlockForm();
+                            this.organisation.Enabled = organisationLogin;
                         }));
                     }
                 };
@@ -263,9 +271,10 @@ namespace EvbeDex {
         private void ClearFormValue() {
             this.organisation.Text = "";
             this.username.Text = "";
-            // Setting index 0 raises SelectedIndexChanged, which disables the organisation box
-            // again.
+            // Index 0 needs no organisation box; SelectedIndexChanged does not fire when the index
+            // already is 0, so the box is disabled here too.
             this.classificationComboBox.SelectedIndex = 0;
+            this.organisation.Enabled = false;
         }
 
         private void keypressed(object o, KeyPressEventArgs e) {
