@@ -278,23 +278,24 @@ namespace EvbeDex
                     foreach (ListViewItem item in groupedItems)
                     {
                         LinkedSheetEntry entry = (LinkedSheetEntry)item.Tag;
-                        Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);
-                        Sheet sheet = null;
-                        List<Sheet> sheetList = spreadsheet.GetSheets();
-                        foreach (Sheet s in sheetList)
-                        {
-                            if (s.SheetId == entry.SheetId) { sheet = s; }
-                        }                        
-                        // Only EditGridServiceException is caught. A missing sheet or any other
-                        // exception ends the background loop, so no summary is shown and the
-                        // buttons stay disabled.
+                        // Any failure, a service error or a linked sheet that no longer exists,
+                        // counts the item failed, and the loop goes on to the next one.
                         try
                         {
+                            Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);
+                            Sheet sheet = null;
+                            List<Sheet> sheetList = spreadsheet.GetSheets();
+                            foreach (Sheet s in sheetList)
+                            {
+                                if (s.SheetId == entry.SheetId) { sheet = s; }
+                            }
+                            // Each link reads the temp file from its start.
+                            fileStream.Position = 0;
                             spreadsheet.ReplaceSheetWithFile(sheet.SheetName, fileStream, "application/vnd.ms-excel", 2);
                             spreadsheet.MarkRevision("Published by EditGrid Excel Plus");
                             publishedItems.Add(item);
                         }
-                        catch (RenleTecServiceException exception)
+                        catch (Exception exception)
                         {
                             logger.Error("Failed publishing worksheet :: " + exception.Message);
                             failedItems.Add(item);
