@@ -58,7 +58,8 @@ namespace EvbeDex
             this.controller = new SyncReginController(this.editgridMenu, egSession);
 
             this.selectedWorkbook = egMenu.getCurrentWorkbook();
-            this.selectedRegion = (Excel.Range)((Excel._Application)((Excel._Workbook)egMenu.getCurrentWorkbook()).Application).Selection;
+            // A shape, chart or picture selected instead of cells leaves no region.
+            this.selectedRegion = ((Excel._Application)((Excel._Workbook)egMenu.getCurrentWorkbook()).Application).Selection as Excel.Range;
 
             // A selection over 200 cells disables OK but keeps the range, so okayButton_Click
             // checks the size again.

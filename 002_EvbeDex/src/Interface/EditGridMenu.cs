@@ -179,6 +179,7 @@ namespace EvbeDex.Interface
                     }
                 }
                 button.Mask = MenuIconImageConverter.Convert(newBitmap);
+                newBitmap.Dispose();
             }
         }
 
@@ -524,8 +525,7 @@ namespace EvbeDex.Interface
 
         public delegate void UpdateUIDelegate();
         /// <summary>
-        /// Nothing here disables Save when a workbook has no subscribed entry, so Save stays
-        /// enabled from an earlier workbook.
+        /// Save is enabled only for a workbook with a subscribed entry.
         /// </summary>
         public void UpdateMenu(Workbook workbook)
         {
@@ -537,15 +537,20 @@ namespace EvbeDex.Interface
                 {
                     saveWorkbookMenuItem.Enabled = true;
                 }
+                else
+                {
+                    saveWorkbookMenuItem.Enabled = false;
+                }
 
                 publishMenuItem.Enabled = true;
                 subscribeSheetMenuItem.Enabled = true;
                 manageMappingMenuItem.Enabled = true;
 
                 // Type 7 entries on the active sheet block Sync Region, so a sheet can have only
-                // one. ActiveSheet is cast to Worksheet, so a chart sheet would throw here.
-                List<ConfigEntry> entries = EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, ((Worksheet)((Workbook)workbook).ActiveSheet).Name, 7);
-                if (entries == null || entries.Count == 0)
+                // one. A chart sheet has no cells, so it has no Sync Region either.
+                Worksheet activeSheet = ((Workbook)workbook).ActiveSheet as Worksheet;
+                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, activeSheet.Name, 7);
+                if (activeSheet != null && (entries == null || entries.Count == 0))
                 {
                     syncRegionMenuItem.Enabled = true;
                 }
