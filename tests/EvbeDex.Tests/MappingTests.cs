@@ -105,16 +105,20 @@ namespace EvbeDex.Tests
                 {
                     AddinHost.WaitFor(() => Dialogs.Field<Panel>(form, "NoLinkageNoticePane").Visible, "the no-linkage notice");
                     AddLinkage(form, "acme/alice/Budget/Notes");
+                    AddLinkage(form, "acme/alice/Budget/Sheet1");
+                    AddinHost.WaitFor(() => Dialogs.Field<ListView>(form, "LinkageListView").Items.Count == 2, "the second linkage listed");
                     result = Publish(form);
                     form.cancelButton.PerformClick();
                 }));
                 host.Click("Publish");
 
-                Assert.Equal("1 published, 0 failed", result);
+                // The worksheet linked twice is sent to both sheets.
+                Assert.Equal("2 published, 0 failed", result);
                 Spreadsheet budget = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
                 Assert.Equal("Plan", budget.GetCellValue("Notes", new CellPosition("A1")).Value);
                 Cell doubled = budget.GetCellValue("Notes", new CellPosition("B3"));
                 Assert.Equal("84", doubled.Input);
+                Assert.Equal("Plan", budget.GetCellValue("Sheet1", new CellPosition("A1")).Value);
             }
         }
 
@@ -141,6 +145,34 @@ namespace EvbeDex.Tests
 
                 Assert.Equal("0 published, 1 failed, Retry", failed);
                 Assert.Equal("1 published, 0 failed", retried);
+            }
+        }
+
+        [Fact]
+        public void PublishToALinkedSheetDeletedMeanwhileIsCountedFailed()
+        {
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                string result = null;
+                Dialogs.On<PublishWorksheetDialog>(form => Later(form, () =>
+                {
+                    AddLinkage(form, "acme/alice/Budget/Notes");
+                    host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").DeleteSheet("Notes");
+                    try
+                    {
+                        result = Publish(form);
+                    }
+                    catch (Exception e)
+                    {
+                        result = e.Message;
+                        form.DialogResult = DialogResult.Cancel;
+                    }
+                    form.cancelButton.PerformClick();
+                }));
+                host.Click("Publish");
+
+                Assert.Equal("0 published, 1 failed", result);
             }
         }
 
@@ -206,6 +238,43 @@ namespace EvbeDex.Tests
                 Assert.Equal("Linked Sheet / Sheet1", Cell(book, "Config", 1, 10));
                 Assert.Equal("0", Cell(book, "Config", 1, 11));
                 Assert.Equal("1", Cell(book, "Config", 2, 11));
+            }
+        }
+
+        /// <summary>
+        /// A tick refused because the spreadsheet is no longer shared is undone on the next
+        /// selection, and only there: shared again and ticked, the mapping stays enabled.
+        /// </summary>
+        [Fact]
+        public void RefusedTickIsUndoneOnceAndALaterTickStays()
+        {
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("user/carol", "carol-pw");
+                Subscribe(host, "acme/alice/Budget/Sheet1");
+                Subscribe(host, "acme/bob/Prices/Sheet1");
+                Excel.Workbook book = host.Excel.ActiveWorkbook;
+                Spreadsheet budget = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                Workspace carol = new Workspace("user", "carol");
+                bool refusedChecked = true, laterChecked = false;
+                Manage(host, form =>
+                {
+                    CheckedListBox list = form.mappingListBox;
+                    list.SetItemChecked(0, false);
+                    budget.DeleteSharedWorkspace(carol);
+                    list.SetItemChecked(0, true);
+                    list.SelectedIndex = 1;
+                    refusedChecked = list.GetItemChecked(0);
+                    budget.AddSharedWorkspace(carol, false);
+                    list.SetItemChecked(0, true);
+                    list.SelectedIndex = 0;
+                    laterChecked = list.GetItemChecked(0);
+                });
+
+                Assert.Contains("Unable to activate the selected mapping as the mapped spreadsheet is unavailable", Dialogs.Messages);
+                Assert.False(refusedChecked);
+                Assert.True(laterChecked);
+                Assert.Equal("0", Cell(book, "Config", 1, 11));
             }
         }
 
