@@ -223,6 +223,58 @@ namespace EvbeDex.Tests
             }
         }
 
+        /// <summary>
+        /// With the service gone while the dialog is open, the list that then fails to load shows
+        /// the error, and a failed workspace lookup gives the find form back with its error.
+        /// </summary>
+        [Fact]
+        public void ServiceLostWhileBrowsingShowsTheErrorAndLeavesTheFindFormUsable()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Exception failure = null;
+                string findError = null;
+                Dialogs.On<OpenEditGridFileDialog>(form => form.BeginInvoke((MethodInvoker)delegate
+                {
+                    try
+                    {
+                        ListView list = Dialogs.Field<ListView>(form, "SpreadsheetListView");
+                        AddinHost.WaitFor(() => list.Enabled && list.Items.Count > 0 && list.Items[0].Text != "Loading ... ", "the spreadsheet list");
+                        host.StopServer();
+                        Dialogs.Field<Button>(form, "ShowAllSpreadsheetsButton").PerformClick();
+                        AddinHost.WaitFor(() => Dialogs.Field<Panel>(form, "errorMsgPanel").Visible, "the list's error");
+                        Dialogs.On<OpenPublicWorkspaceForm>(find => find.BeginInvoke((MethodInvoker)delegate
+                        {
+                            try
+                            {
+                                Dialogs.Field<TextBox>(find, "username").Text = "carol";
+                                find.openButton.PerformClick();
+                                AddinHost.WaitFor(() => Dialogs.Field<Button>(find, "cancelButton").Enabled, "the find form unlocked", 10);
+                                findError = Dialogs.Field<ErrorProvider>(find, "errorMsg").GetError(Dialogs.Field<TextBox>(find, "username"));
+                            }
+                            catch (Exception e)
+                            {
+                                failure = e;
+                            }
+                            find.DialogResult = DialogResult.Cancel;
+                        }));
+                        Press(Dialogs.Field<System.Windows.Forms.Control>(form, "EnabledFindUserButton"));
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                    form.DialogResult = DialogResult.Cancel;
+                }));
+                host.Click("Open Workbook");
+
+                Assert.Null(failure);
+                Assert.False(string.IsNullOrEmpty(findError));
+            }
+        }
+
         /// <summary>Types the password into the next UnlockSpreadsheetForm and presses OK, then Cancel if asked.</summary>
         static void Unlock(string password, bool thenCancel)
         {
