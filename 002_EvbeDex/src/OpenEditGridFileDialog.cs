@@ -1263,7 +1263,7 @@ namespace EvbeDex
 			// further Back.
 			if(accessStack.getCount() == 0) 
 			{
-				setEnableBackButton(false);
+				DisabledBackButton.Visible = true;
 			}
 		}
 		
