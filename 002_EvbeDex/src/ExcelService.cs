@@ -99,7 +99,7 @@ namespace EvbeDex
         /// Runs excelCall and retries it immediately on each COMException. The first try plus five
         /// retries makes six attempts in all. After the sixth failure onFailure supplies the return
         /// value and the error is only logged. Exceptions other than COMException are not caught
-        /// here and pass straight to the caller.
+        /// here and pass straight to the caller, once the caller's culture is put back.
         /// </summary>
         private object MakeExcelCall(ExcelCall excelCall, OnExcelCallFailure onFailure, String logMsg)
         {
@@ -144,6 +144,11 @@ namespace EvbeDex
                         logger.Debug(e.StackTrace);
                         logger.Debug("-------------------------------------------------------");
                     }
+                }
+                catch (Exception)
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = ci;
+                    throw;
                 }
             }
 
@@ -326,7 +331,10 @@ namespace EvbeDex
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 case 0:
-                    fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
+                    // A plain sheet entry has no class of its own, so none is made and null is
+                    // returned.
+                    if (entry != null)
+                        fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is synced region
                 case 7:
@@ -445,10 +453,17 @@ namespace EvbeDex
                 workbooks = excelApplication.Workbooks;
                 // ReadOnly is false. The seventh argument (IgnoreReadOnlyRecommended) and the
                 // tenth (Editable) are true, so the read-only-recommended prompt is skipped.
-                Excel.Workbook workbook = workbooks.Open(filePath, System.Type.Missing, false, System.Type.Missing,
+                Excel.Workbook workbook;
+                try
+                {
+                    workbook = workbooks.Open(filePath, System.Type.Missing, false, System.Type.Missing,
                         System.Type.Missing, System.Type.Missing, true, System.Type.Missing, System.Type.Missing,
                         true, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-                disposeWorkbooksReference();
+                }
+                finally
+                {
+                    disposeWorkbooksReference();
+                }
                 return workbook;
             };
 
@@ -486,11 +501,13 @@ namespace EvbeDex
 
         public Excel.Worksheet AddWorksheet(Excel.Workbook workbook, String sheetName, Excel.XlSheetVisibility visibility, object before, object after, object count, object type)
         {
+            Excel.Worksheet sheet = null;
             ExcelCall call = delegate
             {
                 // Name is set after Add. A duplicate or invalid name raises a COMException, and
-                // the whole block is retried, so each retry adds another sheet.
-                Excel.Worksheet sheet = (Excel.Worksheet)workbook.Worksheets.Add(before, after, count, type);
+                // the block is retried on the sheet already added, so no further sheet is added.
+                if (sheet == null)
+                    sheet = (Excel.Worksheet)workbook.Worksheets.Add(before, after, count, type);
                 sheet.Name = sheetName;
                 sheet.Visible = visibility;
                 return sheet;
@@ -498,6 +515,9 @@ namespace EvbeDex
 
             OnExcelCallFailure onFailure = delegate
             {
+                // The sheet that could not be named is removed again.
+                if (sheet != null)
+                    sheet.Delete();
                 return null;
             };
 
@@ -509,14 +529,14 @@ namespace EvbeDex
         /// <summary>
         /// Inserts one row at a time at the same position, so count rows end up in front of the
         /// original row `from`. A fractional count rounds up: 2.5 gives 3 inserts. If a retry
-        /// happens partway through, the rows already inserted stay, and the loop starts again from
-        /// zero.
+        /// happens partway through, the rows already inserted stay, and the loop goes on from the
+        /// count done.
         /// </summary>
         public void InsertRows(Excel.Worksheet sheet, double from, double count, Excel.XlInsertShiftDirection shiftDirection)
         {
+            double counter = 0;
             ExcelCall call = delegate
             {
-                double counter = 0;
                 while (counter < count)
                 {
                     // The column argument reuses `from`, but only EntireRow is used, so the column
@@ -540,13 +560,13 @@ namespace EvbeDex
 
         /// <summary>
         /// Deletes the row at `from` count times, and each delete pulls the next row up. A retry
-        /// after a partial failure deletes further rows.
+        /// after a partial failure deletes only the rows still to go.
         /// </summary>
         public void DeleteRows(Excel.Worksheet sheet, double from, double count, Excel.XlDeleteShiftDirection shiftDirection)
         {
+            double counter = 0;
             ExcelCall call = delegate
             {
-                double counter = 0;
                 while (counter < count)
                 {
                     Excel.Range cells = this.Get_Cells(sheet, from, from);
@@ -571,9 +591,9 @@ namespace EvbeDex
         /// </summary>
         public void InsertColumns(Excel.Worksheet sheet, double from, double count, Excel.XlInsertShiftDirection shiftDirection)
         {
+            double counter = 0;
             ExcelCall call = delegate
             {
-                double counter = 0;
                 while (counter < count)
                 {
                     Excel.Range cells = this.Get_Cells(sheet, from, from);
@@ -598,9 +618,9 @@ namespace EvbeDex
         /// </summary>
         public void DeleteColumns(Excel.Worksheet sheet, double from, double count, Excel.XlDeleteShiftDirection shiftDirection)
         {
+            double counter = 0;
             ExcelCall call = delegate
             {
-                double counter = 0;
                 while (counter < count)
                 {
                     Excel.Range cells = this.Get_Cells(sheet, from, from);
@@ -629,13 +649,15 @@ namespace EvbeDex
         {
             if (configSheet != null)
             {
+                // An apostrophe in the name is doubled inside the quoted sheet reference.
+                string sheetName = (entry.SheetName ?? "").Replace("'", "''");
                 bool isWorksheetFound = !entry.isWorksheetNotFound();
                 if (isWorksheetFound)
                 {
                     // A CELL formula that points at the sheet keeps following it after a rename.
                     // The quotes allow sheet names with spaces. The formula is skipped when the
                     // worksheet was not found, because the reference would not resolve.
-                    SetCellProperty(configSheet, entry.configIndex, 1, FORMULA, "=CELL(\"address\", '" + entry.SheetName + "'!A1)");
+                    SetCellProperty(configSheet, entry.configIndex, 1, FORMULA, "=CELL(\"address\", '" + sheetName + "'!A1)");
                 }
                 SetCellProperty(configSheet, entry.configIndex, 10, VALUE2, entry.Name);
                 SetCellProperty(configSheet, entry.configIndex, 11, VALUE2, entry.Disabled ? 1 : 0);
@@ -651,9 +673,9 @@ namespace EvbeDex
                 {
                     if (isWorksheetFound)
                     {
-                        SetCellProperty(configSheet, entry.configIndex, 2, FORMULA, "=CELL(\"address\", '" + entry.SheetName + "'!A1)");
-                        SetCellProperty(configSheet, entry.configIndex, 2, FORMULA, "=CELL(\"row\", '" + entry.SheetName + "'!A1)");
-                        SetCellProperty(configSheet, entry.configIndex, 3, FORMULA, "=CELL(\"col\", '" + entry.SheetName + "'!A1)");
+                        SetCellProperty(configSheet, entry.configIndex, 2, FORMULA, "=CELL(\"address\", '" + sheetName + "'!A1)");
+                        SetCellProperty(configSheet, entry.configIndex, 2, FORMULA, "=CELL(\"row\", '" + sheetName + "'!A1)");
+                        SetCellProperty(configSheet, entry.configIndex, 3, FORMULA, "=CELL(\"col\", '" + sheetName + "'!A1)");
                     }
                 }
             }
@@ -763,9 +785,13 @@ namespace EvbeDex
                         {
                             case TEXT:
                                 logger.Debug("Writing to TEXT:: " + value);
+                                // The Text format ("@") goes on before the value, so a number-like
+                                // string stays as written; a formula gets it after, so it is still
+                                // worked out.
+                                if (!Convert.ToString(value).StartsWith("="))
+                                    cell.NumberFormat = "@";
                                 cell.Value2 = value;
-                                // Sets the number format to "Text" after writing the value.
-                                cell.NumberFormat = "Text";
+                                cell.NumberFormat = "@";
                                 break;
                             case VALUE2:
                                 cell.Value2 = value;
