@@ -199,7 +199,7 @@ namespace EvbeDex.Entity
             }
             catch (Network.ConnectionFailureException)
             {
-                DisableEntry();
+                DisableEntry("Disabled because EditGrid cannot be reached");
             }
             return;
         }
@@ -239,6 +239,8 @@ namespace EvbeDex.Entity
             Deleted = true;
             Disabled = true;
             EditGridExcelAddin.ConfigTable.RemoveEntry(this);
+            EditGridExcelAddin.Session.OnUserLogin -= UpdateMappingStatus;
+            EditGridExcelAddin.Session.OnUserLogout -= UpdateMappingStatus;
             if (checkExcelChange && changeChecker != null)
                 changeChecker.Abort();
 
@@ -679,10 +681,11 @@ namespace EvbeDex.Entity
                         {
                             String displayText = "";
 
-                            // vtype 50 makes the cell's rtext be written as the source text, with
-                            // no hyperlink made.
+                            // vtype 50, or a formula with no quoted argument, makes the cell's
+                            // rtext be written as the source text, with no hyperlink made.
                             if (((Dictionary<string, Object>)cellObj).ContainsKey("vtype")
-                                && (long)((Dictionary<string, Object>)cellObj)["vtype"] == 50L)
+                                && (long)((Dictionary<string, Object>)cellObj)["vtype"] == 50L
+                                || text.IndexOf('"') < 0)
                             {
                                 displayText = Convert.ToString(((Dictionary<string, Object>)cellObj)["rtext"]);
                                 excelService.SetCellProperty(Worksheet, row, col, CellInfo.Source, displayText);
@@ -692,7 +695,6 @@ namespace EvbeDex.Entity
                                 // Splits a =hyperlink("url","label") formula on quotes: parts[1]
                                 // is the address and parts[3] the label. With only one quoted
                                 // argument (fewer than 4 parts) the address is shown as the label.
-                                // A formula with no quotes at all leaves parts[1] out of range.
                                 string[] parts = text.Split('"');
                                 
                                 displayText = parts.Length < 4 ? parts[1] : parts[3];
@@ -726,7 +728,8 @@ namespace EvbeDex.Entity
                                 //Keep leading zero
                                 if (text != String.Empty
                                     && (text.Substring(0, 1) == "'"
-                                    || (long)((Dictionary<string, Object>)cellObj)["vtype"] == 50L))
+                                    || ((Dictionary<string, Object>)cellObj).ContainsKey("vtype")
+                                    && (long)((Dictionary<string, Object>)cellObj)["vtype"] == 50L))
                                 {
                                     checkText = (string)((Dictionary<string, Object>)cellObj)["rtext"];
                                     excelService.SetCellProperty(Worksheet, row, col, CellInfo.Source, text);
