@@ -37,6 +37,8 @@ namespace EvbeDex.Controller
             Excel.Workbook excelWorkbook = (Excel.Workbook)ht["SelectedWorkbook"];
 
             string sheetName = selectedSheet.Name;
+            // An apostrophe in the name is doubled inside the quoted sheet reference.
+            string quotedName = sheetName.Replace("'", "''");
 
             string excelName = excelWorkbook.Name;
             string topRightCell, bottomLeftCell;
@@ -63,10 +65,10 @@ namespace EvbeDex.Controller
             // them current when rows or columns are inserted or deleted above or left of the
             // region.
             ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(createdWorksheet, this.egSession, "Synced Region / " + name, 7, "=CELL(\"address\", '" + 
-                sheetName + "'!A1)", "=CELL(\"row\", '" + sheetName + "'!" + topRightCell + ")"
-                , "=CELL(\"col\", '" + sheetName + "'!" + topRightCell + ")", 
-                "=CELL(\"row\", '" + sheetName + "'!" + bottomLeftCell + ")",
-                "=CELL(\"col\", '" + sheetName + "'!" + bottomLeftCell + ")"
+                quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!" + topRightCell + ")"
+                , "=CELL(\"col\", '" + quotedName + "'!" + topRightCell + ")", 
+                "=CELL(\"row\", '" + quotedName + "'!" + bottomLeftCell + ")",
+                "=CELL(\"col\", '" + quotedName + "'!" + bottomLeftCell + ")"
                 , ess.SpreadsheetId, essheet.SheetId, false, false,true); 
            
             // Permissions that allow only reading still create the link, but mark it read-only.

@@ -125,13 +125,15 @@ namespace EvbeDex.Entity
                                         // Type 6 is an opened-sheet entry; the CELL formulas give
                                         // the sheet's start address, start row and column, and end
                                         // row and column at column IV of the last row, so the
-                                        // range follows the sheet if it is renamed or moved.
+                                        // range follows the sheet if it is renamed or moved. An
+                                        // apostrophe in the name is doubled inside the quotes.
+                                        string quotedName = newSheet.Name.Replace("'", "''");
                                         OpenedSheetEntry entry = (OpenedSheetEntry)excelService.AddEntryOnConfigSheet(configSheet, egSession, "Opened Workbook Sheet / " + newSheet.Name, 6,										
-                                        "=CELL(\"address\", '" + newSheet.Name + "'!A1)",
-                                        "=CELL(\"row\", '" + newSheet.Name + "'!A1)",
-                                        "=CELL(\"col\", '" + newSheet.Name + "'!A1)",
-                                        "=CELL(\"row\", '" + newSheet.Name + "'!IV" + (newSheet.Cells.Rows.Count) + ")",
-                                        "=CELL(\"col\", '" + newSheet.Name + "'!IV" + (newSheet.Cells.Rows.Count) + ")",
+                                        "=CELL(\"address\", '" + quotedName + "'!A1)",
+                                        "=CELL(\"row\", '" + quotedName + "'!A1)",
+                                        "=CELL(\"col\", '" + quotedName + "'!A1)",
+                                        "=CELL(\"row\", '" + quotedName + "'!IV" + (newSheet.Cells.Rows.Count) + ")",
+                                        "=CELL(\"col\", '" + quotedName + "'!IV" + (newSheet.Cells.Rows.Count) + ")",
                                         BookId, sheetId, false,false,false);
                                         entry.Disabled = false;
                                         entry.BookName = Workbook.Name;
