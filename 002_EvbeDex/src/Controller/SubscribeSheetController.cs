@@ -65,10 +65,16 @@ namespace EvbeDex.Controller
                     string alterSheetName = "EG-" + sheet.SheetName;
                     int i = 1;
                     Workbook targetBookName = editGridMenu.getCurrentWorkbook();
+                    // The name is cut to 30 characters before the uniqueness check, and further
+                    // for a numbered suffix, so the name checked is the name added.
+                    if (alterSheetName.Length > 30)
+                        alterSheetName = alterSheetName.Substring(0, 30);
                     //Check if sheet is exist
                     if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
                     {
                         String islength = "(" + i + ")";
+                        if (alterSheetName.Length > 26)
+                            alterSheetName = alterSheetName.Substring(0, 26);
                         alterSheetName += islength;
                         while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
                         {
@@ -78,10 +84,6 @@ namespace EvbeDex.Controller
                             alterSheetName += islength;
                         }
                     }
-                    // Truncation happens after the uniqueness check, so a name cut to 30
-                    // characters may again match an existing sheet.
-                    if (alterSheetName.Length > 30)
-                        alterSheetName = alterSheetName.Substring(0, 30);
                     // The new sheet is placed after the current last worksheet.
                     Worksheet tbase = excelService.GetWorksheetByIndex(targetBookName, targetBookName.Worksheets.Count);
                     Worksheet ws = excelService.AddWorksheet(targetBookName, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
@@ -94,9 +96,11 @@ namespace EvbeDex.Controller
                             false, false, false, false, false, false, false, false);
                         // Type 2 marks a subscribed sheet. The region formulas end at column IV on
                         // the last row, so the entry covers the whole sheet.
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, 2, "=CELL(\"address\", '" + ws.Name + "'!A1)", "=CELL(\"row\", '" + ws.Name + "'!A1)", "=CELL(\"col\", '" + ws.Name + "'!A1)",
-                            "=CELL(\"row\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
-                            "=CELL(\"col\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
+                        // An apostrophe in the name is doubled inside the quoted sheet reference.
+                        string quotedName = ws.Name.Replace("'", "''");
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, 2, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                            "=CELL(\"row\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
+                            "=CELL(\"col\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                             spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
 
                         // These fields must be set before addEntry, which rejects a null BookName

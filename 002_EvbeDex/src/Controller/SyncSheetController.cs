@@ -58,14 +58,18 @@ namespace EvbeDex.Controller
                 {
                     Worksheet configsheet;
                     configsheet = getConfigWorksheet();
-                    // The base name is "Sync -" plus the remote name. Duplicate names get a
-                    // numbered suffix such as "(1)" or "(2)", and the name is cut to 30 characters
-                    // only after the uniqueness check.
+                    // The base name is "Sync -" plus the remote name. It is cut to 30 characters
+                    // before the uniqueness check, and further for a numbered suffix such as "(1)"
+                    // or "(2)" that duplicate names get, so the name checked is the name added.
                     string alterSheetName = "Sync -" + sheet.SheetName;
                     int i = 1;
+                    if (alterSheetName.Length > 30)
+                        alterSheetName = alterSheetName.Substring(0, 30);
                     if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                     {
                         String setlength = "(" + i + ")";
+                        if (alterSheetName.Length > 26)
+                            alterSheetName = alterSheetName.Substring(0, 26);
                         alterSheetName += setlength;
                         while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                         {
@@ -76,16 +80,16 @@ namespace EvbeDex.Controller
                         }
                     }
 
-                    if (alterSheetName.Length > 30)
-                        alterSheetName = alterSheetName.Substring(0, 30);
                     Worksheet tbase = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
                     Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
                     if (ws != null)
                     {
-                        // Type 4 marks a synced sheet; its region is set to A1 through J12.
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, 4, "=CELL(\"address\", '" + ws.Name + "'!A1)", "=CELL(\"row\", '" + ws.Name + "'!A1)", "=CELL(\"col\", '" + ws.Name + "'!A1)",
-                        "=CELL(\"row\", '" + ws.Name + "'!J12)",
-                        "=CELL(\"col\", '" + ws.Name + "'!J12)",
+                        // Type 4 marks a synced sheet; its region is set to A1 through J12. An
+                        // apostrophe in the name is doubled inside the quoted sheet reference.
+                        string quotedName = ws.Name.Replace("'", "''");
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, 4, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                        "=CELL(\"row\", '" + quotedName + "'!J12)",
+                        "=CELL(\"col\", '" + quotedName + "'!J12)",
                         spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
 
                         // Remote permissions without full write access mark the entry ReadOnly.
