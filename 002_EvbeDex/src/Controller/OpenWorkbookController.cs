@@ -58,23 +58,21 @@ namespace EvbeDex.Controller
                         excelService.SaveWorkbook(newBook, filePath, Excel.XlSaveAsAccessMode.xlShared);
                         excelService.CloseWorkbook(newBook);
 
-                        // FileMode.Open does not truncate, so any bytes beyond the export's length
-                        // stay from the earlier save.
-                        System.IO.Stream s = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Write);
-
-                        System.IO.Stream editGridStream = spreadsheet.Export("application/vnd.ms-excel");
-                        int size = 0x100;
-                        byte[] bytes = new byte[size];
-
-                        int numBytes = editGridStream.Read(bytes, 0, size);
-                        while (numBytes > 0)
+                        // FileMode.Create truncates, so no bytes of the earlier save stay beyond
+                        // the export's length; both streams are closed even when one fails.
+                        using (System.IO.Stream s = System.IO.File.Open(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                        using (System.IO.Stream editGridStream = spreadsheet.Export("application/vnd.ms-excel"))
                         {
-                            s.Write(bytes, 0, numBytes);
-                            numBytes = editGridStream.Read(bytes, 0, size);
-                        }
+                            int size = 0x100;
+                            byte[] bytes = new byte[size];
 
-                        editGridStream.Close();
-                        s.Close();
+                            int numBytes = editGridStream.Read(bytes, 0, size);
+                            while (numBytes > 0)
+                            {
+                                s.Write(bytes, 0, numBytes);
+                                numBytes = editGridStream.Read(bytes, 0, size);
+                            }
+                        }
 
                         Workbook savedWorkbook = excelService.OpenWorkbook(filePath);
 
