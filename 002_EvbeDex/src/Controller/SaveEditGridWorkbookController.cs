@@ -117,7 +117,18 @@ namespace EvbeDex.Controller
                 {
                     if (e.Type == RenleTecServiceExceptionType.PermissionDenied)
                         progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { setError("You do not have permission to override the content of the workbook on EditGrid." + (EditGridExcelAddin.Session.isUserLoggedIn() ? "" : " Please login and try again")); })); 
+                    else
+                        progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { setError("Error : " + e.Message); }));
 
+                    excelService.CloseWorkbook(tmpWorkbook);
+                }
+                catch (Exception e)
+                {
+                    // Any other failure, such as a lost connection or an Excel or file error,
+                    // is shown too, so the dialog does not wait for ever.
+                    logger.Error(e.Message);
+                    logger.Error(e.StackTrace);
+                    progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { setError("Error : " + e.Message); }));
                     excelService.CloseWorkbook(tmpWorkbook);
                 }
             };
