@@ -88,8 +88,65 @@ namespace EvbeDex.Tests
                 Assert.Equal("1550", sheet.get_Range("B4").Text);
                 Assert.Equal(2.0, ((Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["Config"]).get_Range("M1").Value2);
 
-                host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").SetCellValue("Sheet1", new CellPosition("B2"), "1000");
+                Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                book.SetCellValue("Sheet1", new CellPosition("B2"), "1000");
                 AddinHost.WaitFor(() => "1000".Equals(sheet.get_Range("B2").Text) && "1350".Equals(sheet.get_Range("B4").Text), "the remote change");
+                // A link formula whose argument is a cell, not quoted text, shows its value.
+                book.SetCellValue("Sheet1", new CellPosition("A5"), "=hyperlink(A2)");
+                AddinHost.WaitFor(() => "Rent".Equals(sheet.get_Range("A5").Text), "the link formula's value");
+            }
+        }
+
+        /// <summary>
+        /// A service sheet whose name is too long with the prefix is subscribed twice under two
+        /// names cut to fit, and one with an apostrophe is recorded on the Config sheet.
+        /// </summary>
+        [Fact]
+        public void SheetsOfLongOrQuotedNamesAreSubscribedAndRecorded()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                Spreadsheet book = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
+                book.CreateSheet("QuarterlyFiguresForTheYear2026", 3);
+                book.CreateSheet("Bob's", 4);
+                host.Login("acme/alice", "alice-pw");
+                for (int i = 0; i < 2; i++)
+                {
+                    ChooseSheet("acme/alice/Budget/QuarterlyFiguresForTheYear2026");
+                    host.Click("Subscribe Sheet");
+                }
+                ChooseSheet("acme/alice/Budget/Bob's");
+                host.Click("Subscribe Sheet");
+
+                Excel.Sheets sheets = host.Excel.ActiveWorkbook.Worksheets;
+                Assert.NotNull(sheets["EG-QuarterlyFiguresForTheYear2"]);
+                Assert.NotNull(sheets["EG-QuarterlyFiguresForTheY(1)"]);
+                Assert.NotNull(sheets["EG-Bob's"]);
+                Excel.Worksheet config = (Excel.Worksheet)sheets["Config"];
+                Assert.Equal("Subscribed Sheet / Bob's", config.get_Range("J3").Value2);
+                Assert.Equal(1.0, config.get_Range("B3").Value2);
+            }
+        }
+
+        /// <summary>
+        /// A sheet whose name Excel refuses, as it differs from another's in case only, is not
+        /// added, and leaves no sheet behind.
+        /// </summary>
+        [Fact]
+        public void SheetOfANameExcelRefusesLeavesNoSheet()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                ((Excel.Worksheet)host.Excel.ActiveSheet).Name = "eg-sheet1";
+                int count = host.Excel.ActiveWorkbook.Worksheets.Count;
+                ChooseSheet(Budget);
+                host.Click("Subscribe Sheet");
+
+                // Only the hidden Config sheet is added.
+                Assert.Equal(count + 1, host.Excel.ActiveWorkbook.Worksheets.Count);
             }
         }
 
@@ -122,8 +179,11 @@ namespace EvbeDex.Tests
             using (AddinHost host = new AddinHost())
             {
                 host.Login("acme/alice", "alice-pw");
+                // A sheet name with an apostrophe is quoted in the Config sheet's references.
+                ((Excel.Worksheet)host.Excel.ActiveSheet).Name = "Alice's";
                 Assert.Equal("", SyncRegion(host, "A1:B4", Budget, true));
                 Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveSheet;
+                Assert.Equal(4.0, ((Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["Config"]).get_Range("D1").Value2);
                 Assert.Equal("Rent", sheet.get_Range("A2").Text);
                 Assert.Equal("1550", sheet.get_Range("B4").Text);
                 // A sheet takes one synced region, so Sync Region is disabled on it.

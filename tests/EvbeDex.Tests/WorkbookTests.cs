@@ -108,6 +108,13 @@ namespace EvbeDex.Tests
 
                 string file = Path.Combine(Application.LocalUserAppDataPath, book.Name);
                 Assert.True(File.Exists(file));
+                // The file holds the export alone, with nothing left of the blank workbook saved first.
+                using (Stream export = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").Export("application/vnd.ms-excel"))
+                using (MemoryStream bytes = new MemoryStream())
+                {
+                    export.CopyTo(bytes);
+                    Assert.Equal(bytes.Length, new FileInfo(file).Length);
+                }
                 host.Unload();
                 Assert.False(File.Exists(file));
                 Assert.DoesNotContain(book, host.Excel.Workbooks.Cast<Excel.Workbook>());
@@ -181,6 +188,30 @@ namespace EvbeDex.Tests
                 Assert.Equal("You do not have permission to override the content of the workbook on EditGrid.", status[0]);
                 Spreadsheet prices = host.Api("acme/bob", "bob-pw").GetSpreadsheet("acme/bob/Prices");
                 Assert.Equal("0.5", prices.GetCellValue("Sheet1", new CellPosition("B2")).Value);
+            }
+        }
+
+        /// <summary>
+        /// Saving fails with the error shown and the dialog's OK enabled, when the spreadsheet was
+        /// deleted on the service and when the service cannot be reached.
+        /// </summary>
+        [Fact]
+        public void SaveThatFailsShowsTheError()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Open(host, "Budget");
+                host.Api("acme/alice", "alice-pw").DeleteSpreadsheet("acme/alice/Budget");
+                string[] status = AwaitSaveDialog();
+                host.Click("Save Workbook");
+                Assert.StartsWith("Error : ", status[0]);
+
+                host.StopServer();
+                status = AwaitSaveDialog();
+                host.Click("Save Workbook");
+                Assert.StartsWith("Error : ", status[0]);
             }
         }
 
