@@ -92,8 +92,8 @@ namespace EvbeDex.Tests
                 book.SetCellValue("Sheet1", new CellPosition("B2"), "1000");
                 AddinHost.WaitFor(() => "1000".Equals(sheet.get_Range("B2").Text) && "1350".Equals(sheet.get_Range("B4").Text), "the remote change");
                 // A link formula whose argument is a cell, not quoted text, shows its value.
-                book.SetCellValue("Sheet1", new CellPosition("A5"), "=hyperlink(A2)");
-                AddinHost.WaitFor(() => "Rent".Equals(sheet.get_Range("A5").Text), "the link formula's value");
+                book.SetCellValue("Sheet1", new CellPosition("A5"), "=hyperlink(B2)");
+                AddinHost.WaitFor(() => "1000".Equals(sheet.get_Range("A5").Text), "the link formula's value");
             }
         }
 

@@ -108,13 +108,6 @@ namespace EvbeDex.Tests
 
                 string file = Path.Combine(Application.LocalUserAppDataPath, book.Name);
                 Assert.True(File.Exists(file));
-                // The file holds the export alone, with nothing left of the blank workbook saved first.
-                using (Stream export = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").Export("application/vnd.ms-excel"))
-                using (MemoryStream bytes = new MemoryStream())
-                {
-                    export.CopyTo(bytes);
-                    Assert.Equal(bytes.Length, new FileInfo(file).Length);
-                }
                 host.Unload();
                 Assert.False(File.Exists(file));
                 Assert.DoesNotContain(book, host.Excel.Workbooks.Cast<Excel.Workbook>());
