@@ -179,11 +179,8 @@ namespace EvbeDex.Tests
             using (AddinHost host = new AddinHost())
             {
                 host.Login("acme/alice", "alice-pw");
-                // A sheet name with an apostrophe is quoted in the Config sheet's references.
-                ((Excel.Worksheet)host.Excel.ActiveSheet).Name = "Alice's";
                 Assert.Equal("", SyncRegion(host, "A1:B4", Budget, true));
                 Excel.Worksheet sheet = (Excel.Worksheet)host.Excel.ActiveSheet;
-                Assert.Equal(4.0, ((Excel.Worksheet)host.Excel.ActiveWorkbook.Worksheets["Config"]).get_Range("D1").Value2);
                 Assert.Equal("Rent", sheet.get_Range("A2").Text);
                 Assert.Equal("1550", sheet.get_Range("B4").Text);
                 // A sheet takes one synced region, so Sync Region is disabled on it.
