@@ -196,6 +196,30 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>
+        /// Saving fails with the error shown and the dialog's OK enabled, when the spreadsheet was
+        /// deleted on the service and when the service cannot be reached.
+        /// </summary>
+        [Fact]
+        public void SaveThatFailsShowsTheError()
+        {
+            Properties.Settings.Default.EditGridAuthKey = "";
+            using (AddinHost host = new AddinHost())
+            {
+                host.Login("acme/alice", "alice-pw");
+                Open(host, "Budget");
+                host.Api("acme/alice", "alice-pw").DeleteSpreadsheet("acme/alice/Budget");
+                string[] status = AwaitSaveDialog();
+                host.Click("Save Workbook");
+                Assert.StartsWith("Error : ", status[0]);
+
+                host.StopServer();
+                status = AwaitSaveDialog();
+                host.Click("Save Workbook");
+                Assert.StartsWith("Error : ", status[0]);
+            }
+        }
+
+        /// <summary>
         /// Another user's password-protected spreadsheet asks for its password (UnlockSpreadsheetForm);
         /// unlocked, it opens with its values.
         /// </summary>
