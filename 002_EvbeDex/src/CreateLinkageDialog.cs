@@ -110,10 +110,12 @@ namespace EvbeDex
             if (configSheet == null)
                 configSheet = excelService.AddWorksheet(workbook, EditGridExcelAddin.CONFIG_SHEET_NAME, Excel.XlSheetVisibility.xlSheetHidden, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
+            // An apostrophe in the name is doubled inside the quoted sheet reference.
+            string quotedName = ws.Name.Replace("'", "''");
             ConfigEntry entry = excelService.AddEntryOnConfigSheet(configSheet, egSession, "Linked Sheet / " + ws.Name, ConfigEntry.LINKED_SHEET,
-                "=CELL(\"address\", '" + ws.Name + "'!A1)", "=CELL(\"row\", '" + ws.Name + "'!A1)", "=CELL(\"col\", '" + ws.Name + "'!A1)",
-                "=CELL(\"row\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
-                "=CELL(\"col\", '" + ws.Name + "'!IV" + ws.Cells.Rows.Count + ")",
+                "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                "=CELL(\"row\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
+                "=CELL(\"col\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                 spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
             entry.BookName = workbook.Name;
             entry.SheetName = ws.Name;

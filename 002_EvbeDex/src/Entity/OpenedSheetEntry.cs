@@ -297,8 +297,8 @@ namespace EvbeDex.Entity
                                             int newBottomRightRow = rowIndex > BottomRight_Row.Value ? rowIndex : BottomRight_Row.Value;
                                             int newBottomRightColumn = colIndex > BottomRight_Col.Value ? colIndex : BottomRight_Col.Value;
                                             String newBottomRightCell = ExcelUtils.ConvertColumnNoToAB(newBottomRightColumn) + newBottomRightRow;
-                                            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value, "=CELL(\"row\", '" + Worksheet.Name + "'!" + newBottomRightCell + ")");
-                                            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value, "=CELL(\"col\", '" + Worksheet.Name + "'!" + newBottomRightCell + ")");
+                                            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightCell + ")");
+                                            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightCell + ")");
                                             updateBottomRightReference(newBottomRightRow, newBottomRightColumn);
                                         }
                                         // The cell is marked busy before the remote value is
@@ -617,9 +617,9 @@ namespace EvbeDex.Entity
         }
 
         private void resetReferenceToA1() {
-            excelService.SetCellProperty(configSheet, configIndex, 1, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName + "'!A1)");
-            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"row\", '" + SheetName + "'!A1)");
-            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Reference, "=CELL(\"col\", '" + SheetName + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, 1, Constants.PropCol_Reference, "=CELL(\"address\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Reference, "=CELL(\"row\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Reference, "=CELL(\"col\", '" + SheetName.Replace("'", "''") + "'!A1)");
         }
 
         private void handleLinkedSheet_CheckOutLayoutResponse(JavaScriptObject jsonResponse)
@@ -656,8 +656,8 @@ namespace EvbeDex.Entity
                                 // in each direction. An extent of 50 gives cell AY51.
                                 String to = ExcelUtils.ConvertColumnNoToAB(extendColIndex + 1) + (extendRowIndex + 1);
                                 cellRange = excelService.Get_Range(GetWorksheet(), "A1", to);
-                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value, "=CELL(\"row\", '" + Worksheet.Name + "'!" + to + ")");
-                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value, "=CELL(\"col\", '" + Worksheet.Name + "'!" + to + ")");
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + to + ")");
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + to + ")");
                                 BottomRight_Row = new CellInfo(extendRowIndex + 1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Reference));
                                 BottomRight_Col = new CellInfo(extendColIndex + 1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Reference));
                             }

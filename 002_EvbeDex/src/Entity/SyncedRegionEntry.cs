@@ -167,8 +167,8 @@ namespace EvbeDex.Entity
                                         // formulas pointing into the data sheet. Because they are
                                         // references, Excel shifts them when rows or columns move.
                                         // With column 3 and row 10 the formulas point at C10.
-                                        excelService.SetCellProperty(configSheet, configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name + "'!" + newBottomRight_CellName + ")");
-                                        excelService.SetCellProperty(configSheet, configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name + "'!" + newBottomRight_CellName + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
 
                                         this.updateBottomRightReference(newBottomRight_Row, newBottomRight_Col);
                                     }

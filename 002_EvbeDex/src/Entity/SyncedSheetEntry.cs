@@ -350,8 +350,8 @@ namespace EvbeDex.Entity
 
                                             String BottomRight_Address = ExcelUtils.ConvertColumnNoToAB(New_BottomRight_Col) + New_BottomRight_Row;
 
-                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name + "'!" + BottomRight_Address + ")");
-                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name + "'!" + BottomRight_Address + ")");
+                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
+                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
 
                                             this.updateBottomRightReference(New_BottomRight_Row, New_BottomRight_Col);
                                         }
@@ -912,9 +912,9 @@ namespace EvbeDex.Entity
 
         private void resetReferenceToA1()
         {
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 1, 4, "=CELL(\"address\", '" + SheetName + "'!A1)");
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, "=CELL(\"row\", '" + SheetName + "'!A1)");
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, "=CELL(\"col\", '" + SheetName + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 1, 4, "=CELL(\"address\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, "=CELL(\"row\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, "=CELL(\"col\", '" + SheetName.Replace("'", "''") + "'!A1)");
         }
 
         /// <summary>
