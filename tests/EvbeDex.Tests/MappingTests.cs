@@ -85,6 +85,15 @@ namespace EvbeDex.Tests
         }
 
         /// <summary>A Config row's columns: 10 name, 11 disabled, 12 deleted.</summary>
+        /// <summary>Saves the workbook in the test folder under the name and closes it; gives the file.</summary>
+        static string SaveAndClose(Excel.Workbook book, string name)
+        {
+            string file = Path.Combine(AddinHost.Dir, name);
+            book.SaveAs(file);
+            book.Close();
+            return file;
+        }
+
         static string Cell(Excel.Workbook book, string sheet, int row, int col)
         {
             return (string)((Excel.Range)((Excel.Worksheet)book.Worksheets[sheet]).Cells[row, col]).Text;
@@ -304,9 +313,7 @@ namespace EvbeDex.Tests
                 host.Login("acme/alice", "alice-pw");
                 Subscribe(host, "acme/alice/Budget/Sheet1");
                 Excel.Workbook book = host.Excel.ActiveWorkbook;
-                string file = Path.Combine(AddinHost.Dir, "reopen.xls");
-                book.SaveAs(file);
-                book.Close();
+                string file = SaveAndClose(book, "reopen.xls");
                 Spreadsheet budget = host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget");
                 budget.SetCellValue("Sheet1", new CellPosition("B2"), "1000");
 
@@ -333,9 +340,7 @@ namespace EvbeDex.Tests
                 host.Login("acme/alice", "alice-pw");
                 Subscribe(host, "acme/alice/Budget/Notes");
                 Excel.Workbook book = host.Excel.ActiveWorkbook;
-                string file = Path.Combine(AddinHost.Dir, "reopen-removed.xls");
-                book.SaveAs(file);
-                book.Close();
+                string file = SaveAndClose(book, "reopen-removed.xls");
                 host.Api("acme/alice", "alice-pw").GetSpreadsheet("acme/alice/Budget").DeleteSheet("Notes");
 
                 book = host.Excel.Workbooks.Open(file);
@@ -360,9 +365,7 @@ namespace EvbeDex.Tests
                     form.mappingListBox.SelectedIndex = 0;
                     Press(form, "DeleteButton");
                 });
-                string file = Path.Combine(AddinHost.Dir, "reopen-states.xls");
-                book.SaveAs(file);
-                book.Close();
+                string file = SaveAndClose(book, "reopen-states.xls");
 
                 book = host.Excel.Workbooks.Open(file);
                 Assert.Equal(2, EditGridExcelAddin.ConfigTable.getBookEntryList(book).Count);
@@ -384,9 +387,7 @@ namespace EvbeDex.Tests
                 host.Login("acme/alice", "alice-pw");
                 Link(host, "acme/alice/Budget/Notes");
                 Excel.Workbook book = host.Excel.ActiveWorkbook;
-                string file = Path.Combine(AddinHost.Dir, "reopen-linkage.xls");
-                book.SaveAs(file);
-                book.Close();
+                string file = SaveAndClose(book, "reopen-linkage.xls");
 
                 book = host.Excel.Workbooks.Open(file);
                 Assert.Single(EditGridExcelAddin.ConfigTable.getBookEntryListByType(book, Entity.ConfigEntry.LINKED_SHEET));
