@@ -343,14 +343,11 @@ namespace RenleTec.API.Client
             res.Close();
         }
 
-        /// <summary>
-        /// The parameter named col carries the row index, sent as "row".
-        /// </summary>
-        public void SetRowHeight(string sheetName, int col, int size)
+        public void SetRowHeight(string sheetName, int row, int size)
         {
             Dictionary<string, string> paramDict = new Dictionary<string, string>();
             paramDict["sheet"] = ResourcePath + "/" + sheetName;
-            paramDict["row"] = col.ToString();
+            paramDict["row"] = row.ToString();
             paramDict["size"] = size.ToString();
             RenleTecHttpResponse res = service.CallAction("spreadsheets/set-row-height", paramDict);
             res.Close();
