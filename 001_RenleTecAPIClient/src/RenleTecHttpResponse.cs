@@ -64,8 +64,7 @@ namespace RenleTec.API.Client
         {
             get
             {
-                AtomFeed feed = AtomFeed.LoadXml(ResponseXml);
-                return feed;
+                return AtomFeed.LoadXml(ResponseXml);
             }
         }
 
@@ -73,8 +72,7 @@ namespace RenleTec.API.Client
         {
             get
             {
-                AtomEntry entry = AtomEntry.LoadXml(ResponseXml.DocumentElement);
-                return entry;
+                return AtomEntry.LoadXml(ResponseXml.DocumentElement);
             }
         }
 
