@@ -167,7 +167,7 @@ namespace RenleTec.API.Client
                 Headers.Set("X-RenleTec-Authorization", apiToken);
             }
 
-            if ((Method == "POST" || Method == "PUT"))
+            if (Method == "POST" || Method == "PUT")
             {
                 if (requestBodyStream != null)
                 {
