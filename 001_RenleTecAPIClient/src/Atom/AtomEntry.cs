@@ -90,13 +90,9 @@ namespace RenleTec.API.Client.Atom
         protected void LoadXml(List<string> elementStack, XmlElement element)
         {
             isCreate = false;
-            XmlNodeList nodes = element.ChildNodes;
-            System.Collections.IEnumerator enumerator = nodes.GetEnumerator();
-
             bool hasSubElement = false;
-            while (enumerator.MoveNext())
+            foreach (XmlNode childNode in element.ChildNodes)
             {
-                XmlNode childNode = (XmlNode) enumerator.Current;
                 if (childNode.NodeType == XmlNodeType.Element)
                 {
                     hasSubElement = true;
