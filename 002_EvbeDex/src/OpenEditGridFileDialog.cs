@@ -796,7 +796,7 @@ namespace EvbeDex
 		private void ShowActiveSpreadsheets(object sender, EventArgs e)
 		{
             showLoadingMsg(SpreadsheetListView, WorksheetListView);
-			MethodInvoker genWorksheetsTask = new MethodInvoker(delegate() {
+			MethodInvoker genSpreadsheetsTask = new MethodInvoker(delegate() {
 				try
 				{
                     loadedSpreadsheetList = egSession.GetActiveSpreadsheetsByWorkspacePath(selectedWorkspace);
@@ -815,7 +815,7 @@ namespace EvbeDex
 					InvokeShowErrorMsg(ex.Message);
 				}
 			});
-			genWorksheetsTask.BeginInvoke(null, null);
+			genSpreadsheetsTask.BeginInvoke(null, null);
 		}
 		
 		/// <summary>
