@@ -34,10 +34,10 @@ namespace EvbeDex
 			private String resourcePath;
 			public bool isPublicWorkspace;
 
-            public WorkspaceSelectionItem(String label, String rosourcePath, bool isPublicWorkspace)
+            public WorkspaceSelectionItem(String label, String resourcePath, bool isPublicWorkspace)
 			{
 				this.Lable = label;
-				this.ResourcePath = rosourcePath;
+				this.ResourcePath = resourcePath;
 				this.isPublicWorkspace = isPublicWorkspace;
 			}
 
@@ -1299,10 +1299,10 @@ namespace EvbeDex
 			/// when a different view arrives, so the stack holds earlier views only. A repeat of
 			/// the same path and type is ignored so that reloads do not pile up entries.
 			/// </summary>
-			public void trackAccess(String resoucesPath, int type) 
+			public void trackAccess(String resourcesPath, int type) 
 			{
 				// reload the spreadsheet will cause too much back stack
-				if(lastVisitingEntry != null && resoucesPath.Equals(lastVisitingEntry.ResourcePath) && type == lastVisitingEntry.AccessType)
+				if(lastVisitingEntry != null && resourcesPath.Equals(lastVisitingEntry.ResourcePath) && type == lastVisitingEntry.AccessType)
 				{
 					return;
 				}
@@ -1310,7 +1310,7 @@ namespace EvbeDex
 				{
 					trackStack.Push(lastVisitingEntry);
 				}
-				lastVisitingEntry = new TrackingEntry(resoucesPath, type);
+				lastVisitingEntry = new TrackingEntry(resourcesPath, type);
 			}
 			
 			/// <summary>
