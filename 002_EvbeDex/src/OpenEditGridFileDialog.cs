@@ -660,7 +660,7 @@ namespace EvbeDex
 					item.Name = spreadsheetObject.SpreadsheetName;
 					item.SubItems.Add(ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetObject));
 					// The Tag holds the resource path that the selection handler reads back.
-					item.Tag = Convert.ToString(spreadsheetObject.ResourcePath);
+					item.Tag = spreadsheetObject.ResourcePath;
 					item.ImageIndex = 0;
                         
 					// check the spreadsheet permission, if it cannot open, then display as gray
@@ -697,7 +697,7 @@ namespace EvbeDex
 				Sheet worksheetObject = loadedWorksheetList[i];
 				ListViewItem item = new ListViewItem(worksheetObject.SheetName);
 				item.Name = worksheetObject.SheetName;
-				item.Tag = Convert.ToString(worksheetObject.ResourcePath);
+				item.Tag = worksheetObject.ResourcePath;
 				item.ImageIndex = 0;
 				
 				worksheetItems[i] = item;
