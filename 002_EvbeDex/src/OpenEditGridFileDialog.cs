@@ -198,7 +198,7 @@ namespace EvbeDex
 			// Read-only mode needs unlocking only for protected reads.
 			if(openMode.Equals(READ_ONLY_MODE)) 
 			{
-				if(permission.Equals("Protected Read Only") || permission.Equals("Proected Read and Write"))
+				if(permission.Equals(Constants.PROTECTED_READ_ONLY) || permission.Equals(Constants.PROTECTED_READ_WRITE))
 				{
 					needUnlock = true;
 				}
@@ -206,7 +206,7 @@ namespace EvbeDex
 			else if(openMode.Equals(READ_WRITE_MODE))
 			{
 				// Read-write mode needs unlocking only for protected writes.
-				if(permission.Equals("Read and Protected Write") || permission.Equals("Proected Read and Write"))
+				if(permission.Equals(Constants.READ_PROTECTED_WRITE) || permission.Equals(Constants.PROTECTED_READ_WRITE))
 				{
 					needUnlock = true;
 				}
@@ -585,22 +585,22 @@ namespace EvbeDex
 			{
 				switch(permission) 
 				{
-					case "Private":
+					case Constants.PRIVATE:
 					return false;
 					
-					case "Read Only":
+					case Constants.READ_ONLY:
 					return true;
 					
-					case "Read and Write":
+					case Constants.READ_WRITE:
 					return true;
 
-					case "Protected Read Only":
+					case Constants.PROTECTED_READ_ONLY:
 					return false;
 
-					case "Proected Read and Write":
+					case Constants.PROTECTED_READ_WRITE:
 					return false;
 
-					case "Read and Protected Write":
+					case Constants.READ_PROTECTED_WRITE:
 					return true;
 				}
 			}
@@ -608,22 +608,22 @@ namespace EvbeDex
 			{
 				switch(permission) 
 				{
-					case "Private":
+					case Constants.PRIVATE:
 					return false;
 					
-					case "Read Only":
+					case Constants.READ_ONLY:
 					return false;
 					
-					case "Read and Write":
+					case Constants.READ_WRITE:
 					return true;
 
-					case "Protected Read Only":
+					case Constants.PROTECTED_READ_ONLY:
 					return false;
 
-					case "Proected Read and Write":
+					case Constants.PROTECTED_READ_WRITE:
 					return false;
 
-					case "Read and Protected Write":
+					case Constants.READ_PROTECTED_WRITE:
 					return false;
 				}
 			}
