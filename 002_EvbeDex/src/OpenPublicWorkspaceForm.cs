@@ -39,11 +39,10 @@ namespace EvbeDex {
 
         public OpenPublicWorkspaceForm() {
             this.InitializeComponent();
-            ArrayList list = new ArrayList {
+            this.classificationComboBox.DataSource = new ArrayList {
                 "Personal Users",
                 "Organisation Users"
             };
-            this.classificationComboBox.DataSource = list;
             this.classificationComboBox.SelectedIndex = 0;
             // Enter submits and Escape cancels from any input field, not only through the buttons.
             classificationComboBox.KeyPress += new KeyPressEventHandler(keypressed);
