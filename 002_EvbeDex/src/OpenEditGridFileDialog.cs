@@ -34,10 +34,10 @@ namespace EvbeDex
 			private String resourcePath;
 			public bool isPublicWorkspace;
 
-            public WorkspaceSelectionItem(String label, String rosourcePath, bool isPublicWorkspace)
+            public WorkspaceSelectionItem(String label, String resourcePath, bool isPublicWorkspace)
 			{
 				this.Lable = label;
-				this.ResourcePath = rosourcePath;
+				this.ResourcePath = resourcePath;
 				this.isPublicWorkspace = isPublicWorkspace;
 			}
 
@@ -198,7 +198,7 @@ namespace EvbeDex
 			// Read-only mode needs unlocking only for protected reads.
 			if(openMode.Equals(READ_ONLY_MODE)) 
 			{
-				if(permission.Equals("Protected Read Only") || permission.Equals("Proected Read and Write"))
+				if(permission.Equals(Constants.PROTECTED_READ_ONLY) || permission.Equals(Constants.PROTECTED_READ_WRITE))
 				{
 					needUnlock = true;
 				}
@@ -206,7 +206,7 @@ namespace EvbeDex
 			else if(openMode.Equals(READ_WRITE_MODE))
 			{
 				// Read-write mode needs unlocking only for protected writes.
-				if(permission.Equals("Read and Protected Write") || permission.Equals("Proected Read and Write"))
+				if(permission.Equals(Constants.READ_PROTECTED_WRITE) || permission.Equals(Constants.PROTECTED_READ_WRITE))
 				{
 					needUnlock = true;
 				}
@@ -585,22 +585,22 @@ namespace EvbeDex
 			{
 				switch(permission) 
 				{
-					case "Private":
+					case Constants.PRIVATE:
 					return false;
 					
-					case "Read Only":
+					case Constants.READ_ONLY:
 					return true;
 					
-					case "Read and Write":
+					case Constants.READ_WRITE:
 					return true;
 
-					case "Protected Read Only":
+					case Constants.PROTECTED_READ_ONLY:
 					return false;
 
-					case "Proected Read and Write":
+					case Constants.PROTECTED_READ_WRITE:
 					return false;
 
-					case "Read and Protected Write":
+					case Constants.READ_PROTECTED_WRITE:
 					return true;
 				}
 			}
@@ -608,22 +608,22 @@ namespace EvbeDex
 			{
 				switch(permission) 
 				{
-					case "Private":
+					case Constants.PRIVATE:
 					return false;
 					
-					case "Read Only":
+					case Constants.READ_ONLY:
 					return false;
 					
-					case "Read and Write":
+					case Constants.READ_WRITE:
 					return true;
 
-					case "Protected Read Only":
+					case Constants.PROTECTED_READ_ONLY:
 					return false;
 
-					case "Proected Read and Write":
+					case Constants.PROTECTED_READ_WRITE:
 					return false;
 
-					case "Read and Protected Write":
+					case Constants.READ_PROTECTED_WRITE:
 					return false;
 				}
 			}
@@ -660,7 +660,7 @@ namespace EvbeDex
 					item.Name = spreadsheetObject.SpreadsheetName;
 					item.SubItems.Add(ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetObject));
 					// The Tag holds the resource path that the selection handler reads back.
-					item.Tag = Convert.ToString(spreadsheetObject.ResourcePath);
+					item.Tag = spreadsheetObject.ResourcePath;
 					item.ImageIndex = 0;
                         
 					// check the spreadsheet permission, if it cannot open, then display as gray
@@ -697,7 +697,7 @@ namespace EvbeDex
 				Sheet worksheetObject = loadedWorksheetList[i];
 				ListViewItem item = new ListViewItem(worksheetObject.SheetName);
 				item.Name = worksheetObject.SheetName;
-				item.Tag = Convert.ToString(worksheetObject.ResourcePath);
+				item.Tag = worksheetObject.ResourcePath;
 				item.ImageIndex = 0;
 				
 				worksheetItems[i] = item;
@@ -796,7 +796,7 @@ namespace EvbeDex
 		private void ShowActiveSpreadsheets(object sender, EventArgs e)
 		{
             showLoadingMsg(SpreadsheetListView, WorksheetListView);
-			MethodInvoker genWorksheetsTask = new MethodInvoker(delegate() {
+			MethodInvoker genSpreadsheetsTask = new MethodInvoker(delegate() {
 				try
 				{
                     loadedSpreadsheetList = egSession.GetActiveSpreadsheetsByWorkspacePath(selectedWorkspace);
@@ -815,7 +815,7 @@ namespace EvbeDex
 					InvokeShowErrorMsg(ex.Message);
 				}
 			});
-			genWorksheetsTask.BeginInvoke(null, null);
+			genSpreadsheetsTask.BeginInvoke(null, null);
 		}
 		
 		/// <summary>
@@ -1299,10 +1299,10 @@ namespace EvbeDex
 			/// when a different view arrives, so the stack holds earlier views only. A repeat of
 			/// the same path and type is ignored so that reloads do not pile up entries.
 			/// </summary>
-			public void trackAccess(String resoucesPath, int type) 
+			public void trackAccess(String resourcesPath, int type) 
 			{
 				// reload the spreadsheet will cause too much back stack
-				if(lastVisitingEntry != null && resoucesPath.Equals(lastVisitingEntry.ResourcePath) && type == lastVisitingEntry.AccessType)
+				if(lastVisitingEntry != null && resourcesPath.Equals(lastVisitingEntry.ResourcePath) && type == lastVisitingEntry.AccessType)
 				{
 					return;
 				}
@@ -1310,7 +1310,7 @@ namespace EvbeDex
 				{
 					trackStack.Push(lastVisitingEntry);
 				}
-				lastVisitingEntry = new TrackingEntry(resoucesPath, type);
+				lastVisitingEntry = new TrackingEntry(resourcesPath, type);
 			}
 			
 			/// <summary>

@@ -39,11 +39,10 @@ namespace EvbeDex {
 
         public OpenPublicWorkspaceForm() {
             this.InitializeComponent();
-            ArrayList list = new ArrayList {
+            this.classificationComboBox.DataSource = new ArrayList {
                 "Personal Users",
                 "Organisation Users"
             };
-            this.classificationComboBox.DataSource = list;
             this.classificationComboBox.SelectedIndex = 0;
             // Enter submits and Escape cancels from any input field, not only through the buttons.
             classificationComboBox.KeyPress += new KeyPressEventHandler(keypressed);
@@ -97,42 +96,42 @@ namespace EvbeDex {
             this.panel1.Controls.Add(this.organisation_label);
             this.panel1.Controls.Add(this.classificationComboBox);
             this.panel1.Controls.Add(this.classification_label);
-            this.panel1.Location = new Point(14, 0x22);
+            this.panel1.Location = new Point(14, 34);
             this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(0x162, 0x83);
+            this.panel1.Size = new Size(354, 131);
             this.panel1.TabIndex = 12;
-            this.username.Location = new Point(0x62, 90);
+            this.username.Location = new Point(98, 90);
             this.username.Name = "username";
-            this.username.Size = new Size(0xe5, 20);
+            this.username.Size = new Size(229, 20);
             this.username.TabIndex = 3;
             this.username_label.AutoSize = true;
-            this.username_label.Location = new Point(4, 0x5d);
+            this.username_label.Location = new Point(4, 93);
             this.username_label.Name = "username_label";
-            this.username_label.Size = new Size(0x37, 13);
+            this.username_label.Size = new Size(55, 13);
             this.username_label.TabIndex = 4;
             this.username_label.Text = "Username";
             this.organisation.Enabled = false;
-            this.organisation.Location = new Point(0x62, 0x34);
+            this.organisation.Location = new Point(98, 52);
             this.organisation.Name = "organisation";
-            this.organisation.Size = new Size(0xe5, 20);
+            this.organisation.Size = new Size(229, 20);
             this.organisation.TabIndex = 2;
             this.organisation_label.AutoSize = true;
-            this.organisation_label.Location = new Point(4, 0x38);
+            this.organisation_label.Location = new Point(4, 56);
             this.organisation_label.Name = "organisation_label";
-            this.organisation_label.Size = new Size(0x42, 13);
+            this.organisation_label.Size = new Size(66, 13);
             this.organisation_label.TabIndex = 2;
             this.organisation_label.Text = "Organisation";
             this.classificationComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             this.classificationComboBox.FormattingEnabled = true;
-            this.classificationComboBox.Location = new Point(0x62, 15);
+            this.classificationComboBox.Location = new Point(98, 15);
             this.classificationComboBox.Name = "classificationComboBox";
-            this.classificationComboBox.Size = new Size(230, 0x15);
+            this.classificationComboBox.Size = new Size(230, 21);
             this.classificationComboBox.TabIndex = 1;
             this.classificationComboBox.SelectedIndexChanged += new EventHandler(this.classificationComboBox_SelectedIndexChanged);
             this.classification_label.AutoSize = true;
-            this.classification_label.Location = new Point(4, 0x13);
+            this.classification_label.Location = new Point(4, 19);
             this.classification_label.Name = "classification_label";
-            this.classification_label.Size = new Size(0x44, 13);
+            this.classification_label.Size = new Size(68, 13);
             this.classification_label.TabIndex = 0;
             this.classification_label.Text = "Classification";
             this.descriptionLabel.AutoSize = true;
@@ -141,20 +140,20 @@ namespace EvbeDex {
             this.descriptionLabel.MaximumSize = new Size(350, 0);
             this.descriptionLabel.Name = "descriptionLabel";
             this.descriptionLabel.Padding = new Padding(10, 10, 10, 0);
-            this.descriptionLabel.Size = new Size(0x13f, 0x17);
+            this.descriptionLabel.Size = new Size(319, 23);
             this.descriptionLabel.TabIndex = 13;
             this.descriptionLabel.Text = "Please input the following to find a user's public spreadsheets";
-            this.openButton.Location = new Point(0xb5, 0xa9);
+            this.openButton.Location = new Point(181, 169);
             this.openButton.Name = "openButton";
-            this.openButton.Size = new Size(0x4d, 0x17);
+            this.openButton.Size = new Size(77, 23);
             this.openButton.TabIndex = 14;
             this.openButton.Text = "Open";
             this.openButton.UseVisualStyleBackColor = true;
             this.openButton.Click += new EventHandler(this.openButton_Click);
             this.cancelButton.DialogResult = DialogResult.Cancel;
-            this.cancelButton.Location = new Point(0x108, 0xa9);
+            this.cancelButton.Location = new Point(264, 169);
             this.cancelButton.Name = "cancelButton";
-            this.cancelButton.Size = new Size(0x4d, 0x17);
+            this.cancelButton.Size = new Size(77, 23);
             this.cancelButton.TabIndex = 15;
             this.cancelButton.Text = "Cancel";
             this.cancelButton.UseVisualStyleBackColor = true;
@@ -162,16 +161,16 @@ namespace EvbeDex {
             this.errorMsg.BlinkStyle = ErrorBlinkStyle.NeverBlink;
             this.errorMsg.ContainerControl = this;
             this.loadingImage.Image = (Image)resources.GetObject("loadingImage.Image");
-            this.loadingImage.Location = new Point(0x9b, 0xab);
+            this.loadingImage.Location = new Point(155, 171);
             this.loadingImage.Name = "loadingImage";
-            this.loadingImage.Size = new Size(20, 0x15);
+            this.loadingImage.Size = new Size(20, 21);
             this.loadingImage.TabIndex = 20;
             this.loadingImage.TabStop = false;
             this.loadingImage.Visible = false;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this.cancelButton;
-            base.ClientSize = new Size(380, 0xcb);
+            base.ClientSize = new Size(380, 203);
             base.Controls.Add(this.loadingImage);
             base.Controls.Add(this.cancelButton);
             base.Controls.Add(this.openButton);
