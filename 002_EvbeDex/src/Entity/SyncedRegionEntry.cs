@@ -40,7 +40,7 @@ namespace EvbeDex.Entity
         {
             // Every constructor sets the same type code, makes the entry writable and turns local
             // change checking on. A new constructor has to do the same.
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
         }
@@ -48,7 +48,7 @@ namespace EvbeDex.Entity
         public SyncedRegionEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
 
@@ -61,7 +61,7 @@ namespace EvbeDex.Entity
         public SyncedRegionEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex, bool protectWorksheet)
             : base(egSession)
         {
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
 

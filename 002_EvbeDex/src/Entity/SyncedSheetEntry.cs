@@ -32,7 +32,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
             this.ReadOnly = false;
             checkExcelChange = true;
             MappedCell_Row = 1;
@@ -42,7 +42,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
 
             this.ReadOnly = false;
             checkExcelChange = true;
@@ -54,7 +54,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex, bool protectWorksheet)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
             this.ReadOnly = false;
             checkExcelChange = true;
 
