@@ -654,7 +654,7 @@ namespace EvbeDex.Entity
             int type = Convert.ToInt32(((Dictionary<string, Object>)cellObj)["type"]);
             switch (type)
             {
-                case 2: // CELL_TYPE
+                case EditGridSpreadsheet.EG_TYPE_CELL_VALUE:
                     double row = convertRow_EditGridToExcel((long)((Dictionary<string, Object>)cellObj)["row"]);
                     double col = convertColumn_EditGridToExcel((long)((Dictionary<string, Object>)cellObj)["col"]);
 
@@ -760,7 +760,7 @@ namespace EvbeDex.Entity
                     break;
                 // Style blocks are limited to the whole region; HandleStyleUpdate intersects the
                 // target with it.
-                case 5: //STYLE
+                case EditGridSpreadsheet.EG_TYPE_STYLE:
                     HandleStyleUpdate(cellObj, getRangeOnExcel());
                     break;
             }

@@ -146,7 +146,7 @@ namespace EvbeDex.Entity
                     {
                     switch (Convert.ToInt32(oneSubCommand["type"]))
                     {
-                        case 2: //Cell Content Update
+                        case EditGridSpreadsheet.EG_TYPE_CELL_VALUE:
                             if ((long)oneSubCommand["sheetId"] == this.SheetId)
                             {
                                 int row = this.convertRow_EditGridToExcel((long)oneSubCommand["row"]);
@@ -191,20 +191,20 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 3: //Cell Size Update
+                        case EditGridSpreadsheet.EG_TYPE_CELL_SIZE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 this.HandleCellSizeUpdate(oneSubCommand);
                             }
                             break;
-                        case 5: //Style Update
+                        case EditGridSpreadsheet.EG_TYPE_STYLE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 Excel.Range range = this.getRangeOnExcel();
                                 this.HandleStyleUpdate(oneSubCommand, range);
                             }
                             break;
-                        case 6: //Clear
+                        case EditGridSpreadsheet.EG_TYPE_CLEAR_RANGE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 int startCol = convertColumn_EditGridToExcel((long)oneSubCommand["startCol"]);
@@ -228,14 +228,14 @@ namespace EvbeDex.Entity
                                     switch (clearType)
                                     {
                                         //Clear Content
-                                        case 1:
+                                        case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
                                             // clearType 1 clears content only, and clearType 7
                                             // clears content and style. Other values clear nothing
                                             // but still reset the checking table.
                                             this.ClearRangeContentAtOnce(isect);
                                             break;
                                         //Clear All
-                                        case 7:
+                                        case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
                                             this.ClearRangeContentStyleAtOnce(isect);
                                             break;
                                     }
@@ -253,7 +253,7 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 7: //Delete Rows
+                        case EditGridSpreadsheet.EG_TYPE_DEL_ROW:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 // The converted positions are held as doubles, so any address
@@ -363,7 +363,7 @@ namespace EvbeDex.Entity
                                 this.resetAddressReferences();
                             }
                             break;
-                        case 8: //Delete Colummns
+                        case EditGridSpreadsheet.EG_TYPE_DEL_COL:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 // Columns are handled the same way as rows: from greater than to
@@ -815,7 +815,7 @@ namespace EvbeDex.Entity
 
                 switch (type)
                 {
-                    case 3: // Size Update
+                    case EditGridSpreadsheet.EG_TYPE_CELL_SIZE:
                         this.HandleCellSizeUpdate(oneSubCommand);
                         break;
                 }
