@@ -355,7 +355,7 @@ namespace EvbeDex.Entity
                                 for (int row = TopLeft_Row.Value; row <= BottomRight_Row.Value; row++)
                                 {
                                     for (int col = TopLeft_Col.Value; col <= BottomRight_Col.Value; col++)
-                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, 6));
+                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, CellInfo.Source));
                                 }
 
                                 // The corner formulas are written back to the config sheet so that
@@ -467,7 +467,7 @@ namespace EvbeDex.Entity
                                 for (int row = TopLeft_Row.Value; row <= BottomRight_Row.Value; row++)
                                 {
                                     for (int col = TopLeft_Col.Value; col <= BottomRight_Col.Value; col++)
-                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, 6));
+                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, CellInfo.Source));
                                 }
 
                                 this.resetAddressReferences();

@@ -369,7 +369,7 @@ namespace EvbeDex.Entity
                                         // through to "rtext", which also keeps Substring(0, 1)
                                         // from throwing on an empty string.
                                         storedValue = (storedValue != String.Empty && (storedValue.Substring(0, 1) == "'" || storedValueType == 60)) ? storedValue : (String)subCommand["rtext"];
-                                        excelService.SetCellProperty(Worksheet, row, col, 5, storedValue);
+                                        excelService.SetCellProperty(Worksheet, row, col, ExcelService.VALUE2, storedValue);
                                         UpdateChangeCheckingTable(row, col, storedValue);
 
                                         CellState[ConfigEntry.getCellStateKey(row, col)] = true;
