@@ -159,8 +159,8 @@ namespace EvbeDex.Entity
                                 {
                                     if (row > this.BottomRight_Row.Value || col > this.BottomRight_Col.Value)
                                     {
-                                        int newBottomRight_Row = row > BottomRight_Row.Value ? row : (int)BottomRight_Row.Value;
-                                        int newBottomRight_Col = col > BottomRight_Col.Value ? col : (int)BottomRight_Col.Value;
+                                        int newBottomRight_Row = row > BottomRight_Row.Value ? row : BottomRight_Row.Value;
+                                        int newBottomRight_Col = col > BottomRight_Col.Value ? col : BottomRight_Col.Value;
 
                                         string newBottomRight_CellName = ExcelUtils.ConvertColumnNoToAB(newBottomRight_Col) + newBottomRight_Row;
                                         // The config sheet holds the bottom-right corner as CELL
@@ -400,7 +400,7 @@ namespace EvbeDex.Entity
                                     // The column start is converted to a double, so the range text
                                     // can contain a decimal.
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
-                                            "C" + ((double)BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
+                                            "C" + (BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
                                             "R" + (BottomRight_Row.Value - 1) +
                                             "C" + (BottomRight_Col.Value - 1);
 

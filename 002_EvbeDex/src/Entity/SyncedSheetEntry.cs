@@ -87,7 +87,7 @@ namespace EvbeDex.Entity
                     // The switch value is fixed at 5, so only the case whose constant equals 5
                     // runs; the four config cells read above are fetched but their values are
                     // discarded.
-                    switch ((int)key)
+                    switch (key)
                     {
                         case (int)WORKSHEET_CHANGE_KEY.INSERT_ROW_OP:
                             if (this.selectedRowCount <= 0)
@@ -551,8 +551,8 @@ namespace EvbeDex.Entity
                                     // The column handling mirrors the row case: from > to deletes
                                     // columns, from < to inserts them, and [to, from) or [from,
                                     // to) is locked while the shift runs.
-                                    double from = (double)this.convertColumn_EditGridToExcel((long)subCommand["from"]);
-                                    double to = (double)this.convertColumn_EditGridToExcel((long)subCommand["to"]);
+                                    double from = this.convertColumn_EditGridToExcel((long)subCommand["from"]);
+                                    double to = this.convertColumn_EditGridToExcel((long)subCommand["to"]);
                                     if (from > to)  //delete columns
                                     {
                                         logger.Debug("Delete columns");
