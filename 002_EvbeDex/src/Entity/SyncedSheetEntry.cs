@@ -83,7 +83,7 @@ namespace EvbeDex.Entity
                     getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 4, 5));
                     getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 5, 5));
 
-                    int key = 5;
+                    int key = (int)WORKSHEET_CHANGE_KEY.DATA_CHANGE;
                     // The switch value is fixed at 5, so only the case whose constant equals 5
                     // runs; the four config cells read above are fetched but their values are
                     // discarded.
