@@ -379,7 +379,6 @@ namespace EvbeDex.Entity
                     param.Add("sheetId", SheetId);
                     param.Add("range", getRangeOnEditGrid());
 
-                    Request checkoutRangeContentRequest = new Request();
                     Command checkoutContentCommand = new Command("CheckOutRangeContent", param);
 
                     checkoutContentCommand.Handler = delegate(JavaScriptObject checkoutContentResponse)
