@@ -718,7 +718,7 @@ namespace EvbeDex.Entity
             this.initializingMapping = true;
             logger.Debug("Subscribed sheet Initializing Region ....");
 
-            this.CreateChangeChecker(new EvbeDex.Utils.ExcelChangeChecker.OnChangeDetectedHandler(this.OnWorksheetChange));
+            this.CreateChangeChecker(this.OnWorksheetChange);
 
             // The mapped area is blanked before loading so that stale local values are not
             // compared against incoming content.
@@ -820,7 +820,7 @@ namespace EvbeDex.Entity
             logger.Debug("Entry # " + this.configIndex + " Subscribing bookRev update :: " + BookRevId);
             // The subscription starts from the sequence number taken at layout checkout, so remote
             // edits made during the load are delivered afterwards.
-            egSession.SubscriptToBookrevUpdate(BookRevId, SequenceNo, new EvbeDex.RenleTec.Command.JsonHandler(OnEventdDisconnect));
+            egSession.SubscriptToBookrevUpdate(BookRevId, SequenceNo, OnEventdDisconnect);
 
             UpdateRegion();
             // The checker starts last, after UpdateRegion, so its baseline is the loaded content.
