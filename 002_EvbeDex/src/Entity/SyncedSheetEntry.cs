@@ -162,8 +162,8 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
                                 int rowCount = this.selectedRowCount;
-                                EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
-                                insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
+                                EvbeDex.RenleTec.Command deleteRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
+                                deleteRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
@@ -174,8 +174,8 @@ namespace EvbeDex.Entity
                                     }
 
                                 };
-                                EvbeDex.RenleTec.Request insertRowReq = new EvbeDex.RenleTec.Request(insertRow);
-                                egSession.EnqueueGridRequest(insertRowReq);
+                                EvbeDex.RenleTec.Request deleteRowReq = new EvbeDex.RenleTec.Request(deleteRow);
+                                egSession.EnqueueGridRequest(deleteRowReq);
                             }
                             {
                                 for (int i = TopLeft_Row.Value; i <= BottomRight_Row.Value; i++)
@@ -252,8 +252,8 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
                                 int columnCount = this.selectedColumnCount;
-                                EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
-                                insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
+                                EvbeDex.RenleTec.Command deleteCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
+                                deleteCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
@@ -264,8 +264,8 @@ namespace EvbeDex.Entity
                                     }
                                 };
 
-                                EvbeDex.RenleTec.Request insertColReq = new EvbeDex.RenleTec.Request(insertCol);
-                                egSession.EnqueueGridRequest(insertColReq);
+                                EvbeDex.RenleTec.Request deleteColReq = new EvbeDex.RenleTec.Request(deleteCol);
+                                egSession.EnqueueGridRequest(deleteColReq);
                             }
                             {
                                 for (int i = TopLeft_Row.Value; i <= BottomRight_Row.Value; i++)
