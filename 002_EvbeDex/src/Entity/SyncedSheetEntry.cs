@@ -316,7 +316,7 @@ namespace EvbeDex.Entity
                     // handled and are skipped, so a replayed batch does not apply an edit twice.
                     if (seq > SequenceNo)
                     {
-                        String addressZeroCell = String.Empty, addressZeroRowZeroColCell = String.Empty;
+                        String rangeStartAddress = String.Empty, rangeEndAddress = String.Empty;
 
                         // Every branch of the switch changes the sheet or the mapping bounds under
                         // this mutex. The finally block releases it even when a branch throws.
@@ -397,11 +397,11 @@ namespace EvbeDex.Entity
                                     int endCol = this.convertColumn_EditGridToExcel((long)subCommand["endCol"]);
                                     int endRow = this.convertRow_EditGridToExcel((long)subCommand["endRow"]);
                                     long clearType = (long)subCommand["clearType"];
-                                    addressZeroCell = ExcelUtils.ConvertColumnNoToAB(startCol) + startRow;
-                                    addressZeroRowZeroColCell = ExcelUtils.ConvertColumnNoToAB(endCol) + endRow;
+                                    rangeStartAddress = ExcelUtils.ConvertColumnNoToAB(startCol) + startRow;
+                                    rangeEndAddress = ExcelUtils.ConvertColumnNoToAB(endCol) + endRow;
                                     Excel.Worksheet ws = this.GetWorksheet();
 
-                                    Excel.Range currentFind = excelService.Get_Range(ws, addressZeroCell, addressZeroRowZeroColCell);
+                                    Excel.Range currentFind = excelService.Get_Range(ws, rangeStartAddress, rangeEndAddress);
                                     Excel.Range IntersectRange = excelService.getIntersection(this.getRangeOnExcel(), currentFind);
 
                                     if (IntersectRange != null)
