@@ -751,8 +751,7 @@ namespace EvbeDex.Entity
                         // return then skips the break.
                         if (((Dictionary<string, Object>)cellObj).ContainsKey("seq"))
                         {
-                            long seq = (long)((Dictionary<string, Object>)cellObj)["seq"];
-                            SequenceNo = seq;
+                            SequenceNo = (long)((Dictionary<string, Object>)cellObj)["seq"];
                             return;
                         }
                     }
