@@ -854,8 +854,7 @@ namespace EvbeDex.Entity
             String from = ExcelUtils.ConvertColumnNoToAB(this.TopLeft_Col.Value) + TopLeft_Row.Value;
             String to = ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + BottomRight_Row.Value;
             logger.Debug("SyncRange = " + from + ":" + to);
-            Excel.Range range = excelService.Get_Range(GetWorksheet(), from, to);
-            return range;
+            return excelService.Get_Range(GetWorksheet(), from, to);
 
 
         }
