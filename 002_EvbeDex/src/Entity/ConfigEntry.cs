@@ -379,7 +379,6 @@ namespace EvbeDex.Entity
                     param.Add("sheetId", SheetId);
                     param.Add("range", getRangeOnEditGrid());
 
-                    Request checkoutRangeContentRequest = new Request();
                     Command checkoutContentCommand = new Command("CheckOutRangeContent", param);
 
                     checkoutContentCommand.Handler = delegate(JavaScriptObject checkoutContentResponse)
@@ -654,7 +653,7 @@ namespace EvbeDex.Entity
             int type = Convert.ToInt32(((Dictionary<string, Object>)cellObj)["type"]);
             switch (type)
             {
-                case 2: // CELL_TYPE
+                case EditGridSpreadsheet.EG_TYPE_CELL_VALUE:
                     double row = convertRow_EditGridToExcel((long)((Dictionary<string, Object>)cellObj)["row"]);
                     double col = convertColumn_EditGridToExcel((long)((Dictionary<string, Object>)cellObj)["col"]);
 
@@ -752,15 +751,14 @@ namespace EvbeDex.Entity
                         // return then skips the break.
                         if (((Dictionary<string, Object>)cellObj).ContainsKey("seq"))
                         {
-                            long seq = (long)((Dictionary<string, Object>)cellObj)["seq"];
-                            SequenceNo = seq;
+                            SequenceNo = (long)((Dictionary<string, Object>)cellObj)["seq"];
                             return;
                         }
                     }
                     break;
                 // Style blocks are limited to the whole region; HandleStyleUpdate intersects the
                 // target with it.
-                case 5: //STYLE
+                case EditGridSpreadsheet.EG_TYPE_STYLE:
                     HandleStyleUpdate(cellObj, getRangeOnExcel());
                     break;
             }

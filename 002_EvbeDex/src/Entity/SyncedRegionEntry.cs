@@ -40,7 +40,7 @@ namespace EvbeDex.Entity
         {
             // Every constructor sets the same type code, makes the entry writable and turns local
             // change checking on. A new constructor has to do the same.
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
         }
@@ -48,7 +48,7 @@ namespace EvbeDex.Entity
         public SyncedRegionEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
 
@@ -61,7 +61,7 @@ namespace EvbeDex.Entity
         public SyncedRegionEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex, bool protectWorksheet)
             : base(egSession)
         {
-            this.Type = 7;
+            this.Type = SYNCED_REGION;
             this.ReadOnly = false;
             this.checkExcelChange = true;
 
@@ -146,7 +146,7 @@ namespace EvbeDex.Entity
                     {
                     switch (Convert.ToInt32(oneSubCommand["type"]))
                     {
-                        case 2: //Cell Content Update
+                        case EditGridSpreadsheet.EG_TYPE_CELL_VALUE:
                             if ((long)oneSubCommand["sheetId"] == this.SheetId)
                             {
                                 int row = this.convertRow_EditGridToExcel((long)oneSubCommand["row"]);
@@ -159,8 +159,8 @@ namespace EvbeDex.Entity
                                 {
                                     if (row > this.BottomRight_Row.Value || col > this.BottomRight_Col.Value)
                                     {
-                                        int newBottomRight_Row = row > BottomRight_Row.Value ? row : (int)BottomRight_Row.Value;
-                                        int newBottomRight_Col = col > BottomRight_Col.Value ? col : (int)BottomRight_Col.Value;
+                                        int newBottomRight_Row = row > BottomRight_Row.Value ? row : BottomRight_Row.Value;
+                                        int newBottomRight_Col = col > BottomRight_Col.Value ? col : BottomRight_Col.Value;
 
                                         string newBottomRight_CellName = ExcelUtils.ConvertColumnNoToAB(newBottomRight_Col) + newBottomRight_Row;
                                         // The config sheet holds the bottom-right corner as CELL
@@ -191,20 +191,20 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 3: //Cell Size Update
+                        case EditGridSpreadsheet.EG_TYPE_CELL_SIZE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 this.HandleCellSizeUpdate(oneSubCommand);
                             }
                             break;
-                        case 5: //Style Update
+                        case EditGridSpreadsheet.EG_TYPE_STYLE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 Excel.Range range = this.getRangeOnExcel();
                                 this.HandleStyleUpdate(oneSubCommand, range);
                             }
                             break;
-                        case 6: //Clear
+                        case EditGridSpreadsheet.EG_TYPE_CLEAR_RANGE:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 int startCol = convertColumn_EditGridToExcel((long)oneSubCommand["startCol"]);
@@ -228,14 +228,14 @@ namespace EvbeDex.Entity
                                     switch (clearType)
                                     {
                                         //Clear Content
-                                        case 1:
+                                        case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
                                             // clearType 1 clears content only, and clearType 7
                                             // clears content and style. Other values clear nothing
                                             // but still reset the checking table.
                                             this.ClearRangeContentAtOnce(isect);
                                             break;
                                         //Clear All
-                                        case 7:
+                                        case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
                                             this.ClearRangeContentStyleAtOnce(isect);
                                             break;
                                     }
@@ -253,7 +253,7 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 7: //Delete Rows
+                        case EditGridSpreadsheet.EG_TYPE_DEL_ROW:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 // The converted positions are held as doubles, so any address
@@ -355,7 +355,7 @@ namespace EvbeDex.Entity
                                 for (int row = TopLeft_Row.Value; row <= BottomRight_Row.Value; row++)
                                 {
                                     for (int col = TopLeft_Col.Value; col <= BottomRight_Col.Value; col++)
-                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, 6));
+                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, CellInfo.Source));
                                 }
 
                                 // The corner formulas are written back to the config sheet so that
@@ -363,7 +363,7 @@ namespace EvbeDex.Entity
                                 this.resetAddressReferences();
                             }
                             break;
-                        case 8: //Delete Colummns
+                        case EditGridSpreadsheet.EG_TYPE_DEL_COL:
                             if (this.SheetId == (long)oneSubCommand["sheetId"])
                             {
                                 // Columns are handled the same way as rows: from greater than to
@@ -400,7 +400,7 @@ namespace EvbeDex.Entity
                                     // The column start is converted to a double, so the range text
                                     // can contain a decimal.
                                     string syncedRange = "R" + (TopLeft_Row.Value - 1) +
-                                            "C" + ((double)BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
+                                            "C" + (BottomRight_Col.Value - (deletePosition_start - deletePosition_end)) + ":" +
                                             "R" + (BottomRight_Row.Value - 1) +
                                             "C" + (BottomRight_Col.Value - 1);
 
@@ -467,7 +467,7 @@ namespace EvbeDex.Entity
                                 for (int row = TopLeft_Row.Value; row <= BottomRight_Row.Value; row++)
                                 {
                                     for (int col = TopLeft_Col.Value; col <= BottomRight_Col.Value; col++)
-                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, 6));
+                                        this.UpdateChangeCheckingTable(row, col, (string)this.excelService.GetCellProperty(this.Worksheet, row, col, CellInfo.Source));
                                 }
 
                                 this.resetAddressReferences();
@@ -815,7 +815,7 @@ namespace EvbeDex.Entity
 
                 switch (type)
                 {
-                    case 3: // Size Update
+                    case EditGridSpreadsheet.EG_TYPE_CELL_SIZE:
                         this.HandleCellSizeUpdate(oneSubCommand);
                         break;
                 }

@@ -32,7 +32,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
             this.ReadOnly = false;
             checkExcelChange = true;
             MappedCell_Row = 1;
@@ -42,7 +42,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
 
             this.ReadOnly = false;
             checkExcelChange = true;
@@ -54,7 +54,7 @@ namespace EvbeDex.Entity
         public SyncedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex, bool protectWorksheet)
             : base(egSession)
         {
-            this.Type = 4;
+            this.Type = SYNCED_SHEET;
             this.ReadOnly = false;
             checkExcelChange = true;
 
@@ -83,11 +83,11 @@ namespace EvbeDex.Entity
                     getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 4, 5));
                     getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 5, 5));
 
-                    int key = 5;
+                    int key = (int)WORKSHEET_CHANGE_KEY.DATA_CHANGE;
                     // The switch value is fixed at 5, so only the case whose constant equals 5
                     // runs; the four config cells read above are fetched but their values are
                     // discarded.
-                    switch ((int)key)
+                    switch (key)
                     {
                         case (int)WORKSHEET_CHANGE_KEY.INSERT_ROW_OP:
                             if (this.selectedRowCount <= 0)
@@ -162,8 +162,8 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("row", Target.Row - 1);
                                 reqArgs2.Add("count", this.selectedRowCount);
                                 int rowCount = this.selectedRowCount;
-                                EvbeDex.RenleTec.Command insertRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
-                                insertRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
+                                EvbeDex.RenleTec.Command deleteRow = new EvbeDex.RenleTec.Command("DelRow", reqArgs2);
+                                deleteRow.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
@@ -174,8 +174,8 @@ namespace EvbeDex.Entity
                                     }
 
                                 };
-                                EvbeDex.RenleTec.Request insertRowReq = new EvbeDex.RenleTec.Request(insertRow);
-                                egSession.EnqueueGridRequest(insertRowReq);
+                                EvbeDex.RenleTec.Request deleteRowReq = new EvbeDex.RenleTec.Request(deleteRow);
+                                egSession.EnqueueGridRequest(deleteRowReq);
                             }
                             {
                                 for (int i = TopLeft_Row.Value; i <= BottomRight_Row.Value; i++)
@@ -252,8 +252,8 @@ namespace EvbeDex.Entity
                                 reqArgs2.Add("count", this.selectedColumnCount);
 
                                 int columnCount = this.selectedColumnCount;
-                                EvbeDex.RenleTec.Command insertCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
-                                insertCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
+                                EvbeDex.RenleTec.Command deleteCol = new EvbeDex.RenleTec.Command("DelCol", reqArgs2);
+                                deleteCol.Handler = delegate(Newtonsoft.Json.JavaScriptObject jsonResponse)
                                 {
                                     UpdateRegion();
 
@@ -264,8 +264,8 @@ namespace EvbeDex.Entity
                                     }
                                 };
 
-                                EvbeDex.RenleTec.Request insertColReq = new EvbeDex.RenleTec.Request(insertCol);
-                                egSession.EnqueueGridRequest(insertColReq);
+                                EvbeDex.RenleTec.Request deleteColReq = new EvbeDex.RenleTec.Request(deleteCol);
+                                egSession.EnqueueGridRequest(deleteColReq);
                             }
                             {
                                 for (int i = TopLeft_Row.Value; i <= BottomRight_Row.Value; i++)
@@ -316,7 +316,7 @@ namespace EvbeDex.Entity
                     // handled and are skipped, so a replayed batch does not apply an edit twice.
                     if (seq > SequenceNo)
                     {
-                        String addressZeroCell = String.Empty, addressZeroRowZeroColCell = String.Empty;
+                        String rangeStartAddress = String.Empty, rangeEndAddress = String.Empty;
 
                         // Every branch of the switch changes the sheet or the mapping bounds under
                         // this mutex. The finally block releases it even when a branch throws.
@@ -369,7 +369,7 @@ namespace EvbeDex.Entity
                                         // through to "rtext", which also keeps Substring(0, 1)
                                         // from throwing on an empty string.
                                         storedValue = (storedValue != String.Empty && (storedValue.Substring(0, 1) == "'" || storedValueType == 60)) ? storedValue : (String)subCommand["rtext"];
-                                        excelService.SetCellProperty(Worksheet, row, col, 5, storedValue);
+                                        excelService.SetCellProperty(Worksheet, row, col, ExcelService.VALUE2, storedValue);
                                         UpdateChangeCheckingTable(row, col, storedValue);
 
                                         CellState[ConfigEntry.getCellStateKey(row, col)] = true;
@@ -397,11 +397,11 @@ namespace EvbeDex.Entity
                                     int endCol = this.convertColumn_EditGridToExcel((long)subCommand["endCol"]);
                                     int endRow = this.convertRow_EditGridToExcel((long)subCommand["endRow"]);
                                     long clearType = (long)subCommand["clearType"];
-                                    addressZeroCell = ExcelUtils.ConvertColumnNoToAB(startCol) + startRow;
-                                    addressZeroRowZeroColCell = ExcelUtils.ConvertColumnNoToAB(endCol) + endRow;
+                                    rangeStartAddress = ExcelUtils.ConvertColumnNoToAB(startCol) + startRow;
+                                    rangeEndAddress = ExcelUtils.ConvertColumnNoToAB(endCol) + endRow;
                                     Excel.Worksheet ws = this.GetWorksheet();
 
-                                    Excel.Range currentFind = excelService.Get_Range(ws, addressZeroCell, addressZeroRowZeroColCell);
+                                    Excel.Range currentFind = excelService.Get_Range(ws, rangeStartAddress, rangeEndAddress);
                                     Excel.Range IntersectRange = excelService.getIntersection(this.getRangeOnExcel(), currentFind);
 
                                     if (IntersectRange != null)
@@ -551,8 +551,8 @@ namespace EvbeDex.Entity
                                     // The column handling mirrors the row case: from > to deletes
                                     // columns, from < to inserts them, and [to, from) or [from,
                                     // to) is locked while the shift runs.
-                                    double from = (double)this.convertColumn_EditGridToExcel((long)subCommand["from"]);
-                                    double to = (double)this.convertColumn_EditGridToExcel((long)subCommand["to"]);
+                                    double from = this.convertColumn_EditGridToExcel((long)subCommand["from"]);
+                                    double to = this.convertColumn_EditGridToExcel((long)subCommand["to"]);
                                     if (from > to)  //delete columns
                                     {
                                         logger.Debug("Delete columns");
@@ -718,7 +718,7 @@ namespace EvbeDex.Entity
             this.initializingMapping = true;
             logger.Debug("Subscribed sheet Initializing Region ....");
 
-            this.CreateChangeChecker(new EvbeDex.Utils.ExcelChangeChecker.OnChangeDetectedHandler(this.OnWorksheetChange));
+            this.CreateChangeChecker(this.OnWorksheetChange);
 
             // The mapped area is blanked before loading so that stale local values are not
             // compared against incoming content.
@@ -820,7 +820,7 @@ namespace EvbeDex.Entity
             logger.Debug("Entry # " + this.configIndex + " Subscribing bookRev update :: " + BookRevId);
             // The subscription starts from the sequence number taken at layout checkout, so remote
             // edits made during the load are delivered afterwards.
-            egSession.SubscriptToBookrevUpdate(BookRevId, SequenceNo, new EvbeDex.RenleTec.Command.JsonHandler(OnEventdDisconnect));
+            egSession.SubscriptToBookrevUpdate(BookRevId, SequenceNo, OnEventdDisconnect);
 
             UpdateRegion();
             // The checker starts last, after UpdateRegion, so its baseline is the loaded content.
@@ -854,8 +854,7 @@ namespace EvbeDex.Entity
             String from = ExcelUtils.ConvertColumnNoToAB(this.TopLeft_Col.Value) + TopLeft_Row.Value;
             String to = ExcelUtils.ConvertColumnNoToAB(this.BottomRight_Col.Value) + BottomRight_Row.Value;
             logger.Debug("SyncRange = " + from + ":" + to);
-            Excel.Range range = excelService.Get_Range(GetWorksheet(), from, to);
-            return range;
+            return excelService.Get_Range(GetWorksheet(), from, to);
 
 
         }
