@@ -301,12 +301,12 @@ namespace EvbeDex
             switch (type)
             {
                 //if type is opened spreadsheet
-                case 6:
+                case ConfigEntry.OPENED_WORKSHEET:
                     entry = new OpenedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is subscribed workbook
-                case 5:
+                case ConfigEntry.OPENED_WORKBOOK:
                     entry = new SubscribedWorkbookEntry(egSession);
                     entry.Name = mappingName;
                     entry.SetConfigReference(configSheet, row);
@@ -316,28 +316,28 @@ namespace EvbeDex
                     entry.Deleted = deleted;
                     break;
                 //if type is subscribed spreadsheet
-                case 2:
+                case ConfigEntry.SUBSCRIBED_SHEET:
                     entry = new SubscribedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is linked spreadsheet
-                case 3:
+                case ConfigEntry.LINKED_SHEET:
                     entry = new LinkedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is synced spreadsheet
-                case 4:
+                case ConfigEntry.SYNCED_SHEET:
                     entry = new SyncedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
-                case 0:
+                case ConfigEntry.SHEET_ENTRY:
                     // A plain sheet entry has no class of its own, so none is made and null is
                     // returned.
                     if (entry != null)
                         fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is synced region
-                case 7:
+                case ConfigEntry.SYNCED_REGION:
                     entry = new SyncedRegionEntry(egSession);
                     entry.Name = mappingName;
                     entry.SetConfigReference(configSheet, row);
@@ -669,7 +669,7 @@ namespace EvbeDex
 
                 // Only subscribed (2) and synced (4) sheets get live row and column formulas in B
                 // and C.
-                if (entry.Type == 2 || entry.Type == 4)
+                if (entry.Type == ConfigEntry.SUBSCRIBED_SHEET || entry.Type == ConfigEntry.SYNCED_SHEET)
                 {
                     if (isWorksheetFound)
                     {
