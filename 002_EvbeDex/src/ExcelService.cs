@@ -928,46 +928,46 @@ namespace EvbeDex
         {
             switch (editgrid_borderStyle)
             {
-                case 1:
+                case Constants.EDITGRID_BORDER_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                     }
                     break;
-                case 2:
+                case Constants.EDITGRID_BORDER_THICK_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlMedium;
                     }
                     break;
-                case 3:
+                case Constants.EDITGRID_BORDER_DASH_DOT:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDash;
                     }
                     break;
-                case 4:
+                case Constants.EDITGRID_BORDER_DOT:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDot;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlHairline;
                     }
                     break;
-                case 5:
+                case Constants.EDITGRID_BORDER_VERY_THICK_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlThick;
                     }
                     break;
-                case 6:
+                case Constants.EDITGRID_BORDER_DOUBLE:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDouble;
                     }
                     break;
-                case 8:
+                case Constants.EDITGRID_BORDER_THICK_DASH:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDash;
