@@ -259,7 +259,7 @@ namespace EvbeDex
             return (Excel.Range)MakeExcelCall(call, onFailure, "Find Range Intersection Failed");
         }
 
-        public ConfigEntry AddEntryOnConfigSheet(Excel.Worksheet configSheet, EditGridSession egSession, String mappingName, int type, object address, object topLeft_row, object topLift_col, object bottomRight_row, object bottomRight_col, object bookId, object sheetId, bool disabled, bool deleted, bool visible)
+        public ConfigEntry AddEntryOnConfigSheet(Excel.Worksheet configSheet, EditGridSession egSession, String mappingName, int type, object address, object topLeft_row, object topLeft_col, object bottomRight_row, object bottomRight_col, object bookId, object sheetId, bool disabled, bool deleted, bool visible)
         {
             bool success = false;
             // Finds the first row whose column A shows empty text, so gaps left by cleared rows
@@ -283,7 +283,7 @@ namespace EvbeDex
             // Both forms hit the same cells.
             SetCellProperty(configSheet, row, 1, VALUE2, address);
             SetCellProperty(configSheet, row, 2, VALUE2, topLeft_row);
-            SetCellProperty(configSheet, row, 3, VALUE2, topLift_col);
+            SetCellProperty(configSheet, row, 3, VALUE2, topLeft_col);
             SetCellProperty(configSheet, row, 4, VALUE2, bottomRight_row);
             SetCellProperty(configSheet, row, 5, VALUE2, bottomRight_col);
             SetCellProperty(Get_Range(configSheet, "F" + row, "F" + row), VALUE2, bookId);
@@ -806,7 +806,7 @@ namespace EvbeDex
                                 break;
                             case ROW_HIEGHT:
                                 // Divides by 1.3: 26 becomes 20 points.
-                                cell.RowHeight = ((int)value) / Convert.ToDouble(1.3);
+                                cell.RowHeight = ((int)value) / 1.3;
                                 break;
                             case FONT_STYLE:
                                 cell.Font.Name = value;
