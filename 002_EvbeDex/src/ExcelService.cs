@@ -187,11 +187,7 @@ namespace EvbeDex
                 return null;
             };
 
-            object result_obj = MakeExcelCall(call, onFailure, "GetWorksheet By Name Failed :: " + worksheetName);
-            if (result_obj != null)
-                return (Excel.Worksheet)result_obj;
-            else
-                return null;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Name Failed :: " + worksheetName);
         }
 
         /// <summary>
@@ -202,8 +198,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                Excel.Worksheet sheet = (Excel.Worksheet)workbook.Worksheets[index];
-                return sheet;
+                return (Excel.Worksheet)workbook.Worksheets[index];
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -211,8 +206,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Worksheet ws = (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Index Failed");
-            return ws;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Index Failed");
         }
 
         /// <summary>
@@ -472,8 +466,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Workbook wb = (Excel.Workbook)MakeExcelCall(call, onFailure, "Open Workbook Failed :: " + filePath);
-            return wb;
+            return (Excel.Workbook)MakeExcelCall(call, onFailure, "Open Workbook Failed :: " + filePath);
         }
 
         /// <summary>
@@ -495,8 +488,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Workbook wb = (Excel.Workbook)MakeExcelCall(call, onFailure, "Add Workbook Failed :: " + workbookName);
-            return wb;
+            return (Excel.Workbook)MakeExcelCall(call, onFailure, "Add Workbook Failed :: " + workbookName);
         }
 
         public Excel.Worksheet AddWorksheet(Excel.Workbook workbook, String sheetName, Excel.XlSheetVisibility visibility, object before, object after, object count, object type)
@@ -521,8 +513,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Worksheet ws = (Excel.Worksheet)MakeExcelCall(call, onFailure, "Add Worksheet Failed :: " + workbook.Name + "/" + sheetName);
-            return ws;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "Add Worksheet Failed :: " + workbook.Name + "/" + sheetName);
         }
 
 
@@ -1004,8 +995,7 @@ namespace EvbeDex
                     return null;
                 };
 
-                object obj = MakeExcelCall(call, onFailure, "Get Worksheet Property (" + field + ") Failed");
-                return obj;
+                return MakeExcelCall(call, onFailure, "Get Worksheet Property (" + field + ") Failed");
             }
             else
             {
@@ -1064,8 +1054,7 @@ namespace EvbeDex
                     return null;
                 };
 
-                object obj = MakeExcelCall(call, onFailure, "Get Cell Property ( " + getFieldName(field) + ") Failed");
-                return obj;
+                return MakeExcelCall(call, onFailure, "Get Cell Property ( " + getFieldName(field) + ") Failed");
             }
             else
             {
@@ -1086,8 +1075,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                object result = worksheet.Cells[rowIndex, columnIndex];
-                return result;
+                return worksheet.Cells[rowIndex, columnIndex];
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1095,16 +1083,14 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range cell = (Excel.Range)MakeExcelCall(call, onFailure, "Get Cells Failed ");
-            return cell;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Cells Failed ");
         }
 
         public Excel.Range GetUsedRange(Excel.Worksheet worksheet)
         {
             ExcelCall call = delegate
             {
-                Excel.Range range = worksheet.UsedRange;
-                return range;
+                return worksheet.UsedRange;
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1112,8 +1098,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range range2 = (Excel.Range)MakeExcelCall(call, onFailure, "Get Used Range Failed ");
-            return range2;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Used Range Failed ");
         }
 
         /// <summary>
@@ -1123,8 +1108,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                object result = worksheet.get_Range(start, end);
-                return result;
+                return worksheet.get_Range(start, end);
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1132,8 +1116,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range range = (Excel.Range)MakeExcelCall(call, onFailure, "Get Range Failed :: start = " + start + "/ end = " + end);
-            return range;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Range Failed :: start = " + start + "/ end = " + end);
         }
 
 
