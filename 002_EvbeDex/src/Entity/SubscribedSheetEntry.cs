@@ -32,7 +32,7 @@ namespace EvbeDex.Entity
         public bool protectWorksheet = true;
         public SubscribedSheetEntry(EditGridSession egSession):base(egSession)
         {
-            this.Type = 2;
+            this.Type = SUBSCRIBED_SHEET;
             this.ReadOnly = true;
             MappedCell_Row = 1;
             MappedCell_Col = 1;
@@ -41,7 +41,7 @@ namespace EvbeDex.Entity
         public SubscribedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            Type = 2;
+            Type = SUBSCRIBED_SHEET;
             ReadOnly = true;
             MappedCell_Row = 1;
             MappedCell_Col = 1;
@@ -54,7 +54,7 @@ namespace EvbeDex.Entity
         public SubscribedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex,bool protectWorksheet)
             : base(egSession)
         {
-            Type = 2;
+            Type = SUBSCRIBED_SHEET;
             ReadOnly = true;
             this.protectWorksheet = protectWorksheet;
             SetConfigReference(configSheet, configIndex);

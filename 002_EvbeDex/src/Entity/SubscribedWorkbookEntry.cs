@@ -26,12 +26,12 @@ namespace EvbeDex.Entity
         {
             // Type 5 marks a subscribed workbook; the menu looks up entries of this type to decide
             // whether the workbook can be saved back.
-            Type = 5;
+            Type = OPENED_WORKBOOK;
         }
 
         public SubscribedWorkbookEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex) : base(egSession)
         {
-            Type = 5;
+            Type = OPENED_WORKBOOK;
             SetConfigReference(configSheet, configIndex);
         }
 
@@ -128,7 +128,7 @@ namespace EvbeDex.Entity
                                         // range follows the sheet if it is renamed or moved. An
                                         // apostrophe in the name is doubled inside the quotes.
                                         string quotedName = newSheet.Name.Replace("'", "''");
-                                        OpenedSheetEntry entry = (OpenedSheetEntry)excelService.AddEntryOnConfigSheet(configSheet, egSession, "Opened Workbook Sheet / " + newSheet.Name, 6,										
+                                        OpenedSheetEntry entry = (OpenedSheetEntry)excelService.AddEntryOnConfigSheet(configSheet, egSession, "Opened Workbook Sheet / " + newSheet.Name, OPENED_WORKSHEET,										
                                         "=CELL(\"address\", '" + quotedName + "'!A1)",
                                         "=CELL(\"row\", '" + quotedName + "'!A1)",
                                         "=CELL(\"col\", '" + quotedName + "'!A1)",
