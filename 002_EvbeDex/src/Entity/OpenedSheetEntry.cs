@@ -280,7 +280,7 @@ namespace EvbeDex.Entity
                         int type = Convert.ToInt32(subCmd["type"]);
                         switch (type)
                         {
-                            case (int)Constants.UpdateCell:
+                            case Constants.UpdateCell:
                                 long sheetId = (long)subCmd["sheetId"];
                                 if (sheetId == SheetId)
                                 {
@@ -337,10 +337,10 @@ namespace EvbeDex.Entity
                                 // handled. Any other clear type is ignored.
                                 switch (clearType)
                                 {
-                                    case 1:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
                                         ClearRangeContentAtOnce(topLeftCell, bottomRightCell);
                                         break;
-                                    case 7:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
                                         ClearRangeContentStyleAtOnce(topLeftCell, bottomRightCell);
                                         break;
                                 }

@@ -110,7 +110,7 @@ namespace EvbeDex.Entity
                     switch (Convert.ToInt32(obj["type"]))
                     {
                         
-                        case 2: //CellContentUpdate
+                        case Constants.UpdateCell: //CellContentUpdate
                             
                             if ((long)obj["sheetId"] == this.SheetId)
                             {
@@ -147,19 +147,19 @@ namespace EvbeDex.Entity
                                 
                             }
                             break;
-                        case 3:
+                        case Constants.ResizeCell:
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 this.HandleCellSizeUpdate(obj);
                             }
                             break;
-                        case 5://handle cell style update.
+                        case Constants.ChgAttr://handle cell style update.
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 this.HandleStyleUpdate(obj, this.getRangeOnExcel());
                             }
                             break;
-                        case 6://clear
+                        case Constants.ClearRange://clear
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 // Remote coordinates are converted before building A1-style
@@ -174,16 +174,16 @@ namespace EvbeDex.Entity
                                 widthHeightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
                                 switch (clearType)
                                 {
-                                    case 1:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
                                         ClearRangeContentAtOnce(topLeftAddr, widthHeightAddr);
                                         break;
-                                    case 7:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
                                         ClearRangeContentStyleAtOnce(topLeftAddr, widthHeightAddr);
                                         break;
                                 }
                             }
                             break;
-                        case 7://HandleRowRangeUpdate
+                        case Constants.DelRow://HandleRowRangeUpdate
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 // A from greater than to means rows were removed: rows to..from-1
@@ -220,7 +220,7 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 8://HandleColRangeUpdate
+                        case Constants.DelCol://HandleColRangeUpdate
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 double colFrom = convertColumn_EditGridToExcel((long)obj["from"]);
@@ -519,10 +519,10 @@ namespace EvbeDex.Entity
                 int type =Convert.ToInt32(obj["type"]);
                 switch (type)
                 {
-                    case 3://UpdateCellSize
+                    case Constants.ResizeCell://UpdateCellSize
                         HandleCellSizeUpdate(obj);
                         break;
-                    case 9://UpdateReferList
+                    case Constants.UpdateLayout://UpdateReferList
                         cmds = (JavaScriptArray)obj["sheets"];
                         Excel.Range sourceRange = null;
                         foreach (JavaScriptObject jsObj in (List<object>)cmds)

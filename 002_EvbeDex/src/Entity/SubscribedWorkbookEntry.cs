@@ -96,7 +96,7 @@ namespace EvbeDex.Entity
                         int type = Convert.ToInt32(subCommand["type"]);
                         // Only sub-command type 9 carries the sheet list; other sub-commands are
                         // ignored.
-                        if (type == 9)
+                        if (type == Constants.UpdateLayout)
                         {
                             Request innerReq = new Request();
                             // This reassigns the variable the outer loop was built from; the outer
