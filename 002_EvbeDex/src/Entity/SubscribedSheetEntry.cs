@@ -128,8 +128,8 @@ namespace EvbeDex.Entity
                                         int newRow = row > this.BottomRight_Row.Value ? row : BottomRight_Row.Value;
                                         int newCol = col > this.BottomRight_Col.Value ? col : BottomRight_Col.Value;
                                         string newBottomRightAddress = Utils.ExcelUtils.ConvertColumnNoToAB(newCol) + newRow;
-                                        excelService.SetCellProperty(configSheet, configIndex, 4d, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
-                                        excelService.SetCellProperty(configSheet, configIndex, 5d, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
                                         this.updateBottomRightReference(newRow, newCol);
                                     }
                                     // The cell is flagged false while it is written, presumably so
@@ -496,15 +496,15 @@ namespace EvbeDex.Entity
         /// </summary>
         private void updateBottomRightReference(int row, int col)
         {
-            this.BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(configSheet, configIndex, 4, 4));
-            this.BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(configSheet, configIndex, 5, 4));
+            this.BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.FORMULA));
+            this.BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.FORMULA));
         }
 
         private void resetReferenceToA1()
         {
-            excelService.SetCellProperty(configSheet, (double)configIndex, 1d, 4, "=CELL(\"address\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(configSheet, (double)configIndex, 2d, 4, "=CELL(\"row\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(configSheet, (double)configIndex, 3d, 4, "=CELL(\"col\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, 1, ExcelService.FORMULA, "=CELL(\"address\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, ExcelService.FORMULA, "=CELL(\"row\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, ExcelService.FORMULA, "=CELL(\"col\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
         }
 
         /// <summary>
@@ -545,10 +545,10 @@ namespace EvbeDex.Entity
                                 // extent 50 gives AY51.
                                 string bottomRightRange = ExcelUtils.ConvertColumnNoToAB(extendCol + 1) + (extendRow + 1);
                                 sourceRange = excelService.Get_Range(this.GetWorksheet(), "A1", bottomRightRange);
-                                excelService.SetCellProperty(configSheet, configIndex, 4d, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
-                                excelService.SetCellProperty(configSheet, configIndex, 5d, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
-                                this.BottomRight_Row = new CellInfo(extendRow+1, excelService.GetCellProperty(configSheet, configIndex, 4, 4));
-                                this.BottomRight_Col = new CellInfo(extendCol+1, excelService.GetCellProperty(configSheet, configIndex, 5, 4));
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
+                                this.BottomRight_Row = new CellInfo(extendRow+1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.FORMULA));
+                                this.BottomRight_Col = new CellInfo(extendCol+1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.FORMULA));
                                }
                         }
                         // If no listed sheet matches SheetId, sourceRange stays null and no cell is
@@ -556,7 +556,7 @@ namespace EvbeDex.Entity
                         if (sourceRange != null)
                         foreach (Excel.Range range in sourceRange)
                         {
-                            this.CellState[getCellStateKey((int)excelService.GetCellProperty(range, 0), (int)excelService.GetCellProperty(range, 1))] = true;
+                            this.CellState[getCellStateKey((int)excelService.GetCellProperty(range, ExcelService.ROW), (int)excelService.GetCellProperty(range, ExcelService.COLUMN))] = true;
                         }
                         break;
                 }
