@@ -514,7 +514,7 @@ namespace EvbeDex.Entity
         private void handleLinkedSheet_CheckOutLayoutResponse(JavaScriptObject jsonResponse)
         {
             JavaScriptArray cmds = (JavaScriptArray)jsonResponse["subCommands"];
-            foreach (JavaScriptObject obj in (List<object>)cmds)
+            foreach (JavaScriptObject obj in cmds)
             {
                 int type =Convert.ToInt32(obj["type"]);
                 switch (type)
@@ -525,7 +525,7 @@ namespace EvbeDex.Entity
                     case Constants.UpdateLayout://UpdateReferList
                         cmds = (JavaScriptArray)obj["sheets"];
                         Excel.Range sourceRange = null;
-                        foreach (JavaScriptObject jsObj in (List<object>)cmds)
+                        foreach (JavaScriptObject jsObj in cmds)
                         {
                             long id = Convert.ToInt64(jsObj["id"]);
                             if (id == this.SheetId)
