@@ -106,7 +106,7 @@ namespace EvbeDex.Entity
                         }
                     }
                     string topLeftAddr = String.Empty;
-                    string widthHeightAddr = String.Empty;
+                    string bottomRightAddr = String.Empty;
                     switch (Convert.ToInt32(obj["type"]))
                     {
                         
@@ -171,14 +171,14 @@ namespace EvbeDex.Entity
                                 endRowRange = convertRow_EditGridToExcel((long)obj["endRow"]);
                                 clearType = (long)obj["clearType"];
                                 topLeftAddr = ExcelUtils.ConvertColumnNoToAB(beginColRange) + beginRowRange;
-                                widthHeightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
+                                bottomRightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
                                 switch (clearType)
                                 {
                                     case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
-                                        ClearRangeContentAtOnce(topLeftAddr, widthHeightAddr);
+                                        ClearRangeContentAtOnce(topLeftAddr, bottomRightAddr);
                                         break;
                                     case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
-                                        ClearRangeContentStyleAtOnce(topLeftAddr, widthHeightAddr);
+                                        ClearRangeContentStyleAtOnce(topLeftAddr, bottomRightAddr);
                                         break;
                                 }
                             }
@@ -299,20 +299,20 @@ namespace EvbeDex.Entity
             logger.Info("Entry #" + configIndex + " is going to be Enabled");
             try
             {
-                Spreadsheet ess = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(ess);
+                Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
+                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
                 // EndsWith also accepts the "Protected" variants, unlike the exact checks used
                 // when linking.
                 if (permission.EndsWith("Read Only") || permission.EndsWith("Read and Protected Write") || permission.EndsWith("Read and Write"))
                 {
                     // The latest revision is taken so that loading starts from the current remote
                     // state.
-                    this.BookRevId = ess.SpreadsheetRevisionId;
+                    this.BookRevId = spreadsheet.SpreadsheetRevisionId;
                     this.Disabled = false;
                     excelService.UpdateConfig(configSheet, this);
-                    List<ConfigEntry> enlst = new List<ConfigEntry>();
-                    enlst.Add(this);
-                    MappingInitializer mapInit = new MappingInitializer(enlst, this.Workbook);
+                    List<ConfigEntry> initMappingList = new List<ConfigEntry>();
+                    initMappingList.Add(this);
+                    MappingInitializer mapInit = new MappingInitializer(initMappingList, this.Workbook);
                     mapInit.StartInitializeMappings();
                     this.Remarks = "";
                     resultStatus = true;
