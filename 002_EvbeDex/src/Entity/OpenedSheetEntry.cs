@@ -416,8 +416,8 @@ namespace EvbeDex.Entity
                         // When "nop" is missing or zero, SequenceNo moves to this sub-command's
                         // seq. When "nop" is nonzero, the sub-command runs but SequenceNo stays
                         // where it was.
-                        bool isNop = subCmd.ContainsKey("nop") ? ((long)subCmd["nop"] == 0 ? true : false) : true;
-                        if (isNop)
+                        bool advanceSequence = subCmd.ContainsKey("nop") ? (long)subCmd["nop"] == 0 : true;
+                        if (advanceSequence)
                         {
                             SequenceNo = seq;
                         }
