@@ -483,8 +483,8 @@ namespace EvbeDex.Entity
             Request request = new Request();
             Hashtable checkOutHashtable = new Hashtable();
             checkOutHashtable.Add("bookRevId", BookRevId);
-            Command getChkRevCommnad = new Command("CheckOutLayout", checkOutHashtable);
-            getChkRevCommnad.Handler = delegate(JavaScriptObject checkOutLayoutResponse)
+            Command checkOutLayoutCommand = new Command("CheckOutLayout", checkOutHashtable);
+            checkOutLayoutCommand.Handler = delegate(JavaScriptObject checkOutLayoutResponse)
              {
                  // A type of -1 means the layout could not be checked out. The entry is disabled
                  // and the content request is never sent.
@@ -537,7 +537,7 @@ namespace EvbeDex.Entity
                      egSession.EnqueueGridRequest(reqCheckOutContent);
                  }
              };
-            request.addCommand(getChkRevCommnad);
+            request.addCommand(checkOutLayoutCommand);
             request.onFailure = onFailure;
             egSession.EnqueueGridRequest(request);
         }
