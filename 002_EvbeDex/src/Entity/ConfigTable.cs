@@ -40,9 +40,9 @@ namespace EvbeDex.Entity
             {
                 if (!workbook.Name.Equals(bookname))
                     continue;
-                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[workbook];
+                List<ConfigEntry> bookEntries = (List<ConfigEntry>)this[workbook];
                 
-                foreach (ConfigEntry entry in bookEntires)
+                foreach (ConfigEntry entry in bookEntries)
                 {
                     // Only entries of the type are asked for their worksheet; a book entry has none.
                     if ((entry.Type == type)&&(sheetname.Equals(entry.GetWorksheet().Name)))
@@ -57,9 +57,9 @@ namespace EvbeDex.Entity
             List<ConfigEntry> entryList = new List<ConfigEntry >();
             if (this.ContainsKey(workbook))
             {
-                List<ConfigEntry> bookEntires = (List<ConfigEntry>)this[workbook];
+                List<ConfigEntry> bookEntries = (List<ConfigEntry>)this[workbook];
                 
-                foreach (ConfigEntry entry in bookEntires)
+                foreach (ConfigEntry entry in bookEntries)
                 {
                     if (entry.Type == type)
                         entryList.Add(entry);
