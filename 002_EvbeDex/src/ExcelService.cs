@@ -226,7 +226,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Copy Worksheet Failed");
+            MakeExcelCall(call, onFailure, "Copy Worksheet Failed");
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Save Workbook Failed :: " + filePath);
+            MakeExcelCall(call, onFailure, "Save Workbook Failed :: " + filePath);
         }
 
         public void CloseWorkbook(Excel.Workbook workbook)
@@ -412,7 +412,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Close Workbook Failed");
+            MakeExcelCall(call, onFailure, "Close Workbook Failed");
         }
 
         /// <summary>
@@ -435,7 +435,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Close Workbooks Failed");
+            MakeExcelCall(call, onFailure, "Close Workbooks Failed");
         }
 
         public Excel.Workbook OpenWorkbook(String filePath)
@@ -545,7 +545,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Insert Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Insert Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
         }
 
 
@@ -573,7 +573,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Delete Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Delete Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
         }
 
 
@@ -600,7 +600,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Insert Columns at " + sheet.Name + " Failed :: column = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Insert Columns at " + sheet.Name + " Failed :: column = " + from + "/ count = " + count);
         }
 
 
@@ -627,7 +627,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Delete Columns Failed :: column = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Delete Columns Failed :: column = " + from + "/ count = " + count);
         }
 
 
@@ -691,7 +691,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Merge Range Failed ");
+            MakeExcelCall(call, onFailure, "Merge Range Failed ");
         }
 
         public void UnmergeCell(Excel.Range range)
@@ -707,7 +707,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Unmerge Range Failed ");
+            MakeExcelCall(call, onFailure, "Unmerge Range Failed ");
         }
 
         /// <summary>
@@ -727,7 +727,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Write Range Failed ");
+            MakeExcelCall(call, onFailure, "Write Range Failed ");
         }
 
         /// <summary>
@@ -891,7 +891,7 @@ namespace EvbeDex
                         return false;
                     };
 
-                    bool result = (bool)MakeExcelCall(call, onFailure, "Write Cell Property (" + getFieldName(field) + ") Failed ");
+                    MakeExcelCall(call, onFailure, "Write Cell Property (" + getFieldName(field) + ") Failed ");
             }
             else
             {
@@ -1140,7 +1140,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Protecting worksheet failed");
+            MakeExcelCall(call, onFailure, "Protecting worksheet failed");
         }
 
 
@@ -1159,7 +1159,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Unprotecting worksheet failed");
+            MakeExcelCall(call, onFailure, "Unprotecting worksheet failed");
         }
 
         public void Copy(Excel.Range source, Object destination)
@@ -1175,7 +1175,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Copy range failed ");
+            MakeExcelCall(call, onFailure, "Copy range failed ");
         }
 
         /// <summary>
@@ -1202,7 +1202,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Cut range failed ");
+            MakeExcelCall(call, onFailure, "Cut range failed ");
         }
 
         public void PasteSpecial(Excel.Range des, Excel.XlPasteType pasteType, Excel.XlPasteSpecialOperation operation, object skipBlanks, object transpose)
@@ -1218,7 +1218,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Paste Special Failed ");
+            MakeExcelCall(call, onFailure, "Paste Special Failed ");
         }
 
         /// <summary>
