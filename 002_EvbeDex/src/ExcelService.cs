@@ -187,11 +187,7 @@ namespace EvbeDex
                 return null;
             };
 
-            object result_obj = MakeExcelCall(call, onFailure, "GetWorksheet By Name Failed :: " + worksheetName);
-            if (result_obj != null)
-                return (Excel.Worksheet)result_obj;
-            else
-                return null;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Name Failed :: " + worksheetName);
         }
 
         /// <summary>
@@ -202,8 +198,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                Excel.Worksheet sheet = (Excel.Worksheet)workbook.Worksheets[index];
-                return sheet;
+                return (Excel.Worksheet)workbook.Worksheets[index];
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -211,8 +206,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Worksheet ws = (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Index Failed");
-            return ws;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "GetWorksheet By Index Failed");
         }
 
         /// <summary>
@@ -232,7 +226,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Copy Worksheet Failed");
+            MakeExcelCall(call, onFailure, "Copy Worksheet Failed");
         }
 
         /// <summary>
@@ -259,7 +253,7 @@ namespace EvbeDex
             return (Excel.Range)MakeExcelCall(call, onFailure, "Find Range Intersection Failed");
         }
 
-        public ConfigEntry AddEntryOnConfigSheet(Excel.Worksheet configSheet, EditGridSession egSession, String mappingName, int type, object address, object topLeft_row, object topLift_col, object bottomRight_row, object bottomRight_col, object bookId, object sheetId, bool disabled, bool deleted, bool visible)
+        public ConfigEntry AddEntryOnConfigSheet(Excel.Worksheet configSheet, EditGridSession egSession, String mappingName, int type, object address, object topLeft_row, object topLeft_col, object bottomRight_row, object bottomRight_col, object bookId, object sheetId, bool disabled, bool deleted, bool visible)
         {
             bool success = false;
             // Finds the first row whose column A shows empty text, so gaps left by cleared rows
@@ -283,7 +277,7 @@ namespace EvbeDex
             // Both forms hit the same cells.
             SetCellProperty(configSheet, row, 1, VALUE2, address);
             SetCellProperty(configSheet, row, 2, VALUE2, topLeft_row);
-            SetCellProperty(configSheet, row, 3, VALUE2, topLift_col);
+            SetCellProperty(configSheet, row, 3, VALUE2, topLeft_col);
             SetCellProperty(configSheet, row, 4, VALUE2, bottomRight_row);
             SetCellProperty(configSheet, row, 5, VALUE2, bottomRight_col);
             SetCellProperty(Get_Range(configSheet, "F" + row, "F" + row), VALUE2, bookId);
@@ -301,12 +295,12 @@ namespace EvbeDex
             switch (type)
             {
                 //if type is opened spreadsheet
-                case 6:
+                case ConfigEntry.OPENED_WORKSHEET:
                     entry = new OpenedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is subscribed workbook
-                case 5:
+                case ConfigEntry.OPENED_WORKBOOK:
                     entry = new SubscribedWorkbookEntry(egSession);
                     entry.Name = mappingName;
                     entry.SetConfigReference(configSheet, row);
@@ -316,28 +310,28 @@ namespace EvbeDex
                     entry.Deleted = deleted;
                     break;
                 //if type is subscribed spreadsheet
-                case 2:
+                case ConfigEntry.SUBSCRIBED_SHEET:
                     entry = new SubscribedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is linked spreadsheet
-                case 3:
+                case ConfigEntry.LINKED_SHEET:
                     entry = new LinkedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is synced spreadsheet
-                case 4:
+                case ConfigEntry.SYNCED_SHEET:
                     entry = new SyncedSheetEntry(egSession);
                     fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
-                case 0:
+                case ConfigEntry.SHEET_ENTRY:
                     // A plain sheet entry has no class of its own, so none is made and null is
                     // returned.
                     if (entry != null)
                         fillSheetEntry(entry, configSheet, row, mappingName, bookId, sheetId, disabled, deleted, visible);
                     break;
                 //if type is synced region
-                case 7:
+                case ConfigEntry.SYNCED_REGION:
                     entry = new SyncedRegionEntry(egSession);
                     entry.Name = mappingName;
                     entry.SetConfigReference(configSheet, row);
@@ -401,7 +395,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Save Workbook Failed :: " + filePath);
+            MakeExcelCall(call, onFailure, "Save Workbook Failed :: " + filePath);
         }
 
         public void CloseWorkbook(Excel.Workbook workbook)
@@ -418,7 +412,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Close Workbook Failed");
+            MakeExcelCall(call, onFailure, "Close Workbook Failed");
         }
 
         /// <summary>
@@ -441,7 +435,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Close Workbooks Failed");
+            MakeExcelCall(call, onFailure, "Close Workbooks Failed");
         }
 
         public Excel.Workbook OpenWorkbook(String filePath)
@@ -472,8 +466,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Workbook wb = (Excel.Workbook)MakeExcelCall(call, onFailure, "Open Workbook Failed :: " + filePath);
-            return wb;
+            return (Excel.Workbook)MakeExcelCall(call, onFailure, "Open Workbook Failed :: " + filePath);
         }
 
         /// <summary>
@@ -495,8 +488,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Workbook wb = (Excel.Workbook)MakeExcelCall(call, onFailure, "Add Workbook Failed :: " + workbookName);
-            return wb;
+            return (Excel.Workbook)MakeExcelCall(call, onFailure, "Add Workbook Failed :: " + workbookName);
         }
 
         public Excel.Worksheet AddWorksheet(Excel.Workbook workbook, String sheetName, Excel.XlSheetVisibility visibility, object before, object after, object count, object type)
@@ -521,8 +513,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Worksheet ws = (Excel.Worksheet)MakeExcelCall(call, onFailure, "Add Worksheet Failed :: " + workbook.Name + "/" + sheetName);
-            return ws;
+            return (Excel.Worksheet)MakeExcelCall(call, onFailure, "Add Worksheet Failed :: " + workbook.Name + "/" + sheetName);
         }
 
 
@@ -554,7 +545,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Insert Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Insert Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
         }
 
 
@@ -582,7 +573,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Delete Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Delete Rows at " + sheet.Name + " Failed :: row = " + from + "/ count = " + count);
         }
 
 
@@ -609,7 +600,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Insert Columns at " + sheet.Name + " Failed :: column = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Insert Columns at " + sheet.Name + " Failed :: column = " + from + "/ count = " + count);
         }
 
 
@@ -636,7 +627,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Delete Columns Failed :: column = " + from + "/ count = " + count);
+            MakeExcelCall(call, onFailure, "Delete Columns Failed :: column = " + from + "/ count = " + count);
         }
 
 
@@ -669,7 +660,7 @@ namespace EvbeDex
 
                 // Only subscribed (2) and synced (4) sheets get live row and column formulas in B
                 // and C.
-                if (entry.Type == 2 || entry.Type == 4)
+                if (entry.Type == ConfigEntry.SUBSCRIBED_SHEET || entry.Type == ConfigEntry.SYNCED_SHEET)
                 {
                     if (isWorksheetFound)
                     {
@@ -700,7 +691,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Merge Range Failed ");
+            MakeExcelCall(call, onFailure, "Merge Range Failed ");
         }
 
         public void UnmergeCell(Excel.Range range)
@@ -716,7 +707,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Unmerge Range Failed ");
+            MakeExcelCall(call, onFailure, "Unmerge Range Failed ");
         }
 
         /// <summary>
@@ -736,7 +727,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Write Range Failed ");
+            MakeExcelCall(call, onFailure, "Write Range Failed ");
         }
 
         /// <summary>
@@ -806,7 +797,7 @@ namespace EvbeDex
                                 break;
                             case ROW_HIEGHT:
                                 // Divides by 1.3: 26 becomes 20 points.
-                                cell.RowHeight = ((int)value) / Convert.ToDouble(1.3);
+                                cell.RowHeight = ((int)value) / 1.3;
                                 break;
                             case FONT_STYLE:
                                 cell.Font.Name = value;
@@ -900,7 +891,7 @@ namespace EvbeDex
                         return false;
                     };
 
-                    bool result = (bool)MakeExcelCall(call, onFailure, "Write Cell Property (" + getFieldName(field) + ") Failed ");
+                    MakeExcelCall(call, onFailure, "Write Cell Property (" + getFieldName(field) + ") Failed ");
             }
             else
             {
@@ -928,46 +919,46 @@ namespace EvbeDex
         {
             switch (editgrid_borderStyle)
             {
-                case 1:
+                case Constants.EDITGRID_BORDER_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                     }
                     break;
-                case 2:
+                case Constants.EDITGRID_BORDER_THICK_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlMedium;
                     }
                     break;
-                case 3:
+                case Constants.EDITGRID_BORDER_DASH_DOT:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDash;
                     }
                     break;
-                case 4:
+                case Constants.EDITGRID_BORDER_DOT:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDot;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlHairline;
                     }
                     break;
-                case 5:
+                case Constants.EDITGRID_BORDER_VERY_THICK_CONTINUOUS:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlContinuous;
                         cell.Borders[borderIndex].Weight = Excel.XlBorderWeight.xlThick;
                     }
                     break;
-                case 6:
+                case Constants.EDITGRID_BORDER_DOUBLE:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDouble;
                     }
                     break;
-                case 8:
+                case Constants.EDITGRID_BORDER_THICK_DASH:
                     foreach (Excel.Range cell in cells)
                     {
                         cell.Borders[borderIndex].LineStyle = Excel.XlLineStyle.xlDash;
@@ -1004,8 +995,7 @@ namespace EvbeDex
                     return null;
                 };
 
-                object obj = MakeExcelCall(call, onFailure, "Get Worksheet Property (" + field + ") Failed");
-                return obj;
+                return MakeExcelCall(call, onFailure, "Get Worksheet Property (" + field + ") Failed");
             }
             else
             {
@@ -1064,8 +1054,7 @@ namespace EvbeDex
                     return null;
                 };
 
-                object obj = MakeExcelCall(call, onFailure, "Get Cell Property ( " + getFieldName(field) + ") Failed");
-                return obj;
+                return MakeExcelCall(call, onFailure, "Get Cell Property ( " + getFieldName(field) + ") Failed");
             }
             else
             {
@@ -1086,8 +1075,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                object result = worksheet.Cells[rowIndex, columnIndex];
-                return result;
+                return worksheet.Cells[rowIndex, columnIndex];
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1095,16 +1083,14 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range cell = (Excel.Range)MakeExcelCall(call, onFailure, "Get Cells Failed ");
-            return cell;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Cells Failed ");
         }
 
         public Excel.Range GetUsedRange(Excel.Worksheet worksheet)
         {
             ExcelCall call = delegate
             {
-                Excel.Range range = worksheet.UsedRange;
-                return range;
+                return worksheet.UsedRange;
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1112,8 +1098,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range range2 = (Excel.Range)MakeExcelCall(call, onFailure, "Get Used Range Failed ");
-            return range2;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Used Range Failed ");
         }
 
         /// <summary>
@@ -1123,8 +1108,7 @@ namespace EvbeDex
         {
             ExcelCall call = delegate
             {
-                object result = worksheet.get_Range(start, end);
-                return result;
+                return worksheet.get_Range(start, end);
             };
 
             OnExcelCallFailure onFailure = delegate
@@ -1132,8 +1116,7 @@ namespace EvbeDex
                 return null;
             };
 
-            Excel.Range range = (Excel.Range)MakeExcelCall(call, onFailure, "Get Range Failed :: start = " + start + "/ end = " + end);
-            return range;
+            return (Excel.Range)MakeExcelCall(call, onFailure, "Get Range Failed :: start = " + start + "/ end = " + end);
         }
 
 
@@ -1157,7 +1140,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Protecting worksheet failed");
+            MakeExcelCall(call, onFailure, "Protecting worksheet failed");
         }
 
 
@@ -1176,7 +1159,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Unprotecting worksheet failed");
+            MakeExcelCall(call, onFailure, "Unprotecting worksheet failed");
         }
 
         public void Copy(Excel.Range source, Object destination)
@@ -1192,7 +1175,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Copy range failed ");
+            MakeExcelCall(call, onFailure, "Copy range failed ");
         }
 
         /// <summary>
@@ -1219,7 +1202,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Cut range failed ");
+            MakeExcelCall(call, onFailure, "Cut range failed ");
         }
 
         public void PasteSpecial(Excel.Range des, Excel.XlPasteType pasteType, Excel.XlPasteSpecialOperation operation, object skipBlanks, object transpose)
@@ -1235,7 +1218,7 @@ namespace EvbeDex
                 return false;
             };
 
-            bool result = (bool)MakeExcelCall(call, onFailure, "Paste Special Failed ");
+            MakeExcelCall(call, onFailure, "Paste Special Failed ");
         }
 
         /// <summary>

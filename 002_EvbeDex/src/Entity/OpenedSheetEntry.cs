@@ -280,7 +280,7 @@ namespace EvbeDex.Entity
                         int type = Convert.ToInt32(subCmd["type"]);
                         switch (type)
                         {
-                            case (int)Constants.UpdateCell:
+                            case Constants.UpdateCell:
                                 long sheetId = (long)subCmd["sheetId"];
                                 if (sheetId == SheetId)
                                 {
@@ -337,10 +337,10 @@ namespace EvbeDex.Entity
                                 // handled. Any other clear type is ignored.
                                 switch (clearType)
                                 {
-                                    case 1:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
                                         ClearRangeContentAtOnce(topLeftCell, bottomRightCell);
                                         break;
-                                    case 7:
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
                                         ClearRangeContentStyleAtOnce(topLeftCell, bottomRightCell);
                                         break;
                                 }
@@ -416,8 +416,8 @@ namespace EvbeDex.Entity
                         // When "nop" is missing or zero, SequenceNo moves to this sub-command's
                         // seq. When "nop" is nonzero, the sub-command runs but SequenceNo stays
                         // where it was.
-                        bool isNop = subCmd.ContainsKey("nop") ? ((long)subCmd["nop"] == 0 ? true : false) : true;
-                        if (isNop)
+                        bool advanceSequence = subCmd.ContainsKey("nop") ? (long)subCmd["nop"] == 0 : true;
+                        if (advanceSequence)
                         {
                             SequenceNo = seq;
                         }
@@ -483,8 +483,8 @@ namespace EvbeDex.Entity
             Request request = new Request();
             Hashtable checkOutHashtable = new Hashtable();
             checkOutHashtable.Add("bookRevId", BookRevId);
-            Command getChkRevCommnad = new Command("CheckOutLayout", checkOutHashtable);
-            getChkRevCommnad.Handler = delegate(JavaScriptObject checkOutLayoutResponse)
+            Command checkOutLayoutCommand = new Command("CheckOutLayout", checkOutHashtable);
+            checkOutLayoutCommand.Handler = delegate(JavaScriptObject checkOutLayoutResponse)
              {
                  // A type of -1 means the layout could not be checked out. The entry is disabled
                  // and the content request is never sent.
@@ -537,7 +537,7 @@ namespace EvbeDex.Entity
                      egSession.EnqueueGridRequest(reqCheckOutContent);
                  }
              };
-            request.addCommand(getChkRevCommnad);
+            request.addCommand(checkOutLayoutCommand);
             request.onFailure = onFailure;
             egSession.EnqueueGridRequest(request);
         }

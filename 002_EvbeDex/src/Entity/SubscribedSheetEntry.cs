@@ -32,7 +32,7 @@ namespace EvbeDex.Entity
         public bool protectWorksheet = true;
         public SubscribedSheetEntry(EditGridSession egSession):base(egSession)
         {
-            this.Type = 2;
+            this.Type = SUBSCRIBED_SHEET;
             this.ReadOnly = true;
             MappedCell_Row = 1;
             MappedCell_Col = 1;
@@ -41,7 +41,7 @@ namespace EvbeDex.Entity
         public SubscribedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex)
             : base(egSession)
         {
-            Type = 2;
+            Type = SUBSCRIBED_SHEET;
             ReadOnly = true;
             MappedCell_Row = 1;
             MappedCell_Col = 1;
@@ -54,7 +54,7 @@ namespace EvbeDex.Entity
         public SubscribedSheetEntry(EditGridSession egSession, Excel.Worksheet configSheet, int configIndex,bool protectWorksheet)
             : base(egSession)
         {
-            Type = 2;
+            Type = SUBSCRIBED_SHEET;
             ReadOnly = true;
             this.protectWorksheet = protectWorksheet;
             SetConfigReference(configSheet, configIndex);
@@ -106,11 +106,11 @@ namespace EvbeDex.Entity
                         }
                     }
                     string topLeftAddr = String.Empty;
-                    string widthHeightAddr = String.Empty;
+                    string bottomRightAddr = String.Empty;
                     switch (Convert.ToInt32(obj["type"]))
                     {
                         
-                        case 2: //CellContentUpdate
+                        case Constants.UpdateCell: //CellContentUpdate
                             
                             if ((long)obj["sheetId"] == this.SheetId)
                             {
@@ -128,8 +128,8 @@ namespace EvbeDex.Entity
                                         int newRow = row > this.BottomRight_Row.Value ? row : BottomRight_Row.Value;
                                         int newCol = col > this.BottomRight_Col.Value ? col : BottomRight_Col.Value;
                                         string newBottomRightAddress = Utils.ExcelUtils.ConvertColumnNoToAB(newCol) + newRow;
-                                        excelService.SetCellProperty(configSheet, configIndex, 4d, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
-                                        excelService.SetCellProperty(configSheet, configIndex, 5d, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRightAddress + ")");
                                         this.updateBottomRightReference(newRow, newCol);
                                     }
                                     // The cell is flagged false while it is written, presumably so
@@ -147,19 +147,19 @@ namespace EvbeDex.Entity
                                 
                             }
                             break;
-                        case 3:
+                        case Constants.ResizeCell:
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 this.HandleCellSizeUpdate(obj);
                             }
                             break;
-                        case 5://handle cell style update.
+                        case Constants.ChgAttr://handle cell style update.
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 this.HandleStyleUpdate(obj, this.getRangeOnExcel());
                             }
                             break;
-                        case 6://clear
+                        case Constants.ClearRange://clear
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 // Remote coordinates are converted before building A1-style
@@ -171,19 +171,19 @@ namespace EvbeDex.Entity
                                 endRowRange = convertRow_EditGridToExcel((long)obj["endRow"]);
                                 clearType = (long)obj["clearType"];
                                 topLeftAddr = ExcelUtils.ConvertColumnNoToAB(beginColRange) + beginRowRange;
-                                widthHeightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
+                                bottomRightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
                                 switch (clearType)
                                 {
-                                    case 1:
-                                        ClearRangeContentAtOnce(topLeftAddr, widthHeightAddr);
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_ONLY:
+                                        ClearRangeContentAtOnce(topLeftAddr, bottomRightAddr);
                                         break;
-                                    case 7:
-                                        ClearRangeContentStyleAtOnce(topLeftAddr, widthHeightAddr);
+                                    case EditGridSpreadsheet.EG_RANGE_CLEAR_TYPE_CONTENT_STYLE:
+                                        ClearRangeContentStyleAtOnce(topLeftAddr, bottomRightAddr);
                                         break;
                                 }
                             }
                             break;
-                        case 7://HandleRowRangeUpdate
+                        case Constants.DelRow://HandleRowRangeUpdate
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 // A from greater than to means rows were removed: rows to..from-1
@@ -220,7 +220,7 @@ namespace EvbeDex.Entity
                                 }
                             }
                             break;
-                        case 8://HandleColRangeUpdate
+                        case Constants.DelCol://HandleColRangeUpdate
                             if (this.SheetId == (long)obj["sheetId"])
                             {
                                 double colFrom = convertColumn_EditGridToExcel((long)obj["from"]);
@@ -299,20 +299,20 @@ namespace EvbeDex.Entity
             logger.Info("Entry #" + configIndex + " is going to be Enabled");
             try
             {
-                Spreadsheet ess = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(ess);
+                Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
+                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
                 // EndsWith also accepts the "Protected" variants, unlike the exact checks used
                 // when linking.
                 if (permission.EndsWith("Read Only") || permission.EndsWith("Read and Protected Write") || permission.EndsWith("Read and Write"))
                 {
                     // The latest revision is taken so that loading starts from the current remote
                     // state.
-                    this.BookRevId = ess.SpreadsheetRevisionId;
+                    this.BookRevId = spreadsheet.SpreadsheetRevisionId;
                     this.Disabled = false;
                     excelService.UpdateConfig(configSheet, this);
-                    List<ConfigEntry> enlst = new List<ConfigEntry>();
-                    enlst.Add(this);
-                    MappingInitializer mapInit = new MappingInitializer(enlst, this.Workbook);
+                    List<ConfigEntry> initMappingList = new List<ConfigEntry>();
+                    initMappingList.Add(this);
+                    MappingInitializer mapInit = new MappingInitializer(initMappingList, this.Workbook);
                     mapInit.StartInitializeMappings();
                     this.Remarks = "";
                     resultStatus = true;
@@ -496,15 +496,15 @@ namespace EvbeDex.Entity
         /// </summary>
         private void updateBottomRightReference(int row, int col)
         {
-            this.BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(configSheet, configIndex, 4, 4));
-            this.BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(configSheet, configIndex, 5, 4));
+            this.BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.FORMULA));
+            this.BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.FORMULA));
         }
 
         private void resetReferenceToA1()
         {
-            excelService.SetCellProperty(configSheet, (double)configIndex, 1d, 4, "=CELL(\"address\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(configSheet, (double)configIndex, 2d, 4, "=CELL(\"row\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(configSheet, (double)configIndex, 3d, 4, "=CELL(\"col\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, 1, ExcelService.FORMULA, "=CELL(\"address\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, ExcelService.FORMULA, "=CELL(\"row\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, ExcelService.FORMULA, "=CELL(\"col\", '" + this.SheetName.Replace("'", "''") + "'!A1)");
         }
 
         /// <summary>
@@ -514,18 +514,18 @@ namespace EvbeDex.Entity
         private void handleLinkedSheet_CheckOutLayoutResponse(JavaScriptObject jsonResponse)
         {
             JavaScriptArray cmds = (JavaScriptArray)jsonResponse["subCommands"];
-            foreach (JavaScriptObject obj in (List<object>)cmds)
+            foreach (JavaScriptObject obj in cmds)
             {
                 int type =Convert.ToInt32(obj["type"]);
                 switch (type)
                 {
-                    case 3://UpdateCellSize
+                    case Constants.ResizeCell://UpdateCellSize
                         HandleCellSizeUpdate(obj);
                         break;
-                    case 9://UpdateReferList
+                    case Constants.UpdateLayout://UpdateReferList
                         cmds = (JavaScriptArray)obj["sheets"];
                         Excel.Range sourceRange = null;
-                        foreach (JavaScriptObject jsObj in (List<object>)cmds)
+                        foreach (JavaScriptObject jsObj in cmds)
                         {
                             long id = Convert.ToInt64(jsObj["id"]);
                             if (id == this.SheetId)
@@ -545,10 +545,10 @@ namespace EvbeDex.Entity
                                 // extent 50 gives AY51.
                                 string bottomRightRange = ExcelUtils.ConvertColumnNoToAB(extendCol + 1) + (extendRow + 1);
                                 sourceRange = excelService.Get_Range(this.GetWorksheet(), "A1", bottomRightRange);
-                                excelService.SetCellProperty(configSheet, configIndex, 4d, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
-                                excelService.SetCellProperty(configSheet, configIndex, 5d, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
-                                this.BottomRight_Row = new CellInfo(extendRow+1, excelService.GetCellProperty(configSheet, configIndex, 4, 4));
-                                this.BottomRight_Col = new CellInfo(extendCol+1, excelService.GetCellProperty(configSheet, configIndex, 5, 4));
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
+                                excelService.SetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + bottomRightRange + ")");
+                                this.BottomRight_Row = new CellInfo(extendRow+1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, ExcelService.FORMULA));
+                                this.BottomRight_Col = new CellInfo(extendCol+1, excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, ExcelService.FORMULA));
                                }
                         }
                         // If no listed sheet matches SheetId, sourceRange stays null and no cell is
@@ -556,7 +556,7 @@ namespace EvbeDex.Entity
                         if (sourceRange != null)
                         foreach (Excel.Range range in sourceRange)
                         {
-                            this.CellState[getCellStateKey((int)excelService.GetCellProperty(range, 0), (int)excelService.GetCellProperty(range, 1))] = true;
+                            this.CellState[getCellStateKey((int)excelService.GetCellProperty(range, ExcelService.ROW), (int)excelService.GetCellProperty(range, ExcelService.COLUMN))] = true;
                         }
                         break;
                 }
