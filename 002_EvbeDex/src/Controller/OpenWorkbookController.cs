@@ -76,7 +76,7 @@ namespace EvbeDex.Controller
 
                         Workbook savedWorkbook = excelService.OpenWorkbook(filePath);
 
-                        SubscribedWorkbookEntry bookEntry = (SubscribedWorkbookEntry) excelService.AddEntryOnConfigSheet(getConfigWorksheet(), egSession, ("Opened Workbook / " + tempXLSName), 5, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, spreadsheet.SpreadsheetId, Missing.Value, false, false, false);
+                        SubscribedWorkbookEntry bookEntry = (SubscribedWorkbookEntry) excelService.AddEntryOnConfigSheet(getConfigWorksheet(), egSession, ("Opened Workbook / " + tempXLSName), ConfigEntry.OPENED_WORKBOOK, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, spreadsheet.SpreadsheetId, Missing.Value, false, false, false);
                         bookEntry.BookName = tempXLSName;
                         bookEntry.BookRevId = spreadsheet.SpreadsheetRevisionId;
                         bookEntry.Workbook = savedWorkbook;

@@ -98,7 +98,7 @@ namespace EvbeDex.Controller
                         // the last row, so the entry covers the whole sheet.
                         // An apostrophe in the name is doubled inside the quoted sheet reference.
                         string quotedName = ws.Name.Replace("'", "''");
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, 2, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, ConfigEntry.SUBSCRIBED_SHEET, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
                             "=CELL(\"row\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                             "=CELL(\"col\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                             spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);

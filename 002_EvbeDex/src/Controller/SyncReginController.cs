@@ -64,7 +64,7 @@ namespace EvbeDex.Controller
             // The corners are stored as CELL formulas rather than fixed numbers, so Excel keeps
             // them current when rows or columns are inserted or deleted above or left of the
             // region.
-            ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(createdWorksheet, this.egSession, "Synced Region / " + name, 7, "=CELL(\"address\", '" + 
+            ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(createdWorksheet, this.egSession, "Synced Region / " + name, ConfigEntry.SYNCED_REGION, "=CELL(\"address\", '" + 
                 quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!" + topRightCell + ")"
                 , "=CELL(\"col\", '" + quotedName + "'!" + topRightCell + ")", 
                 "=CELL(\"row\", '" + quotedName + "'!" + bottomLeftCell + ")",

@@ -87,7 +87,7 @@ namespace EvbeDex.Controller
                         // Type 4 marks a synced sheet; its region is set to A1 through J12. An
                         // apostrophe in the name is doubled inside the quoted sheet reference.
                         string quotedName = ws.Name.Replace("'", "''");
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, 4, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, ConfigEntry.SYNCED_SHEET, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
                         "=CELL(\"row\", '" + quotedName + "'!J12)",
                         "=CELL(\"col\", '" + quotedName + "'!J12)",
                         spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);

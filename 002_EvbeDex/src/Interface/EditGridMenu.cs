@@ -431,7 +431,7 @@ namespace EvbeDex.Interface
         {
             // Saves only when exactly one subscribed-workbook entry exists for the current
             // workbook; with none or several, nothing happens.
-            List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(getCurrentWorkbook(), 5);
+            List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(getCurrentWorkbook(), ConfigEntry.OPENED_WORKBOOK);
             if (entryList != null && entryList.Count == 1 && MessageBox.Show("Are you sure you would like to save this workbook to EditGrid ?", "Save EditGrid Workbook", 
                                 MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
@@ -532,7 +532,7 @@ namespace EvbeDex.Interface
             currentWorkbook = workbook;
             if (workbook != null)
             {
-                List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(workbook, 5);
+                List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(workbook, ConfigEntry.OPENED_WORKBOOK);
                 if (entryList != null && entryList.Count >= 1)
                 {
                     saveWorkbookMenuItem.Enabled = true;
@@ -549,7 +549,7 @@ namespace EvbeDex.Interface
                 // Type 7 entries on the active sheet block Sync Region, so a sheet can have only
                 // one. A chart sheet has no cells, so it has no Sync Region either.
                 Worksheet activeSheet = ((Workbook)workbook).ActiveSheet as Worksheet;
-                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, activeSheet.Name, 7);
+                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, activeSheet.Name, ConfigEntry.SYNCED_REGION);
                 if (activeSheet != null && (entries == null || entries.Count == 0))
                 {
                     syncRegionMenuItem.Enabled = true;

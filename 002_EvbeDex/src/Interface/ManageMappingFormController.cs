@@ -115,7 +115,7 @@ namespace EvbeDex.Interface
 
             // Type 5 is shown as the whole book, type 7 as a cell range, other types as a whole
             // sheet; type 3 is called "Publishable" rather than "Active".
-            if (entry.Type == 3)
+            if (entry.Type == ConfigEntry.LINKED_SHEET)
             { 
                 propertiesDialog.MappingStatusValue.Text = entry.Disabled ? "Disabled" : "Publishable";
             }
@@ -138,14 +138,14 @@ namespace EvbeDex.Interface
             else
                 propertiesDialog.mappingRemarksValue.Text = entry.Remarks;
 
-            if (entry.Type == 5)
+            if (entry.Type == ConfigEntry.OPENED_WORKBOOK)
             {
                  propertiesDialog.ExcelSpreadSheetValue.Text = entry.BookName;
                  propertiesDialog.ExcelRangeValue.Text = "Entire book";
                  propertiesDialog.EditGridRangeValue.Text = "Entire book";
             }
 
-            else if (entry.Type == 7)
+            else if (entry.Type == ConfigEntry.SYNCED_REGION)
             {
                 propertiesDialog.ExcelSpreadSheetValue.Text = entry.isWorksheetNotFound()? "N/A": entry.BookName + "/" + entry.SheetName;
                 // Builds A1 notation from the stored corners, for example column 2, row 3 to
@@ -167,7 +167,7 @@ namespace EvbeDex.Interface
             {
                 Spreadsheet spreadsheetEntry = EditGridExcelAddin.Session.GetSpreadsheetByBookId(entry.BookId);
 
-                if (entry.Type == 5)
+                if (entry.Type == ConfigEntry.OPENED_WORKBOOK)
                 {
                     propertiesDialog.EditGridSheetValue.Text = spreadsheetEntry.SpreadsheetName;
                 }
