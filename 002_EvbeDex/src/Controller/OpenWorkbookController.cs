@@ -38,8 +38,8 @@ namespace EvbeDex.Controller
             {
                 String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
 
-                if ((String.Equals(filePermission, "Protected Read Only")) ||
-                    (String.Equals(filePermission, "Proected Read and Write")))
+                if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
+                    (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))
                 {
                     throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
                 }

@@ -6,6 +6,7 @@ using Microsoft.Office.Core;
 using System.Reflection;
 using RenleTec.API.Client;
 using EvbeDex.Entity;
+using EvbeDex.RenleTec;
 using EvbeDex.Utils;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -47,7 +48,7 @@ namespace EvbeDex.Controller
                         progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { progressDialog.spreadsheetPermalink.Text = EditGridExcelAddin.Session.EditGridBaseURI + spreadsheetEntry.ResourcePath; }));
 
                         String access = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetEntry);
-                        if (access.Equals("Read and Write"))
+                        if (access.Equals(Constants.READ_WRITE))
                         {
                             // The new workbook's first sheet acts as an anchor to insert copies
                             // before, and is deleted once the copies are in place.

@@ -54,7 +54,7 @@ namespace EvbeDex.Controller
             string permission = EvbeDex.Utils.ExcelUtils.ReadEditGirdSpreadsheetPermission(ess);
             // Protected permissions are rejected before anything is written to the config sheet,
             // so a refused link leaves no entry behind.
-            if (permission.Equals("Protected Read Only") || permission.Equals("Proected Read and Write")
+            if (permission.Equals(Constants.PROTECTED_READ_ONLY) || permission.Equals(Constants.PROTECTED_READ_WRITE)
                 )
             {
                 throw new Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, "
@@ -72,7 +72,7 @@ namespace EvbeDex.Controller
                 , ess.SpreadsheetId, essheet.SheetId, false, false,true); 
            
             // Permissions that allow only reading still create the link, but mark it read-only.
-            if (permission.Equals("Read Only") || permission.Equals("Read and Protected Write"))
+            if (permission.Equals(Constants.READ_ONLY) || permission.Equals(Constants.READ_PROTECTED_WRITE))
             {
                 createdEntry.ReadOnly = true;
             } 

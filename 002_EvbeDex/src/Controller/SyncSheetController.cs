@@ -37,8 +37,8 @@ namespace EvbeDex.Controller
 
             String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
 
-            if ((String.Equals(filePermission, "Protected Read Only")) ||
-                (String.Equals(filePermission, "Proected Read and Write")))
+            if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
+                (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))
             {
                 throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
             }
@@ -94,8 +94,8 @@ namespace EvbeDex.Controller
 
                         // Remote permissions without full write access mark the entry ReadOnly.
                         // Unlike the subscribed sheet, this sheet is left unprotected.
-                        if ((String.Equals(filePermission, "Read Only"))||
-                            (String.Equals(filePermission, "Read and Protected Write")))
+                        if ((String.Equals(filePermission, Constants.READ_ONLY))||
+                            (String.Equals(filePermission, Constants.READ_PROTECTED_WRITE)))
                         {
                             entry.ReadOnly = true;
                         }
