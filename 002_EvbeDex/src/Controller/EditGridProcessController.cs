@@ -35,11 +35,11 @@ namespace EvbeDex.Controller
         /// </summary>
         protected Excel.Worksheet getConfigWorksheet()
         {
-            Excel.Worksheet configWorksheet = excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), "Config");
+            Excel.Worksheet configWorksheet = excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), EditGridExcelAddin.CONFIG_SHEET_NAME);
 
             if (configWorksheet == null)
             {
-                configWorksheet = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), "Config", Excel.XlSheetVisibility.xlSheetHidden, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                configWorksheet = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), EditGridExcelAddin.CONFIG_SHEET_NAME, Excel.XlSheetVisibility.xlSheetHidden, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
             } 
             return configWorksheet;
         }

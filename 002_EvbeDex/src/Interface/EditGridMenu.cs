@@ -443,7 +443,7 @@ namespace EvbeDex.Interface
         public void OpenWorkbookButton_Click(CommandBarButton Ctrl, ref Boolean CancelDefault)
         {
             EditGridProcessController controller = new OpenWorkbookController(this, egSession);
-            openDialog = new OpenEditGridFileDialog("Open EditGrid Workbook", "Open", egSession, this, controller.getProcessDelegate(), false, 1);
+            openDialog = new OpenEditGridFileDialog("Open EditGrid Workbook", "Open", egSession, this, controller.getProcessDelegate(), false, OpenEditGridFileDialog.READ_ONLY_MODE);
             openDialog.ShowDialog();
         }
 
@@ -574,7 +574,7 @@ namespace EvbeDex.Interface
             String result = EditGridExcelAddin.Session.LogoutCurrentUser();
 
             // The session reports failure with this exact string, not an exception.
-            if (result.Equals("Operation Failed"))
+            if (result.Equals(EditGridSession.OPERATION_FAILED))
             {
                 MessageBox.Show("Sorry there is problem logging you out, please try again later.");
             }
@@ -583,7 +583,7 @@ namespace EvbeDex.Interface
         public void DisplaySubscribeSheetForm()
         {
             EditGridProcessController controller = new SubscribeSheetController(this, egSession);
-            openDialog = new OpenEditGridFileDialog("Subscribe to EditGrid Worksheet", "Open", egSession, this, controller.getProcessDelegate(), true, 1);
+            openDialog = new OpenEditGridFileDialog("Subscribe to EditGrid Worksheet", "Open", egSession, this, controller.getProcessDelegate(), true, OpenEditGridFileDialog.READ_ONLY_MODE);
             openDialog.ShowDialog();
         }
 

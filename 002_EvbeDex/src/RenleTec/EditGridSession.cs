@@ -98,7 +98,7 @@ namespace EvbeDex.RenleTec
             logger.Info("Connecting to server :: " + editgridURL.URL);
 
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
+            System.Net.ServicePointManager.DefaultConnectionLimit = EditGridExcelAddin.MAX_CONNECTION_LIMIT;
 
             network.Call( ()  => {
                 EditGridService = new RenleTecService( EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
