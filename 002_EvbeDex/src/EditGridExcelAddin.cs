@@ -351,9 +351,9 @@ namespace EvbeDex
                                 (int)TableRangeRow.Content
                                 ));
                             subwbEntry.Workbook = workbook;
-                            subwbEntry.BookName = ((Excel.Workbook)workbook).Name;
+                            subwbEntry.BookName = workbook.Name;
 
-                            subwbEntry.SetConfigReference(((Excel.Worksheet)((Excel.Workbook)workbook).Worksheets[CONFIG_SHEET_NAME]), r);
+                            subwbEntry.SetConfigReference(((Excel.Worksheet)workbook.Worksheets[CONFIG_SHEET_NAME]), r);
 
                             subwbEntry.BookId = Convert.ToDouble(excelService.GetCellProperty(
                                     configWs,
@@ -373,7 +373,7 @@ namespace EvbeDex
                             entry = new SyncedRegionEntry(Session);
 
                             //extract the range from excelWS description cell 
-                            ((ConfigEntry)entry).readExcelSheetInfo(
+                            entry.readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -421,11 +421,11 @@ namespace EvbeDex
                                     (int)ConfigWorksheetMappingColumn.EditGridSheetId,
                                     (int)TableRangeRow.Content));
 
-                            ((SyncedRegionEntry)entry).UpdateMappingStatus();
+                            entry.UpdateMappingStatus();
                             // Each region re-checks its status when the user logs in or out, so it
                             // stays subscribed to the session after this method returns.
-                            Session.OnUserLogin += new EditGridSession.LoginHandler(((SyncedRegionEntry)entry).UpdateMappingStatus);
-                            Session.OnUserLogout += new EditGridSession.LogoutHandler(((SyncedRegionEntry)entry).UpdateMappingStatus);
+                            Session.OnUserLogin += new EditGridSession.LoginHandler(entry.UpdateMappingStatus);
+                            Session.OnUserLogout += new EditGridSession.LogoutHandler(entry.UpdateMappingStatus);
 
                             //push into array
                             break;
@@ -454,7 +454,7 @@ namespace EvbeDex
                             }
 
                             //extract the range from excelWS description cell 
-                            ((ConfigEntry)entry).readExcelSheetInfo(
+                            entry.readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -634,7 +634,7 @@ namespace EvbeDex
 
         private void wb_WorkbookBeforeClose(Excel.Workbook workbook, ref bool Cancel)
         {
-            logger.Info("Closing workbook :: " + ((Excel.Workbook)workbook).Name);
+            logger.Info("Closing workbook :: " + workbook.Name);
 
             //if this is the active window, then kill current eg book
             List<ConfigEntry> entryList = ConfigTable.getBookEntryList(workbook);

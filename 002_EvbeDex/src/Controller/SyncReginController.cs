@@ -33,7 +33,7 @@ namespace EvbeDex.Controller
         {
             Hashtable ht = (Hashtable)param;
             Excel.Range syncRangeObj = (Excel.Range)ht["SelectedRange"];
-            Excel.Worksheet selectedSheet = (Excel.Worksheet)syncRangeObj.Worksheet;
+            Excel.Worksheet selectedSheet = syncRangeObj.Worksheet;
             Excel.Workbook excelWorkbook = (Excel.Workbook)ht["SelectedWorkbook"];
 
             string sheetName = selectedSheet.Name;

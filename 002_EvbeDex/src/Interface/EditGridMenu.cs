@@ -371,7 +371,7 @@ namespace EvbeDex.Interface
             openWorkbookMenuItem.Enabled = true;
             loginMenuItem.Enabled = true;
             logoutMenuItem.Enabled = true;
-            UpdateMenu(((Workbook)excel.ActiveWorkbook));
+            UpdateMenu(excel.ActiveWorkbook);
         }
 
         /// <summary>
@@ -548,8 +548,8 @@ namespace EvbeDex.Interface
 
                 // Type 7 entries on the active sheet block Sync Region, so a sheet can have only
                 // one. A chart sheet has no cells, so it has no Sync Region either.
-                Worksheet activeSheet = ((Workbook)workbook).ActiveSheet as Worksheet;
-                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, activeSheet.Name, ConfigEntry.SYNCED_REGION);
+                Worksheet activeSheet = workbook.ActiveSheet as Worksheet;
+                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(workbook.Name, activeSheet.Name, ConfigEntry.SYNCED_REGION);
                 if (activeSheet != null && (entries == null || entries.Count == 0))
                 {
                     syncRegionMenuItem.Enabled = true;

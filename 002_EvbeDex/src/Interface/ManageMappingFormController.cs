@@ -59,7 +59,7 @@ namespace EvbeDex.Interface
             // and deleted afterwards.
             for (int i = 0; configEntryList != null && i < configEntryList.Count; i++)
             {
-                ConfigEntry entry = (ConfigEntry)configEntryList[i];
+                ConfigEntry entry = configEntryList[i];
                 if (entry.isWorksheetNotFound())
                 {
                     corruptedMappings.Add(entry);

@@ -66,13 +66,13 @@ namespace EvbeDex.RenleTec
                 this.sequenceNo = seq;
                 this.Handler += (jsonResponse) =>
                 {
-                    JavaScriptArray subCmds = (JavaScriptArray)(((Dictionary<string, object>)jsonResponse)["subCommands"]);
+                    JavaScriptArray subCmds = (JavaScriptArray)jsonResponse["subCommands"];
                     foreach (JavaScriptObject subCmd in subCmds)
                     {
-                        long subId = (long)((Dictionary<string, object>)subCmd)["type"];
+                        long subId = (long)subCmd["type"];
                         if (subId == 14L)
                         {
-                            sequenceNo = (long)((Dictionary<string, object>)subCmd)["seq"];
+                            sequenceNo = (long)subCmd["seq"];
                         }
                     }
                 };
@@ -102,7 +102,7 @@ namespace EvbeDex.RenleTec
 
             network.Call( ()  => {
                 EditGridService = new RenleTecService( EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
-                RenleTecService.Credentials = (ICredentials) editgridURL.GetNetworkCredential();
+                RenleTecService.Credentials = editgridURL.GetNetworkCredential();
                 EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
             });
 
@@ -173,7 +173,7 @@ namespace EvbeDex.RenleTec
                 httpWebRequest.KeepAlive = false;
                 httpWebRequest.PreAuthenticate = true;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version10;
-                httpWebRequest.ContentLength = (long)UTF8Encoding.UTF8.GetByteCount("");
+                httpWebRequest.ContentLength = UTF8Encoding.UTF8.GetByteCount("");
                 httpWebRequest.Credentials = versionCheckingURL.GetNetworkCredential();
                 httpWebRequest.Proxy = GlobalProxySelection.Select;
 

@@ -206,7 +206,7 @@ namespace EvbeDex.RenleTec {
                     JavaScriptObject o = (JavaScriptObject) JavaScriptConvert.DeserializeObject(
                         responseContent.Substring(1, responseContent.Length - 2));
                     // On success the response for a request will come as a JSON object with commands list being a JSON Array.
-                    JavaScriptArray commandArray = (JavaScriptArray) ((Dictionary<String, Object>)o)["commandResponses"];
+                    JavaScriptArray commandArray = (JavaScriptArray)o["commandResponses"];
 
                     request.HandleResponse(commandArray);
                 }

@@ -42,7 +42,7 @@ namespace EvbeDex.RenleTec
                 //Do rest api call
                 for(int i=0;i<mappingList.Count; i++)
                 {
-                    ConfigEntry mapping = (ConfigEntry)mappingList[i];
+                    ConfigEntry mapping = mappingList[i];
 
                     ConfigEntry.OnInitCompleted initHandler = delegate(int passingIndex)
                     {
