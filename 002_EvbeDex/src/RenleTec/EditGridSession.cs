@@ -417,12 +417,10 @@ namespace EvbeDex.RenleTec
         //Get WorkBook
         public Spreadsheet GetSpreadsheetByBookId(double bookId)
         {
-            Spreadsheet eWorkbook = null;
-            eWorkbook = (Spreadsheet) apiService.Call(() =>
+            return (Spreadsheet) apiService.Call(() =>
                 {
                     return this.EditGridService.GetSpreadsheet("_spreadsheet-id:" + bookId);
                 });
-            return eWorkbook;
         }
 
         //Get WorkBook

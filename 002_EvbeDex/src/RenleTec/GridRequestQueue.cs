@@ -197,9 +197,6 @@ namespace EvbeDex.RenleTec {
                     string responseContent = reader.ReadToEnd();
                     logger.Debug("response: " + responseContent);
 
-                    JsonReader r = new JsonReader(
-                        new StringReader(responseContent.Substring(1, responseContent.Length - 2)));
-
                     // The first and last characters of the response are dropped before parsing, so
                     // the body is expected to wrap the JSON object in one extra character at each
                     // end.
