@@ -101,13 +101,13 @@ namespace EvbeDex.RenleTec
 
         private bool isInitializeComplete()
         {
-            bool flag = true;
+            bool complete = true;
 
             for (int i = 0; i < mappingCheckList.Length; i++)
                 if (!mappingCheckList[i])
-                    flag = false;
+                    complete = false;
         
-            return flag;
+            return complete;
         }
 
 
