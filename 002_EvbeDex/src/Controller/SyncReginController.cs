@@ -41,17 +41,17 @@ namespace EvbeDex.Controller
             string quotedName = sheetName.Replace("'", "''");
 
             string excelName = excelWorkbook.Name;
-            string topRightCell, bottomLeftCell;
-            Spreadsheet ess = (Spreadsheet)ht["SpreadsheetObject"];
-            Sheet essheet = (Sheet)ht["SheetObject"];
-            // Despite the names, this is the top-left corner of the selection, e.g. column 2, row
+            string topLeftCell, bottomRightCell;
+            Spreadsheet spreadsheet = (Spreadsheet)ht["SpreadsheetObject"];
+            Sheet sheet = (Sheet)ht["SheetObject"];
+            // The top-left corner of the selection, e.g. column 2, row
             // 3 gives "B3".
-            topRightCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column) + syncRangeObj.Row;
+            topLeftCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column) + syncRangeObj.Row;
             // The bottom-right corner is the start plus count minus one, so a 3x4 selection from
             // B3 ends at E5.
-            bottomLeftCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column + syncRangeObj.Columns.Count - 1) + (syncRangeObj.Row + syncRangeObj.Rows.Count - 1);
-            string name = selectedSheet.Name+"!"+topRightCell + ":" + bottomLeftCell;
-            string permission = EvbeDex.Utils.ExcelUtils.ReadEditGirdSpreadsheetPermission(ess);
+            bottomRightCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column + syncRangeObj.Columns.Count - 1) + (syncRangeObj.Row + syncRangeObj.Rows.Count - 1);
+            string name = selectedSheet.Name+"!"+topLeftCell + ":" + bottomRightCell;
+            string permission = EvbeDex.Utils.ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
             // Protected permissions are rejected before anything is written to the config sheet,
             // so a refused link leaves no entry behind.
             if (permission.Equals(Constants.PROTECTED_READ_ONLY) || permission.Equals(Constants.PROTECTED_READ_WRITE)
@@ -60,16 +60,16 @@ namespace EvbeDex.Controller
                 throw new Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, "
                     + "please select another spreadsheet and try again");
             }
-            Excel.Worksheet createdWorksheet = getConfigWorksheet();
+            Excel.Worksheet configWorksheet = getConfigWorksheet();
             // The corners are stored as CELL formulas rather than fixed numbers, so Excel keeps
             // them current when rows or columns are inserted or deleted above or left of the
             // region.
-            ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(createdWorksheet, this.egSession, "Synced Region / " + name, ConfigEntry.SYNCED_REGION, "=CELL(\"address\", '" + 
-                quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!" + topRightCell + ")"
-                , "=CELL(\"col\", '" + quotedName + "'!" + topRightCell + ")", 
-                "=CELL(\"row\", '" + quotedName + "'!" + bottomLeftCell + ")",
-                "=CELL(\"col\", '" + quotedName + "'!" + bottomLeftCell + ")"
-                , ess.SpreadsheetId, essheet.SheetId, false, false,true); 
+            ConfigEntry createdEntry = this.excelService.AddEntryOnConfigSheet(configWorksheet, this.egSession, "Synced Region / " + name, ConfigEntry.SYNCED_REGION, "=CELL(\"address\", '" + 
+                quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!" + topLeftCell + ")"
+                , "=CELL(\"col\", '" + quotedName + "'!" + topLeftCell + ")", 
+                "=CELL(\"row\", '" + quotedName + "'!" + bottomRightCell + ")",
+                "=CELL(\"col\", '" + quotedName + "'!" + bottomRightCell + ")"
+                , spreadsheet.SpreadsheetId, sheet.SheetId, false, false,true); 
            
             // Permissions that allow only reading still create the link, but mark it read-only.
             if (permission.Equals(Constants.READ_ONLY) || permission.Equals(Constants.READ_PROTECTED_WRITE))
@@ -80,14 +80,14 @@ namespace EvbeDex.Controller
             createdEntry.SheetName = sheetName;
             createdEntry.SetWorkSheet(selectedSheet);
             createdEntry.Workbook = excelWorkbook;
-            createdEntry.BookRevId = ess.SpreadsheetRevisionId;
+            createdEntry.BookRevId = spreadsheet.SpreadsheetRevisionId;
             // The entry is registered before initialization, so remote updates arriving during
             // loading can find it.
             EditGridExcelAddin.ConfigTable.addEntry(createdEntry);
-            List<ConfigEntry> enlst = new List<ConfigEntry>();
-            enlst.Add(createdEntry);
-            MappingInitializer mapInit = new MappingInitializer(enlst, editGridMenu.getCurrentWorkbook());
-            mapInit.StartInitializeMappings();
+            List<ConfigEntry> initializingList = new List<ConfigEntry>();
+            initializingList.Add(createdEntry);
+            MappingInitializer initializer = new MappingInitializer(initializingList, editGridMenu.getCurrentWorkbook());
+            initializer.StartInitializeMappings();
             editGridMenu.UpdateMenu(editGridMenu.getCurrentWorkbook());
             editGridMenu.RefreshManageMappingForm();
         }
