@@ -64,29 +64,29 @@ namespace EvbeDex.Controller
                     configsheet =  getConfigWorksheet();
                     string alterSheetName = "EG-" + sheet.SheetName;
                     int i = 1;
-                    Workbook targetBookName = editGridMenu.getCurrentWorkbook();
+                    Workbook targetWorkbook = editGridMenu.getCurrentWorkbook();
                     // The name is cut to 30 characters before the uniqueness check, and further
                     // for a numbered suffix, so the name checked is the name added.
                     if (alterSheetName.Length > 30)
                         alterSheetName = alterSheetName.Substring(0, 30);
                     //Check if sheet is exist
-                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetWorkbook, alterSheetName) != null)
                     {
-                        String islength = "(" + i + ")";
+                        String suffix = "(" + i + ")";
                         if (alterSheetName.Length > 26)
                             alterSheetName = alterSheetName.Substring(0, 26);
-                        alterSheetName += islength;
-                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                        alterSheetName += suffix;
+                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetWorkbook, alterSheetName) != null)
                         {
-                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - islength.Length);
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - suffix.Length);
                             i++;
-                            islength = "(" + i + ")";
-                            alterSheetName += islength;
+                            suffix = "(" + i + ")";
+                            alterSheetName += suffix;
                         }
                     }
                     // The new sheet is placed after the current last worksheet.
-                    Worksheet tbase = excelService.GetWorksheetByIndex(targetBookName, targetBookName.Worksheets.Count);
-                    Worksheet ws = excelService.AddWorksheet(targetBookName, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    Worksheet lastWorksheet = excelService.GetWorksheetByIndex(targetWorkbook, targetWorkbook.Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(targetWorkbook, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, lastWorksheet, Missing.Value, Missing.Value);
                     if (ws != null)
                     {
                         // The sheet is protected so that its cells are changed only through the
@@ -105,10 +105,10 @@ namespace EvbeDex.Controller
 
                         // These fields must be set before addEntry, which rejects a null BookName
                         // and keys its list by Workbook.
-                        entry.BookName = targetBookName.Name;
+                        entry.BookName = targetWorkbook.Name;
                         entry.SheetName = ws.Name;
                         entry.SetWorkSheet(ws);
-                        entry.Workbook = targetBookName;
+                        entry.Workbook = targetWorkbook;
 
                         Spreadsheet bookSpreadSheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(entry.BookId);
                         entry.BookRevId = bookSpreadSheet.SpreadsheetRevisionId;
@@ -117,7 +117,7 @@ namespace EvbeDex.Controller
                         List<ConfigEntry> initializingList = new List<ConfigEntry>();
                         initializingList.Add(entry);
 
-                        MappingInitializer initializer = new MappingInitializer(initializingList, targetBookName);
+                        MappingInitializer initializer = new MappingInitializer(initializingList, targetWorkbook);
                         // This call blocks in a modal dialog until every mapping reports
                         // completion or a request fails.
                         initializer.StartInitializeMappings();
