@@ -67,21 +67,21 @@ namespace EvbeDex.Controller
                         alterSheetName = alterSheetName.Substring(0, 30);
                     if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                     {
-                        String setlength = "(" + i + ")";
+                        String suffix = "(" + i + ")";
                         if (alterSheetName.Length > 26)
                             alterSheetName = alterSheetName.Substring(0, 26);
-                        alterSheetName += setlength;
+                        alterSheetName += suffix;
                         while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                         {
-                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - setlength.Length);
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - suffix.Length);
                             i++;
-                            setlength = "(" + i + ")";
-                            alterSheetName += setlength;
+                            suffix = "(" + i + ")";
+                            alterSheetName += suffix;
                         }
                     }
 
-                    Worksheet tbase = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
-                    Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    Worksheet lastWorksheet = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, lastWorksheet, Missing.Value, Missing.Value);
                     if (ws != null)
                     {
                         // Type 4 marks a synced sheet; its region is set to A1 through J12. An
