@@ -38,7 +38,7 @@ namespace EvbeDex.Controller
 
             // Runs on a pool thread; the dialog is driven only through Invoke, which requires its
             // handle to exist once ShowDialog has started.
-            MethodInvoker ajaxCall = delegate
+            MethodInvoker upload = delegate
             {
                 try
                 {
@@ -135,7 +135,7 @@ namespace EvbeDex.Controller
             };
             // The callback removes the temporary file whatever the outcome; ShowDialog blocks
             // until the user presses OK.
-            ajaxCall.BeginInvoke(new AsyncCallback((IAsyncResult result) => { File.Delete(filePath); }), null);
+            upload.BeginInvoke(new AsyncCallback((IAsyncResult result) => { File.Delete(filePath); }), null);
             progressDialog.ShowDialog();
 
         }
