@@ -168,10 +168,10 @@ namespace EvbeDex.RenleTec {
                 // so the first request relies on the credentials alone.
                 if (egSession.HttpSessionId != null) {
                     Uri url = new Uri(renletecURL.URL);
-                    CookieContainer ccon = new CookieContainer();
+                    CookieContainer cookies = new CookieContainer();
                     string sessionInfo = "renletec_session=" + egSession.HttpSessionId + "; path=/";
-                    ccon.SetCookies(url, sessionInfo);
-                    httWebRequest.CookieContainer = ccon;
+                    cookies.SetCookies(url, sessionInfo);
+                    httWebRequest.CookieContainer = cookies;
                 }
 
                 httWebRequest.GetRequestStream().Write(Encoding.UTF8.GetBytes(requestContent),
@@ -181,15 +181,15 @@ namespace EvbeDex.RenleTec {
                 HttpWebResponse response = (HttpWebResponse)httWebRequest.GetResponse();
 
                 // Handle session information.
-                string newSetting = response.GetResponseHeader("Set-Cookie");
+                string setCookie = response.GetResponseHeader("Set-Cookie");
                 // The session id is taken only from the first response that sets it; later
                 // Set-Cookie values are ignored while one is held.
-                if (egSession.HttpSessionId == null && newSetting.Contains("renletec_session=")) {
+                if (egSession.HttpSessionId == null && setCookie.Contains("renletec_session=")) {
                     // Index 1 is the text after the cookie name. For "renletec_session=abc;
                     // path=/" the split gives "abc; path=/", and the split on ';' below leaves
                     // "abc".
-                    newSetting = newSetting.Split(new string[] { "renletec_session=" }, StringSplitOptions.None)[1];
-                    egSession.HttpSessionId = newSetting.Split(new char[] { ';' })[0];
+                    setCookie = setCookie.Split(new string[] { "renletec_session=" }, StringSplitOptions.None)[1];
+                    egSession.HttpSessionId = setCookie.Split(new char[] { ';' })[0];
                 }
 
                 using (Stream dataStream = response.GetResponseStream())
