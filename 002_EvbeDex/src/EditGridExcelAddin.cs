@@ -304,7 +304,7 @@ namespace EvbeDex
                 return;
             }
 
-            string errMSg_disabledMapping = "";
+            string errMsg_disabledMapping = "";
             string errMsg_readOnlyMapping = "";
 
             int disabledMapping = 0;
@@ -542,7 +542,7 @@ namespace EvbeDex
                         if (entry.Disabled)
                         {
                             disabledMapping++;
-                            errMSg_disabledMapping += "- " + entry.Name + "\n";
+                            errMsg_disabledMapping += "- " + entry.Name + "\n";
                         }
                         else if (entry.ReadOnly)
                         {
@@ -573,19 +573,19 @@ namespace EvbeDex
             // shown for each workbook opened, not one for each row.
             if (disabledMapping > 0 || readOnlyMapping>0)
             {
-                string thisMessageUnderWorksheet = "";
+                string message = "";
                 if (disabledMapping > 0)
                 {
-                    thisMessageUnderWorksheet += "There are " + disabledMapping + " Disabled mappings. They are either disabled by user or mapping to an unavailable spreadsheet. \n" + errMSg_disabledMapping;
+                    message += "There are " + disabledMapping + " Disabled mappings. They are either disabled by user or mapping to an unavailable spreadsheet. \n" + errMsg_disabledMapping;
                 }
 
                 if (readOnlyMapping > 0)
                 {
-                    thisMessageUnderWorksheet += "\nThere are " + readOnlyMapping + " Read-Only mappings. \n" + errMsg_readOnlyMapping;
+                    message += "\nThere are " + readOnlyMapping + " Read-Only mappings. \n" + errMsg_readOnlyMapping;
                 }
 
                 MessageBox.Show(
-                        thisMessageUnderWorksheet
+                        message
                     );
             }
 
