@@ -81,7 +81,7 @@ namespace EvbeDex.RenleTec
 
         public EditGridSession(URLInfo editgridURL, URLInfo eventdURL, URLInfo editgridSslURL, URLInfo versionCheckingURL)
         {
-            this.network = new Network(new Network.OnHostNotRearchableHandler(Disconnect));
+            this.network = new Network(new Network.OnHostNotReachableHandler(Disconnect));
             this.editgridURL = editgridURL;
             this.eventdURL = eventdURL;
             this.editgridSslURL = editgridSslURL;

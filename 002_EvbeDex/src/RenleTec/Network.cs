@@ -13,7 +13,7 @@ namespace EvbeDex.RenleTec
     {
         private static readonly ILog logger = LogManager.GetLogger(typeof(Network));
 
-        public delegate void OnHostNotRearchableHandler();
+        public delegate void OnHostNotReachableHandler();
         public delegate void NetworkCall();
 
         public class ConnectionFailureException : Exception
@@ -24,11 +24,11 @@ namespace EvbeDex.RenleTec
             }
         }
 
-        private OnHostNotRearchableHandler onHostNotRearchable;
+        private OnHostNotReachableHandler onHostNotReachable;
 
-        public Network(OnHostNotRearchableHandler onHostNotRearchable)
+        public Network(OnHostNotReachableHandler onHostNotReachable)
         {
-            this.onHostNotRearchable = onHostNotRearchable;
+            this.onHostNotReachable = onHostNotReachable;
         }
 
         public void Call(NetworkCall call)
@@ -48,9 +48,9 @@ namespace EvbeDex.RenleTec
                 }
 
                 logger.Warn("Host not reachable :: " + e.Message);
-                if (onHostNotRearchable != null)
+                if (onHostNotReachable != null)
                 {
-                    onHostNotRearchable.BeginInvoke(null, null);
+                    onHostNotReachable.BeginInvoke(null, null);
                 }
                 throw new ConnectionFailureException(e.Message, e);
             }
