@@ -60,8 +60,7 @@ namespace EvbeDex.Controller
                 // creating anything or reporting an error.
                 if (sheet != null)
                 {
-                    Worksheet configsheet;
-                    configsheet =  getConfigWorksheet();
+                    Worksheet configsheet = getConfigWorksheet();
                     string alterSheetName = "EG-" + sheet.SheetName;
                     int i = 1;
                     Workbook targetWorkbook = editGridMenu.getCurrentWorkbook();

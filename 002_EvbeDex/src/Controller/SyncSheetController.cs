@@ -56,8 +56,7 @@ namespace EvbeDex.Controller
                 // Nothing is done if no sheet matches the full path.
                 if (sheet != null)
                 {
-                    Worksheet configsheet;
-                    configsheet = getConfigWorksheet();
+                    Worksheet configsheet = getConfigWorksheet();
                     // The base name is "Sync -" plus the remote name. It is cut to 30 characters
                     // before the uniqueness check, and further for a numbered suffix such as "(1)"
                     // or "(2)" that duplicate names get, so the name checked is the name added.
