@@ -513,13 +513,13 @@ namespace EvbeDex
                     // Flags count as set only when the cell holds exactly 1; any other number
                     // counts as false.
                     double anyDisabled = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Disabled, (int)TableRangeRow.Content));
-                    entry.Disabled = anyDisabled == 1 ? true : false;
+                    entry.Disabled = anyDisabled == 1;
 
                     double anyDeleted = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Deleted, (int)TableRangeRow.Content));
-                    entry.Deleted = anyDeleted == 1 ? true : false;
+                    entry.Deleted = anyDeleted == 1;
 
                     double anyVisible = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Visible, (int)TableRangeRow.Content));
-                    entry.Visible = anyVisible == 1 ? true : false;
+                    entry.Visible = anyVisible == 1;
 
                     if (entry.Deleted)
                     {
