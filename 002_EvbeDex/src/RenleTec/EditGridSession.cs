@@ -457,10 +457,10 @@ namespace EvbeDex.RenleTec
         //Get all workspaces of the current user
         public List<Workspace> GetUserWorkspaces()
         {
-            List<Workspace> spreadsheetEntries = new List<Workspace>();
+            List<Workspace> workspaces = new List<Workspace>();
             try
             {
-                spreadsheetEntries = (List<Workspace>)apiService.Call(() =>
+                workspaces = (List<Workspace>)apiService.Call(() =>
                 {
                     return EditGridService.ListMyWorkspace();
                 });
@@ -469,7 +469,7 @@ namespace EvbeDex.RenleTec
             {
                 return new List<Workspace>();
             }
-            return spreadsheetEntries;
+            return workspaces;
         }
 
         //Get all public spreadsheets of a workspace
