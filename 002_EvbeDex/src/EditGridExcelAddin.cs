@@ -304,7 +304,7 @@ namespace EvbeDex
                 return;
             }
 
-            string errMSg_disabledMapping = "";
+            string errMsg_disabledMapping = "";
             string errMsg_readOnlyMapping = "";
 
             int disabledMapping = 0;
@@ -351,9 +351,9 @@ namespace EvbeDex
                                 (int)TableRangeRow.Content
                                 ));
                             subwbEntry.Workbook = workbook;
-                            subwbEntry.BookName = ((Excel.Workbook)workbook).Name;
+                            subwbEntry.BookName = workbook.Name;
 
-                            subwbEntry.SetConfigReference(((Excel.Worksheet)((Excel.Workbook)workbook).Worksheets[CONFIG_SHEET_NAME]), r);
+                            subwbEntry.SetConfigReference(((Excel.Worksheet)workbook.Worksheets[CONFIG_SHEET_NAME]), r);
 
                             subwbEntry.BookId = Convert.ToDouble(excelService.GetCellProperty(
                                     configWs,
@@ -373,7 +373,7 @@ namespace EvbeDex
                             entry = new SyncedRegionEntry(Session);
 
                             //extract the range from excelWS description cell 
-                            ((ConfigEntry)entry).readExcelSheetInfo(
+                            entry.readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -421,11 +421,11 @@ namespace EvbeDex
                                     (int)ConfigWorksheetMappingColumn.EditGridSheetId,
                                     (int)TableRangeRow.Content));
 
-                            ((SyncedRegionEntry)entry).UpdateMappingStatus();
+                            entry.UpdateMappingStatus();
                             // Each region re-checks its status when the user logs in or out, so it
                             // stays subscribed to the session after this method returns.
-                            Session.OnUserLogin += new EditGridSession.LoginHandler(((SyncedRegionEntry)entry).UpdateMappingStatus);
-                            Session.OnUserLogout += new EditGridSession.LogoutHandler(((SyncedRegionEntry)entry).UpdateMappingStatus);
+                            Session.OnUserLogin += new EditGridSession.LoginHandler(entry.UpdateMappingStatus);
+                            Session.OnUserLogout += new EditGridSession.LogoutHandler(entry.UpdateMappingStatus);
 
                             //push into array
                             break;
@@ -454,7 +454,7 @@ namespace EvbeDex
                             }
 
                             //extract the range from excelWS description cell 
-                            ((ConfigEntry)entry).readExcelSheetInfo(
+                            entry.readExcelSheetInfo(
                                 (String)((Excel.Range)configWs.Cells[r, (int)ConfigWorksheetMappingColumn.Description]).Text
                                 );
 
@@ -513,13 +513,13 @@ namespace EvbeDex
                     // Flags count as set only when the cell holds exactly 1; any other number
                     // counts as false.
                     double anyDisabled = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Disabled, (int)TableRangeRow.Content));
-                    entry.Disabled = anyDisabled == 1 ? true : false;
+                    entry.Disabled = anyDisabled == 1;
 
                     double anyDeleted = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Deleted, (int)TableRangeRow.Content));
-                    entry.Deleted = anyDeleted == 1 ? true : false;
+                    entry.Deleted = anyDeleted == 1;
 
                     double anyVisible = Convert.ToDouble(excelService.GetCellProperty(configWs, r, (int)ConfigWorksheetMappingColumn.Visible, (int)TableRangeRow.Content));
-                    entry.Visible = anyVisible == 1 ? true : false;
+                    entry.Visible = anyVisible == 1;
 
                     if (entry.Deleted)
                     {
@@ -542,7 +542,7 @@ namespace EvbeDex
                         if (entry.Disabled)
                         {
                             disabledMapping++;
-                            errMSg_disabledMapping += "- " + entry.Name + "\n";
+                            errMsg_disabledMapping += "- " + entry.Name + "\n";
                         }
                         else if (entry.ReadOnly)
                         {
@@ -573,19 +573,19 @@ namespace EvbeDex
             // shown for each workbook opened, not one for each row.
             if (disabledMapping > 0 || readOnlyMapping>0)
             {
-                string thisMessageUnderWorksheet = "";
+                string message = "";
                 if (disabledMapping > 0)
                 {
-                    thisMessageUnderWorksheet += "There are " + disabledMapping + " Disabled mappings. They are either disabled by user or mapping to an unavailable spreadsheet. \n" + errMSg_disabledMapping;
+                    message += "There are " + disabledMapping + " Disabled mappings. They are either disabled by user or mapping to an unavailable spreadsheet. \n" + errMsg_disabledMapping;
                 }
 
                 if (readOnlyMapping > 0)
                 {
-                    thisMessageUnderWorksheet += "\nThere are " + readOnlyMapping + " Read-Only mappings. \n" + errMsg_readOnlyMapping;
+                    message += "\nThere are " + readOnlyMapping + " Read-Only mappings. \n" + errMsg_readOnlyMapping;
                 }
 
                 MessageBox.Show(
-                        thisMessageUnderWorksheet
+                        message
                     );
             }
 
@@ -634,7 +634,7 @@ namespace EvbeDex
 
         private void wb_WorkbookBeforeClose(Excel.Workbook workbook, ref bool Cancel)
         {
-            logger.Info("Closing workbook :: " + ((Excel.Workbook)workbook).Name);
+            logger.Info("Closing workbook :: " + workbook.Name);
 
             //if this is the active window, then kill current eg book
             List<ConfigEntry> entryList = ConfigTable.getBookEntryList(workbook);

@@ -38,8 +38,8 @@ namespace EvbeDex.Controller
             {
                 String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
 
-                if ((String.Equals(filePermission, "Protected Read Only")) ||
-                    (String.Equals(filePermission, "Proected Read and Write")))
+                if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
+                    (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))
                 {
                     throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
                 }
@@ -76,7 +76,7 @@ namespace EvbeDex.Controller
 
                         Workbook savedWorkbook = excelService.OpenWorkbook(filePath);
 
-                        SubscribedWorkbookEntry bookEntry = (SubscribedWorkbookEntry) excelService.AddEntryOnConfigSheet(getConfigWorksheet(), egSession, ("Opened Workbook / " + tempXLSName), 5, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, spreadsheet.SpreadsheetId, Missing.Value, false, false, false);
+                        SubscribedWorkbookEntry bookEntry = (SubscribedWorkbookEntry) excelService.AddEntryOnConfigSheet(getConfigWorksheet(), egSession, ("Opened Workbook / " + tempXLSName), ConfigEntry.OPENED_WORKBOOK, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, spreadsheet.SpreadsheetId, Missing.Value, false, false, false);
                         bookEntry.BookName = tempXLSName;
                         bookEntry.BookRevId = spreadsheet.SpreadsheetRevisionId;
                         bookEntry.Workbook = savedWorkbook;

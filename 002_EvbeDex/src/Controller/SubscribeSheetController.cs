@@ -40,8 +40,8 @@ namespace EvbeDex.Controller
 
             // Only the two protected permission strings are rejected here; any other value,
             // including an unrecognized one, falls through to linking.
-            if ((String.Equals(filePermission, "Protected Read Only")) ||
-                (String.Equals(filePermission, "Proected Read and Write")))
+            if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
+                (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))
             {
                 throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
             }
@@ -60,33 +60,32 @@ namespace EvbeDex.Controller
                 // creating anything or reporting an error.
                 if (sheet != null)
                 {
-                    Worksheet configsheet;
-                    configsheet =  getConfigWorksheet();
+                    Worksheet configsheet = getConfigWorksheet();
                     string alterSheetName = "EG-" + sheet.SheetName;
                     int i = 1;
-                    Workbook targetBookName = editGridMenu.getCurrentWorkbook();
+                    Workbook targetWorkbook = editGridMenu.getCurrentWorkbook();
                     // The name is cut to 30 characters before the uniqueness check, and further
                     // for a numbered suffix, so the name checked is the name added.
                     if (alterSheetName.Length > 30)
                         alterSheetName = alterSheetName.Substring(0, 30);
                     //Check if sheet is exist
-                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                    if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetWorkbook, alterSheetName) != null)
                     {
-                        String islength = "(" + i + ")";
+                        String suffix = "(" + i + ")";
                         if (alterSheetName.Length > 26)
                             alterSheetName = alterSheetName.Substring(0, 26);
-                        alterSheetName += islength;
-                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetBookName, alterSheetName) != null)
+                        alterSheetName += suffix;
+                        while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(targetWorkbook, alterSheetName) != null)
                         {
-                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - islength.Length);
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - suffix.Length);
                             i++;
-                            islength = "(" + i + ")";
-                            alterSheetName += islength;
+                            suffix = "(" + i + ")";
+                            alterSheetName += suffix;
                         }
                     }
                     // The new sheet is placed after the current last worksheet.
-                    Worksheet tbase = excelService.GetWorksheetByIndex(targetBookName, targetBookName.Worksheets.Count);
-                    Worksheet ws = excelService.AddWorksheet(targetBookName, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    Worksheet lastWorksheet = excelService.GetWorksheetByIndex(targetWorkbook, targetWorkbook.Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(targetWorkbook, alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, lastWorksheet, Missing.Value, Missing.Value);
                     if (ws != null)
                     {
                         // The sheet is protected so that its cells are changed only through the
@@ -98,17 +97,17 @@ namespace EvbeDex.Controller
                         // the last row, so the entry covers the whole sheet.
                         // An apostrophe in the name is doubled inside the quoted sheet reference.
                         string quotedName = ws.Name.Replace("'", "''");
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, 2, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Subscribed Sheet / " + sheet.SheetName, ConfigEntry.SUBSCRIBED_SHEET, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
                             "=CELL(\"row\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                             "=CELL(\"col\", '" + quotedName + "'!IV" + ws.Cells.Rows.Count + ")",
                             spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
 
                         // These fields must be set before addEntry, which rejects a null BookName
                         // and keys its list by Workbook.
-                        entry.BookName = targetBookName.Name;
+                        entry.BookName = targetWorkbook.Name;
                         entry.SheetName = ws.Name;
                         entry.SetWorkSheet(ws);
-                        entry.Workbook = targetBookName;
+                        entry.Workbook = targetWorkbook;
 
                         Spreadsheet bookSpreadSheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(entry.BookId);
                         entry.BookRevId = bookSpreadSheet.SpreadsheetRevisionId;
@@ -117,7 +116,7 @@ namespace EvbeDex.Controller
                         List<ConfigEntry> initializingList = new List<ConfigEntry>();
                         initializingList.Add(entry);
 
-                        MappingInitializer initializer = new MappingInitializer(initializingList, targetBookName);
+                        MappingInitializer initializer = new MappingInitializer(initializingList, targetWorkbook);
                         // This call blocks in a modal dialog until every mapping reports
                         // completion or a request fails.
                         initializer.StartInitializeMappings();

@@ -37,8 +37,8 @@ namespace EvbeDex.Controller
 
             String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
 
-            if ((String.Equals(filePermission, "Protected Read Only")) ||
-                (String.Equals(filePermission, "Proected Read and Write")))
+            if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
+                (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))
             {
                 throw new System.Exception("Sorry we currently only support linking Read-only or Read-and-Writable spreadsheet, please select another spreadsheet and try again");
             }
@@ -56,8 +56,7 @@ namespace EvbeDex.Controller
                 // Nothing is done if no sheet matches the full path.
                 if (sheet != null)
                 {
-                    Worksheet configsheet;
-                    configsheet = getConfigWorksheet();
+                    Worksheet configsheet = getConfigWorksheet();
                     // The base name is "Sync -" plus the remote name. It is cut to 30 characters
                     // before the uniqueness check, and further for a numbered suffix such as "(1)"
                     // or "(2)" that duplicate names get, so the name checked is the name added.
@@ -67,35 +66,35 @@ namespace EvbeDex.Controller
                         alterSheetName = alterSheetName.Substring(0, 30);
                     if (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                     {
-                        String setlength = "(" + i + ")";
+                        String suffix = "(" + i + ")";
                         if (alterSheetName.Length > 26)
                             alterSheetName = alterSheetName.Substring(0, 26);
-                        alterSheetName += setlength;
+                        alterSheetName += suffix;
                         while (EditGridExcelAddin.excelService.GetWorksheetBySheetname(editGridMenu.getCurrentWorkbook(), alterSheetName) != null)
                         {
-                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - setlength.Length);
+                            alterSheetName = alterSheetName.Substring(0, alterSheetName.Length - suffix.Length);
                             i++;
-                            setlength = "(" + i + ")";
-                            alterSheetName += setlength;
+                            suffix = "(" + i + ")";
+                            alterSheetName += suffix;
                         }
                     }
 
-                    Worksheet tbase = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
-                    Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, tbase, Missing.Value, Missing.Value);
+                    Worksheet lastWorksheet = excelService.GetWorksheetByIndex(editGridMenu.getCurrentWorkbook(), editGridMenu.getCurrentWorkbook().Worksheets.Count);
+                    Worksheet ws = excelService.AddWorksheet(editGridMenu.getCurrentWorkbook(), alterSheetName, Excel.XlSheetVisibility.xlSheetVisible, Missing.Value, lastWorksheet, Missing.Value, Missing.Value);
                     if (ws != null)
                     {
                         // Type 4 marks a synced sheet; its region is set to A1 through J12. An
                         // apostrophe in the name is doubled inside the quoted sheet reference.
                         string quotedName = ws.Name.Replace("'", "''");
-                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, 4, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
+                        ConfigEntry entry = excelService.AddEntryOnConfigSheet(configsheet, egSession, "Synced Sheet / " + sheet.SheetName, ConfigEntry.SYNCED_SHEET, "=CELL(\"address\", '" + quotedName + "'!A1)", "=CELL(\"row\", '" + quotedName + "'!A1)", "=CELL(\"col\", '" + quotedName + "'!A1)",
                         "=CELL(\"row\", '" + quotedName + "'!J12)",
                         "=CELL(\"col\", '" + quotedName + "'!J12)",
                         spreadsheet.SpreadsheetId, sheet.SheetId, false, false, true);
 
                         // Remote permissions without full write access mark the entry ReadOnly.
                         // Unlike the subscribed sheet, this sheet is left unprotected.
-                        if ((String.Equals(filePermission, "Read Only"))||
-                            (String.Equals(filePermission, "Read and Protected Write")))
+                        if ((String.Equals(filePermission, Constants.READ_ONLY))||
+                            (String.Equals(filePermission, Constants.READ_PROTECTED_WRITE)))
                         {
                             entry.ReadOnly = true;
                         }

@@ -371,7 +371,7 @@ namespace EvbeDex.Interface
             openWorkbookMenuItem.Enabled = true;
             loginMenuItem.Enabled = true;
             logoutMenuItem.Enabled = true;
-            UpdateMenu(((Workbook)excel.ActiveWorkbook));
+            UpdateMenu(excel.ActiveWorkbook);
         }
 
         /// <summary>
@@ -431,7 +431,7 @@ namespace EvbeDex.Interface
         {
             // Saves only when exactly one subscribed-workbook entry exists for the current
             // workbook; with none or several, nothing happens.
-            List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(getCurrentWorkbook(), 5);
+            List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(getCurrentWorkbook(), ConfigEntry.OPENED_WORKBOOK);
             if (entryList != null && entryList.Count == 1 && MessageBox.Show("Are you sure you would like to save this workbook to EditGrid ?", "Save EditGrid Workbook", 
                                 MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
@@ -443,7 +443,7 @@ namespace EvbeDex.Interface
         public void OpenWorkbookButton_Click(CommandBarButton Ctrl, ref Boolean CancelDefault)
         {
             EditGridProcessController controller = new OpenWorkbookController(this, egSession);
-            openDialog = new OpenEditGridFileDialog("Open EditGrid Workbook", "Open", egSession, this, controller.getProcessDelegate(), false, 1);
+            openDialog = new OpenEditGridFileDialog("Open EditGrid Workbook", "Open", egSession, this, controller.getProcessDelegate(), false, OpenEditGridFileDialog.READ_ONLY_MODE);
             openDialog.ShowDialog();
         }
 
@@ -532,7 +532,7 @@ namespace EvbeDex.Interface
             currentWorkbook = workbook;
             if (workbook != null)
             {
-                List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(workbook, 5);
+                List<ConfigEntry> entryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(workbook, ConfigEntry.OPENED_WORKBOOK);
                 if (entryList != null && entryList.Count >= 1)
                 {
                     saveWorkbookMenuItem.Enabled = true;
@@ -548,8 +548,8 @@ namespace EvbeDex.Interface
 
                 // Type 7 entries on the active sheet block Sync Region, so a sheet can have only
                 // one. A chart sheet has no cells, so it has no Sync Region either.
-                Worksheet activeSheet = ((Workbook)workbook).ActiveSheet as Worksheet;
-                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(((Workbook)workbook).Name, activeSheet.Name, 7);
+                Worksheet activeSheet = workbook.ActiveSheet as Worksheet;
+                List<ConfigEntry> entries = activeSheet == null ? null : EditGridExcelAddin.ConfigTable.getSheetEntryListByType(workbook.Name, activeSheet.Name, ConfigEntry.SYNCED_REGION);
                 if (activeSheet != null && (entries == null || entries.Count == 0))
                 {
                     syncRegionMenuItem.Enabled = true;
@@ -574,7 +574,7 @@ namespace EvbeDex.Interface
             String result = EditGridExcelAddin.Session.LogoutCurrentUser();
 
             // The session reports failure with this exact string, not an exception.
-            if (result.Equals("Operation Failed"))
+            if (result.Equals(EditGridSession.OPERATION_FAILED))
             {
                 MessageBox.Show("Sorry there is problem logging you out, please try again later.");
             }
@@ -583,7 +583,7 @@ namespace EvbeDex.Interface
         public void DisplaySubscribeSheetForm()
         {
             EditGridProcessController controller = new SubscribeSheetController(this, egSession);
-            openDialog = new OpenEditGridFileDialog("Subscribe to EditGrid Worksheet", "Open", egSession, this, controller.getProcessDelegate(), true, 1);
+            openDialog = new OpenEditGridFileDialog("Subscribe to EditGrid Worksheet", "Open", egSession, this, controller.getProcessDelegate(), true, OpenEditGridFileDialog.READ_ONLY_MODE);
             openDialog.ShowDialog();
         }
 

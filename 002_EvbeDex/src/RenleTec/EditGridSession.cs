@@ -66,13 +66,13 @@ namespace EvbeDex.RenleTec
                 this.sequenceNo = seq;
                 this.Handler += (jsonResponse) =>
                 {
-                    JavaScriptArray subCmds = (JavaScriptArray)(((Dictionary<string, object>)jsonResponse)["subCommands"]);
+                    JavaScriptArray subCmds = (JavaScriptArray)jsonResponse["subCommands"];
                     foreach (JavaScriptObject subCmd in subCmds)
                     {
-                        long subId = (long)((Dictionary<string, object>)subCmd)["type"];
+                        long subId = (long)subCmd["type"];
                         if (subId == 14L)
                         {
-                            sequenceNo = (long)((Dictionary<string, object>)subCmd)["seq"];
+                            sequenceNo = (long)subCmd["seq"];
                         }
                     }
                 };
@@ -81,7 +81,7 @@ namespace EvbeDex.RenleTec
 
         public EditGridSession(URLInfo editgridURL, URLInfo eventdURL, URLInfo editgridSslURL, URLInfo versionCheckingURL)
         {
-            this.network = new Network(new Network.OnHostNotRearchableHandler(Disconnect));
+            this.network = new Network(new Network.OnHostNotReachableHandler(Disconnect));
             this.editgridURL = editgridURL;
             this.eventdURL = eventdURL;
             this.editgridSslURL = editgridSslURL;
@@ -98,11 +98,11 @@ namespace EvbeDex.RenleTec
             logger.Info("Connecting to server :: " + editgridURL.URL);
 
             System.Net.ServicePointManager.Expect100Continue = false;
-            System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
+            System.Net.ServicePointManager.DefaultConnectionLimit = EditGridExcelAddin.MAX_CONNECTION_LIMIT;
 
             network.Call( ()  => {
                 EditGridService = new RenleTecService( EvbeDex.Properties.Settings.Default.EditGridAppKey, new Uri(editgridURL.URL));
-                RenleTecService.Credentials = (ICredentials) editgridURL.GetNetworkCredential();
+                RenleTecService.Credentials = editgridURL.GetNetworkCredential();
                 EditGridBaseURI = EditGridService.BaseUri.AbsoluteUri;
             });
 
@@ -173,7 +173,7 @@ namespace EvbeDex.RenleTec
                 httpWebRequest.KeepAlive = false;
                 httpWebRequest.PreAuthenticate = true;
                 httpWebRequest.ProtocolVersion = HttpVersion.Version10;
-                httpWebRequest.ContentLength = (long)UTF8Encoding.UTF8.GetByteCount("");
+                httpWebRequest.ContentLength = UTF8Encoding.UTF8.GetByteCount("");
                 httpWebRequest.Credentials = versionCheckingURL.GetNetworkCredential();
                 httpWebRequest.Proxy = GlobalProxySelection.Select;
 
@@ -417,12 +417,10 @@ namespace EvbeDex.RenleTec
         //Get WorkBook
         public Spreadsheet GetSpreadsheetByBookId(double bookId)
         {
-            Spreadsheet eWorkbook = null;
-            eWorkbook = (Spreadsheet) apiService.Call(() =>
+            return (Spreadsheet) apiService.Call(() =>
                 {
                     return this.EditGridService.GetSpreadsheet("_spreadsheet-id:" + bookId);
                 });
-            return eWorkbook;
         }
 
         //Get WorkBook
@@ -459,10 +457,10 @@ namespace EvbeDex.RenleTec
         //Get all workspaces of the current user
         public List<Workspace> GetUserWorkspaces()
         {
-            List<Workspace> spreadsheetEntries = new List<Workspace>();
+            List<Workspace> workspaces = new List<Workspace>();
             try
             {
-                spreadsheetEntries = (List<Workspace>)apiService.Call(() =>
+                workspaces = (List<Workspace>)apiService.Call(() =>
                 {
                     return EditGridService.ListMyWorkspace();
                 });
@@ -471,7 +469,7 @@ namespace EvbeDex.RenleTec
             {
                 return new List<Workspace>();
             }
-            return spreadsheetEntries;
+            return workspaces;
         }
 
         //Get all public spreadsheets of a workspace

@@ -42,7 +42,7 @@ namespace EvbeDex.RenleTec
                 //Do rest api call
                 for(int i=0;i<mappingList.Count; i++)
                 {
-                    ConfigEntry mapping = (ConfigEntry)mappingList[i];
+                    ConfigEntry mapping = mappingList[i];
 
                     ConfigEntry.OnInitCompleted initHandler = delegate(int passingIndex)
                     {
@@ -101,13 +101,13 @@ namespace EvbeDex.RenleTec
 
         private bool isInitializeComplete()
         {
-            bool flag = true;
+            bool complete = true;
 
             for (int i = 0; i < mappingCheckList.Length; i++)
                 if (!mappingCheckList[i])
-                    flag = false;
+                    complete = false;
         
-            return flag;
+            return complete;
         }
 
 
