@@ -1,6 +1,6 @@
-// Stands in for the old Json.NET API (JavaScriptObject, JavaScriptArray, JavaScriptConvert,
-// JsonReader(TextReader)) that the add-in was written against; parsing is handed on to
-// Newtonsoft.Json 13 and its tokens converted to the old API's types.
+// Stands in for the old Json.NET API (JavaScriptObject, JavaScriptArray, JavaScriptConvert)
+// that the add-in was written against; parsing is handed on to Newtonsoft.Json 13 and its
+// tokens converted to the old API's types.
 extern alias NJ;
 
 using System.Collections.Generic;
@@ -51,19 +51,6 @@ namespace Newtonsoft.Json
                     // The reader gives integers as long and reals as double; null stays null.
                     return ((JValue)token).Value;
             }
-        }
-    }
-
-    /// <summary>
-    /// The old API's reader over JSON text; the add-in only creates it.
-    /// </summary>
-    public class JsonReader
-    {
-        private readonly NJ::Newtonsoft.Json.JsonTextReader reader;
-
-        public JsonReader(TextReader reader)
-        {
-            this.reader = new NJ::Newtonsoft.Json.JsonTextReader(reader);
         }
     }
 }
