@@ -72,7 +72,7 @@ namespace EvbeDex
             MethodInvoker invoker = delegate
             {
                 // Get existing link book-sheet pairs from ConfigTable
-                List<ConfigEntry> bookSheetEntryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(openingWorkbook, 3);
+                List<ConfigEntry> bookSheetEntryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(openingWorkbook, ConfigEntry.LINKED_SHEET);
                 if (bookSheetEntryList != null && bookSheetEntryList.Count > 0)
                 {
                     List<ListViewItem> finalizedItemList = new List<ListViewItem>();
@@ -86,7 +86,7 @@ namespace EvbeDex
                         {
                             Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);  
                             // Check if spreadsheet is writable
-                            if (!ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet).Equals("Read and Write")) {
+                            if (!ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet).Equals(Constants.READ_WRITE)) {
                                 entry.DisableEntry("The linked EditGrid spreadsheet is not writable.");
                                 continue;
                             }
@@ -125,7 +125,7 @@ namespace EvbeDex
                             {
                                 entry.DisableEntry("No Permission to publish to the selected spreadsheet");
                             }
-                            else if ((int)e.Type == 404)
+                            else if (e.Type == RenleTecServiceExceptionType.ResourceNotFound)
                             {
                                 entry.DisableEntry("The linked EditGrid spreadsheet may have been moved or deleted");
                             }
