@@ -260,12 +260,10 @@ namespace EvbeDex
                         // onto destSheet. Any clipboard contents the user had are overwritten.
                         excelService.Copy(usedRange, Type.Missing);
 
-                        object rows = excelService.GetCellProperty(usedRange,1);
-                        object cols = excelService.GetCellProperty(usedRange,0);                        
-                        // cols is passed as the row argument and rows as the column argument. Keep
-                        // this order consistent with what GetCellProperty's indexes 0 and 1
-                        // return.
-                        excelService.PasteSpecial(excelService.Get_Cells(destSheet,(int)cols,(int)rows), Excel.XlPasteType.xlPasteValues, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
+                        object column = excelService.GetCellProperty(usedRange,ExcelService.COLUMN);
+                        object row = excelService.GetCellProperty(usedRange,ExcelService.ROW);
+                        // The values go to the same row and column as the used range's top-left cell.
+                        excelService.PasteSpecial(excelService.Get_Cells(destSheet,(int)row,(int)column), Excel.XlPasteType.xlPasteValues, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
                     }
 
                     // Save and close temp workbook
