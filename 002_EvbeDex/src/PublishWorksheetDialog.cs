@@ -45,10 +45,10 @@ namespace EvbeDex
             // Assigning with "=" replaces any other OnEntryAdded subscriber instead of adding to
             // it. The "-=" in ClosingForm removes this dialog's handler by delegate equality,
             // since it matches on the same target and method.
-            EditGridExcelAddin.ConfigTable.OnEntryAdded = new ConfigTable.OnEntryAddedHandler(refreashLinkageList);            
+            EditGridExcelAddin.ConfigTable.OnEntryAdded = new ConfigTable.OnEntryAddedHandler(refreshLinkageList);            
         }
 
-        private void refreashLinkageList(Excel.Workbook workbook) {
+        private void refreshLinkageList(Excel.Workbook workbook) {
             logger.Debug("Refreashing linkage list ?");
             // The event fires for any workbook. Only a new linkage on the workbook that was
             // current when the dialog opened reloads the list. The reload then hides the previous
@@ -185,7 +185,7 @@ namespace EvbeDex
         {
             // This unsubscribe runs only on a Cancel or Done click. Closing the dialog any other
             // way leaves the handler on ConfigTable.
-            EditGridExcelAddin.ConfigTable.OnEntryAdded -= new ConfigTable.OnEntryAddedHandler(refreashLinkageList);  
+            EditGridExcelAddin.ConfigTable.OnEntryAdded -= new ConfigTable.OnEntryAddedHandler(refreshLinkageList);  
         }
 
         private void PublishCheckedWorksheet(object sender, EventArgs e)
