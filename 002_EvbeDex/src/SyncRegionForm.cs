@@ -65,11 +65,11 @@ namespace EvbeDex
             // checks the size again.
             if (this.selectedRegion != null)
             {
-                if (this.selectedRegion.Cells.Count > 200)
+                if (this.selectedRegion.Cells.Count > SyncedRegionEntry.MAX_CELLS_COUNT)
                 {
                     try
                     {
-                        this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + 200, this.selectedRange);                                        
+                        this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + SyncedRegionEntry.MAX_CELLS_COUNT, this.selectedRange);                                        
                     }
                     catch (Exception ex)
                     {
@@ -119,9 +119,9 @@ namespace EvbeDex
 
             // The size is checked again here because the limit must also hold for any selection
             // that reaches this handler.
-            if (this.selectedRegion.Cells.Count > 200)
+            if (this.selectedRegion.Cells.Count > SyncedRegionEntry.MAX_CELLS_COUNT)
             {
-                this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + 200, this.selectedRange);
+                this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + SyncedRegionEntry.MAX_CELLS_COUNT, this.selectedRange);
                 return;
             }
             
@@ -159,7 +159,7 @@ namespace EvbeDex
                 string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(egSpreadsheet);
                 // Exact, case-sensitive match on the permission text. Any other value is treated
                 // as not writable.
-                if (permission.Equals("Read and Write"))
+                if (permission.Equals(Constants.READ_WRITE))
                 {
                     bool worksheetExist = false;
                     foreach (Sheet _worksheet in egSpreadsheet.GetSheets())
