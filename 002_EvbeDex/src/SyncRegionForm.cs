@@ -59,7 +59,7 @@ namespace EvbeDex
 
             this.selectedWorkbook = egMenu.getCurrentWorkbook();
             // A shape, chart or picture selected instead of cells leaves no region.
-            this.selectedRegion = ((Excel._Application)((Excel._Workbook)egMenu.getCurrentWorkbook()).Application).Selection as Excel.Range;
+            this.selectedRegion = egMenu.getCurrentWorkbook().Application.Selection as Excel.Range;
 
             // A selection over 200 cells disables OK but keeps the range, so okayButton_Click
             // checks the size again.
@@ -84,7 +84,7 @@ namespace EvbeDex
                     // row 3 that spans 4 columns and 5 rows ends at column 2+4-1=5 and row
                     // 3+5-1=7. Column numbers are converted by ConvertColumnNoToAB.
                     this.selectedRegion = selectedRegion.Cells;
-                    this.selectedRange.Text = ((Excel._Worksheet)this.selectedRegion.Worksheet).Name + "!"
+                    this.selectedRange.Text = this.selectedRegion.Worksheet.Name + "!"
                                     + ExcelUtils.ConvertColumnNoToAB(this.selectedRegion.Column) + this.selectedRegion.Row + ":"
                                     + ExcelUtils.ConvertColumnNoToAB(this.selectedRegion.Column + this.selectedRegion.Columns.Count - 1)
                                     + (this.selectedRegion.Row + this.selectedRegion.Rows.Count - 1);
