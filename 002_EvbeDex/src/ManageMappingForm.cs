@@ -167,14 +167,14 @@ namespace EvbeDex
 
         private void mappingListBox_ItemCheck(object sender, ItemCheckEventArgs e)
         {
-            bool ret;
+            bool enabled;
 
             // CheckState orders Unchecked (0) below Checked (1), so a rising value means the user
             // ticked the item.
             if (e.CurrentValue < e.NewValue)
             {
-                ret = ((ConfigEntry)orderedEntryArray[e.Index]).EnableEntry();//search and get the ConfigEntry Object from this indict value
-                if (!ret)
+                enabled = ((ConfigEntry)orderedEntryArray[e.Index]).EnableEntry();//search and get the ConfigEntry Object from this indict value
+                if (!enabled)
                 {
                     // The new check state is applied only after ItemCheck returns, so the refused
                     // tick is undone once, on the next selection change, where its entry then is.
