@@ -21,7 +21,7 @@ namespace EvbeDex
 
 
         private bool shutdown = false;
-		MemoryAppender logger;
+		MemoryAppender memoryAppender;
         Thread logWatcher;
 		private bool logWatching = true; // Initialized to true.
 		private StringBuilder debugLog =
@@ -35,12 +35,12 @@ namespace EvbeDex
 
             // An in-memory appender is registered with the root configuration, so every log4net
             // message sent through it is captured for this window.
-            logger = new MemoryAppender();
+            memoryAppender = new MemoryAppender();
             log4net.Layout.PatternLayout patternLayout = new PatternLayout();
             patternLayout.ConversionPattern = "%-5p [%c{1}]: %m%n";
             patternLayout.ActivateOptions();
-            logger.Layout = patternLayout;
-            BasicConfigurator.Configure(logger);
+            memoryAppender.Layout = patternLayout;
+            BasicConfigurator.Configure(memoryAppender);
             
 
 
@@ -76,22 +76,22 @@ namespace EvbeDex
 		{
 			while (logWatching)
 			{
-                LoggingEvent[] logBlock = logger.PopAllEvents();
+                LoggingEvent[] logBlock = memoryAppender.PopAllEvents();
 				if (logBlock != null && logBlock.Length > 0)
 				{
 					// The appender is emptied by the same read, so only new events are formatted on
 					// the next pass.
-					StringBuilder temp = new StringBuilder();
+					StringBuilder formattedBlock = new StringBuilder();
 					
                     foreach (LoggingEvent ev in logBlock)
                     {
                         StringWriter sw = new StringWriter();
-                        logger.Layout.Format(sw, ev);
-                        temp.Append(sw.ToString());
+                        memoryAppender.Layout.Format(sw, ev);
+                        formattedBlock.Append(sw.ToString());
                     }
 					lock (padlock)
 					{
-						debugLog.Append(temp);
+						debugLog.Append(formattedBlock);
 					}
 
 					// Make sure the log doesn't grow too big:
@@ -115,7 +115,7 @@ namespace EvbeDex
 						if (this.IsHandleCreated)
 						{
 							this.BeginInvoke(new UpdateLogDelegate(UpdateLog),
-								new object[] { temp.ToString() });
+								new object[] { formattedBlock.ToString() });
 						}
 					}
 				}
