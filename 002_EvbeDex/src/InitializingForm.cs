@@ -18,9 +18,9 @@ namespace EvbeDex
         private System.Windows.Forms.Label messageLabel;
         private System.Windows.Forms.ErrorProvider errorMsgBlock;
         /// <summary>
-        /// Set by the caller. The form itself never reads c or wb after construction.
+        /// Set by the caller. The form itself never reads workbookConfig or wb after construction.
         /// </summary>
-        public WorkbookConfig c;
+        public WorkbookConfig workbookConfig;
         public Excel.Workbook wb;
 
         private System.ComponentModel.IContainer components;
