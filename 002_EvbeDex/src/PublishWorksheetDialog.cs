@@ -45,10 +45,10 @@ namespace EvbeDex
             // Assigning with "=" replaces any other OnEntryAdded subscriber instead of adding to
             // it. The "-=" in ClosingForm removes this dialog's handler by delegate equality,
             // since it matches on the same target and method.
-            EditGridExcelAddin.ConfigTable.OnEntryAdded = new ConfigTable.OnEntryAddedHandler(refreashLinkageList);            
+            EditGridExcelAddin.ConfigTable.OnEntryAdded = new ConfigTable.OnEntryAddedHandler(refreshLinkageList);            
         }
 
-        private void refreashLinkageList(Excel.Workbook workbook) {
+        private void refreshLinkageList(Excel.Workbook workbook) {
             logger.Debug("Refreashing linkage list ?");
             // The event fires for any workbook. Only a new linkage on the workbook that was
             // current when the dialog opened reloads the list. The reload then hides the previous
@@ -72,7 +72,7 @@ namespace EvbeDex
             MethodInvoker invoker = delegate
             {
                 // Get existing link book-sheet pairs from ConfigTable
-                List<ConfigEntry> bookSheetEntryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(openingWorkbook, 3);
+                List<ConfigEntry> bookSheetEntryList = EditGridExcelAddin.ConfigTable.getBookEntryListByType(openingWorkbook, ConfigEntry.LINKED_SHEET);
                 if (bookSheetEntryList != null && bookSheetEntryList.Count > 0)
                 {
                     List<ListViewItem> finalizedItemList = new List<ListViewItem>();
@@ -86,7 +86,7 @@ namespace EvbeDex
                         {
                             Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);  
                             // Check if spreadsheet is writable
-                            if (!ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet).Equals("Read and Write")) {
+                            if (!ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet).Equals(Constants.READ_WRITE)) {
                                 entry.DisableEntry("The linked EditGrid spreadsheet is not writable.");
                                 continue;
                             }
@@ -125,7 +125,7 @@ namespace EvbeDex
                             {
                                 entry.DisableEntry("No Permission to publish to the selected spreadsheet");
                             }
-                            else if ((int)e.Type == 404)
+                            else if (e.Type == RenleTecServiceExceptionType.ResourceNotFound)
                             {
                                 entry.DisableEntry("The linked EditGrid spreadsheet may have been moved or deleted");
                             }
@@ -185,7 +185,7 @@ namespace EvbeDex
         {
             // This unsubscribe runs only on a Cancel or Done click. Closing the dialog any other
             // way leaves the handler on ConfigTable.
-            EditGridExcelAddin.ConfigTable.OnEntryAdded -= new ConfigTable.OnEntryAddedHandler(refreashLinkageList);  
+            EditGridExcelAddin.ConfigTable.OnEntryAdded -= new ConfigTable.OnEntryAddedHandler(refreshLinkageList);  
         }
 
         private void PublishCheckedWorksheet(object sender, EventArgs e)
@@ -260,12 +260,10 @@ namespace EvbeDex
                         // onto destSheet. Any clipboard contents the user had are overwritten.
                         excelService.Copy(usedRange, Type.Missing);
 
-                        object rows = excelService.GetCellProperty(usedRange,1);
-                        object cols = excelService.GetCellProperty(usedRange,0);                        
-                        // cols is passed as the row argument and rows as the column argument. Keep
-                        // this order consistent with what GetCellProperty's indexes 0 and 1
-                        // return.
-                        excelService.PasteSpecial(excelService.Get_Cells(destSheet,(int)cols,(int)rows), Excel.XlPasteType.xlPasteValues, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
+                        object column = excelService.GetCellProperty(usedRange,ExcelService.COLUMN);
+                        object row = excelService.GetCellProperty(usedRange,ExcelService.ROW);
+                        // The values go to the same row and column as the used range's top-left cell.
+                        excelService.PasteSpecial(excelService.Get_Cells(destSheet,(int)row,(int)column), Excel.XlPasteType.xlPasteValues, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, Type.Missing, Type.Missing);
                     }
 
                     // Save and close temp workbook

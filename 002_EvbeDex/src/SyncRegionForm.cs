@@ -59,17 +59,17 @@ namespace EvbeDex
 
             this.selectedWorkbook = egMenu.getCurrentWorkbook();
             // A shape, chart or picture selected instead of cells leaves no region.
-            this.selectedRegion = ((Excel._Application)((Excel._Workbook)egMenu.getCurrentWorkbook()).Application).Selection as Excel.Range;
+            this.selectedRegion = egMenu.getCurrentWorkbook().Application.Selection as Excel.Range;
 
             // A selection over 200 cells disables OK but keeps the range, so okayButton_Click
             // checks the size again.
             if (this.selectedRegion != null)
             {
-                if (this.selectedRegion.Cells.Count > 200)
+                if (this.selectedRegion.Cells.Count > SyncedRegionEntry.MAX_CELLS_COUNT)
                 {
                     try
                     {
-                        this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + 200, this.selectedRange);                                        
+                        this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + SyncedRegionEntry.MAX_CELLS_COUNT, this.selectedRange);                                        
                     }
                     catch (Exception ex)
                     {
@@ -84,7 +84,7 @@ namespace EvbeDex
                     // row 3 that spans 4 columns and 5 rows ends at column 2+4-1=5 and row
                     // 3+5-1=7. Column numbers are converted by ConvertColumnNoToAB.
                     this.selectedRegion = selectedRegion.Cells;
-                    this.selectedRange.Text = ((Excel._Worksheet)this.selectedRegion.Worksheet).Name + "!"
+                    this.selectedRange.Text = this.selectedRegion.Worksheet.Name + "!"
                                     + ExcelUtils.ConvertColumnNoToAB(this.selectedRegion.Column) + this.selectedRegion.Row + ":"
                                     + ExcelUtils.ConvertColumnNoToAB(this.selectedRegion.Column + this.selectedRegion.Columns.Count - 1)
                                     + (this.selectedRegion.Row + this.selectedRegion.Rows.Count - 1);
@@ -119,9 +119,9 @@ namespace EvbeDex
 
             // The size is checked again here because the limit must also hold for any selection
             // that reaches this handler.
-            if (this.selectedRegion.Cells.Count > 200)
+            if (this.selectedRegion.Cells.Count > SyncedRegionEntry.MAX_CELLS_COUNT)
             {
-                this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + 200, this.selectedRange);
+                this.ShowErrorMsg("The region size exceeds to maximum number of cells, which is " + SyncedRegionEntry.MAX_CELLS_COUNT, this.selectedRange);
                 return;
             }
             
@@ -159,7 +159,7 @@ namespace EvbeDex
                 string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(egSpreadsheet);
                 // Exact, case-sensitive match on the permission text. Any other value is treated
                 // as not writable.
-                if (permission.Equals("Read and Write"))
+                if (permission.Equals(Constants.READ_WRITE))
                 {
                     bool worksheetExist = false;
                     foreach (Sheet _worksheet in egSpreadsheet.GetSheets())
