@@ -192,7 +192,7 @@ namespace EvbeDex
         /// </summary>
         protected bool unlockSpreadsheetIfNeeded(Spreadsheet spreadsheetObject)
 		{
-			String permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetObject);
+			String permission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheetObject);
 			bool needUnlock = false;
 			
 			// Read-only mode needs unlocking only for protected reads.
@@ -578,7 +578,7 @@ namespace EvbeDex
 		/// </summary>
 		private bool goodToOpen(Spreadsheet spreadsheetObject)
 		{
-			String permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetObject);
+			String permission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheetObject);
 			logger.Debug("spreadsheet permission = " + permission);
 			
 			if(openMode.Equals(READ_ONLY_MODE)) 
@@ -658,7 +658,7 @@ namespace EvbeDex
 					Spreadsheet spreadsheetObject = loadedSpreadsheetList[i];
 					ListViewItem item = new ListViewItem(spreadsheetObject.SpreadsheetName);
 					item.Name = spreadsheetObject.SpreadsheetName;
-					item.SubItems.Add(ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetObject));
+					item.SubItems.Add(ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheetObject));
 					// The Tag holds the resource path that the selection handler reads back.
 					item.Tag = spreadsheetObject.ResourcePath;
 					item.ImageIndex = 0;

@@ -86,7 +86,7 @@ namespace EvbeDex
                         {
                             Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(entry.BookId);  
                             // Check if spreadsheet is writable
-                            if (!ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet).Equals(Constants.READ_WRITE)) {
+                            if (!ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet).Equals(Constants.READ_WRITE)) {
                                 entry.DisableEntry("The linked EditGrid spreadsheet is not writable.");
                                 continue;
                             }

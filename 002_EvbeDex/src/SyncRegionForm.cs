@@ -156,7 +156,7 @@ namespace EvbeDex
             try
             {
                 Spreadsheet egSpreadsheet = egSession.GetSpreadsheetByResourcePath(spreadsheetPath);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(egSpreadsheet);
+                string permission = ExcelUtils.ReadEditGridSpreadsheetPermission(egSpreadsheet);
                 // Exact, case-sensitive match on the permission text. Any other value is treated
                 // as not writable.
                 if (permission.Equals(Constants.READ_WRITE))

@@ -103,7 +103,7 @@ namespace EvbeDex.Tests
             Spreadsheet spreadsheet = (Spreadsheet)Activator.CreateInstance(typeof(Spreadsheet),
                 BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { null, entry }, null);
 
-            Assert.Equal(permission, ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet));
+            Assert.Equal(permission, ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet));
         }
 
         [Fact]

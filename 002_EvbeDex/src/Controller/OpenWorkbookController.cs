@@ -36,7 +36,7 @@ namespace EvbeDex.Controller
 
             if (spreadsheet != null)
             {
-                String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                String filePermission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
 
                 if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
                     (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))

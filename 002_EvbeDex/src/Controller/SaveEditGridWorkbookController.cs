@@ -47,7 +47,7 @@ namespace EvbeDex.Controller
                     {
                         progressDialog.Invoke(new EditGridMenu.UpdateUIDelegate(() => { progressDialog.spreadsheetPermalink.Text = EditGridExcelAddin.Session.EditGridBaseURI + spreadsheetEntry.ResourcePath; }));
 
-                        String access = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheetEntry);
+                        String access = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheetEntry);
                         if (access.Equals(Constants.READ_WRITE))
                         {
                             // The new workbook's first sheet acts as an anchor to insert copies

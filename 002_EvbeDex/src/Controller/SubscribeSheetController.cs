@@ -36,7 +36,7 @@ namespace EvbeDex.Controller
             Sheet sheet = null;
 
             //Checking permission
-            String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+            String filePermission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
 
             // Only the two protected permission strings are rejected here; any other value,
             // including an unrecognized one, falls through to linking.

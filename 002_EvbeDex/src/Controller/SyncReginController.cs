@@ -51,7 +51,7 @@ namespace EvbeDex.Controller
             // B3 ends at E5.
             bottomRightCell = ExcelUtils.ConvertColumnNoToAB(syncRangeObj.Column + syncRangeObj.Columns.Count - 1) + (syncRangeObj.Row + syncRangeObj.Rows.Count - 1);
             string name = selectedSheet.Name+"!"+topLeftCell + ":" + bottomRightCell;
-            string permission = EvbeDex.Utils.ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+            string permission = EvbeDex.Utils.ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
             // Protected permissions are rejected before anything is written to the config sheet,
             // so a refused link leaves no entry behind.
             if (permission.Equals(Constants.PROTECTED_READ_ONLY) || permission.Equals(Constants.PROTECTED_READ_WRITE)

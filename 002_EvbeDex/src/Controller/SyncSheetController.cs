@@ -35,7 +35,7 @@ namespace EvbeDex.Controller
             Spreadsheet spreadsheet = egSession.GetSpreadsheetByResourcePath(sheetResourcePath);
             Sheet sheet = null;
 
-            String filePermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+            String filePermission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
 
             if ((String.Equals(filePermission, Constants.PROTECTED_READ_ONLY)) ||
                 (String.Equals(filePermission, Constants.PROTECTED_READ_WRITE)))

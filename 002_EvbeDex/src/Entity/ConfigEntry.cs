@@ -162,10 +162,10 @@ namespace EvbeDex.Entity
             {
                 Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(BookId);
                 BookRevId = spreadsheet.SpreadsheetRevisionId;
-                string egPermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                string egPermission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
                 logger.Debug("Updating Entry#" + configIndex + " status :: " + egPermission);
 
-                // Permission strings must match the text from ReadEditGirdSpreadsheetPermission
+                // Permission strings must match the text from ReadEditGridSpreadsheetPermission
                 // exactly; any string not listed leaves the entry unchanged.
                 if (egPermission.Equals("Read and Write"))
                 {
@@ -361,7 +361,7 @@ namespace EvbeDex.Entity
             try
             {
                 Spreadsheet spreadsheet = egSession.GetSpreadsheetByBookId(BookId);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                string permission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
 
                 // Only "Private" and "Read Only" are handled here; every other permission string
                 // falls through to sending the edits.

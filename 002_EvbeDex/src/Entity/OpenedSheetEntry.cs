@@ -443,7 +443,7 @@ namespace EvbeDex.Entity
             try
             {
                 global::RenleTec.API.Client.Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(BookId);
-                string spreadsheetPermission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                string spreadsheetPermission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
                 // Any of the three read permissions lets the mapping be enabled. Success reloads
                 // the revision, stores the config and starts a fresh initialization of this single
                 // entry.

@@ -300,7 +300,7 @@ namespace EvbeDex.Entity
             try
             {
                 Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                string permission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
                 // EndsWith also accepts the "Protected" variants, unlike the exact checks used
                 // when linking.
                 if (permission.EndsWith("Read Only") || permission.EndsWith("Read and Protected Write") || permission.EndsWith("Read and Write"))

@@ -535,7 +535,7 @@ namespace EvbeDex.Entity
             try
             {
                 Spreadsheet spreadsheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
-                string permission = ExcelUtils.ReadEditGirdSpreadsheetPermission(spreadsheet);
+                string permission = ExcelUtils.ReadEditGridSpreadsheetPermission(spreadsheet);
                 // Only these three permission suffixes let the entry be enabled. Any other value
                 // leaves the entry disabled.
                 if (permission.EndsWith("Read Only") || permission.EndsWith("Read and Protected Write") || permission.EndsWith("Read and Write"))

@@ -675,7 +675,7 @@ namespace EvbeDex.Entity
                     try
                     {
                         Spreadsheet new_sheet = EditGridExcelAddin.Session.GetSpreadsheetByBookId(this.BookId);
-                        string result = ExcelUtils.ReadEditGirdSpreadsheetPermission(new_sheet);
+                        string result = ExcelUtils.ReadEditGridSpreadsheetPermission(new_sheet);
                         // The entry is enabled again only when the permission text ends with one
                         // of the three listed levels; any other result shows the unavailable
                         // message.

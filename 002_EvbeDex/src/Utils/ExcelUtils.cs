@@ -32,7 +32,7 @@ namespace EvbeDex.Utils
         /// values; where these grant less, the public access tells whether a password would
         /// open more.
         /// </summary>
-        public static string ReadEditGirdSpreadsheetPermission(Spreadsheet spreadsheet)
+        public static string ReadEditGridSpreadsheetPermission(Spreadsheet spreadsheet)
         {
             if (spreadsheet.UserWritable)
                 return Constants.READ_WRITE;
