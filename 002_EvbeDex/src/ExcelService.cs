@@ -25,7 +25,7 @@ namespace EvbeDex
         public const int VALUE2 = 5;
         public const int TEXT = 6;
         public const int COLUMN_WIDTH = 7;
-        public const int ROW_HIEGHT = 8;
+        public const int ROW_HEIGHT = 8;
         public const int FONT_STYLE = 9;
         public const int FONT_SIZE = 10;
         public const int FONT_COLOR = 11;
@@ -795,7 +795,7 @@ namespace EvbeDex
                                 // becomes 0.
                                 cell.ColumnWidth = ((int)value) / 8;
                                 break;
-                            case ROW_HIEGHT:
+                            case ROW_HEIGHT:
                                 // Divides by 1.3: 26 becomes 20 points.
                                 cell.RowHeight = ((int)value) / 1.3;
                                 break;

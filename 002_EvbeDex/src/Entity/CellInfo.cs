@@ -16,7 +16,7 @@ namespace EvbeDex.Entity
         public const int Formula = ExcelService.FORMULA;
         public const int Hyperlink = ExcelService.HYPERLINK;
         public const int Width = ExcelService.COLUMN_WIDTH;
-        public const int Height = ExcelService.ROW_HIEGHT;
+        public const int Height = ExcelService.ROW_HEIGHT;
         public const int Font = ExcelService.FONT_STYLE;
         public const int Size = ExcelService.FONT_SIZE;
         public const int Color = ExcelService.FONT_COLOR;
