@@ -362,7 +362,7 @@ namespace EvbeDex
                                     (int)TableRangeRow.Content));
                             // A whole-book mapping hooks the workbook's before-save event, which
                             // the other mapping types do not do.
-                            subwbEntry.AttacheBeforeSaveEvent();
+                            subwbEntry.AttachBeforeSaveEvent();
                             
                             //push into array
                             entry = subwbEntry;
@@ -645,7 +645,7 @@ namespace EvbeDex
             {
                 foreach (ConfigEntry entry in entryList)
                 {
-                    Session.UnsubscriptToBookrevUpdate(
+                    Session.UnsubscribeFromBookrevUpdate(
                             entry.BookRevId,
                             new JsonHandler(entry.OnEventdDisconnect)
                             );

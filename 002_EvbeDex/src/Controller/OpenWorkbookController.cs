@@ -82,7 +82,7 @@ namespace EvbeDex.Controller
                         bookEntry.Workbook = savedWorkbook;
                         // The before-save hook is attached only after Workbook has been set on the
                         // entry.
-                        bookEntry.AttacheBeforeSaveEvent();
+                        bookEntry.AttachBeforeSaveEvent();
                         EditGridExcelAddin.ConfigTable.addEntry(bookEntry);
 
                         editGridMenu.UpdateMenu(savedWorkbook);

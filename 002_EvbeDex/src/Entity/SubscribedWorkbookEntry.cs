@@ -35,7 +35,7 @@ namespace EvbeDex.Entity
             SetConfigReference(configSheet, configIndex);
         }
 
-        public void AttacheBeforeSaveEvent()
+        public void AttachBeforeSaveEvent()
         {
             Workbook.BeforeSave += new Excel.WorkbookEvents_BeforeSaveEventHandler(BeforeWorkbookSave);
         }
