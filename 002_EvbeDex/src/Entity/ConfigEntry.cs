@@ -616,9 +616,9 @@ namespace EvbeDex.Entity
             sheetDiffParam.Add("after", SequenceNo);
 
             Command sheetDiffCommand = new Command("SheetDiff", sheetDiffParam);
-            sheetDiffCommand.Handler = delegate(JavaScriptObject jsponResponse)
+            sheetDiffCommand.Handler = delegate(JavaScriptObject jsonResponse)
             {
-                JavaScriptArray subCommands = (JavaScriptArray)((Dictionary<string, Object>)jsponResponse)["subCommands"];
+                JavaScriptArray subCommands = (JavaScriptArray)jsonResponse["subCommands"];
                 writeToRegion(subCommands);
                 return;
             };
@@ -637,9 +637,9 @@ namespace EvbeDex.Entity
             checkoutContentParam.Add("range", rangeOnEditGrid);
 
             Command checkoutContentCommand = new Command("CheckOutRangeContent", checkoutContentParam);
-            checkoutContentCommand.Handler = delegate(JavaScriptObject jsponResponse)
+            checkoutContentCommand.Handler = delegate(JavaScriptObject jsonResponse)
             {
-                JavaScriptArray subCommands = (JavaScriptArray)((Dictionary<string, Object>)jsponResponse)["subCommands"];
+                JavaScriptArray subCommands = (JavaScriptArray)jsonResponse["subCommands"];
                 writeToRegion(subCommands);
                 return;
             };
