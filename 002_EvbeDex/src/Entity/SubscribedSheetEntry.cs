@@ -435,7 +435,7 @@ namespace EvbeDex.Entity
             JavaScriptArray cmds = (JavaScriptArray)checkoutRangeContentResponse["subCommands"];
             this.writeToRegion(cmds);
             logger.Debug("Entry # " + configIndex + " Subscribing bookRev update :: " + this.BookRevId);
-            this.egSession.SubscriptToBookrevUpdate(this.BookRevId, this.SequenceNo, OnEventdDisconnect);
+            this.egSession.SubscribeToBookrevUpdate(this.BookRevId, this.SequenceNo, OnEventdDisconnect);
             this.UpdateRegion();
         }
 

@@ -691,7 +691,7 @@ namespace EvbeDex.Entity
             logger.Debug("Entry # " + this.configIndex + " Subscribing bookRev update :: " + this.BookRevId);
             // The subscription starts only after the initial content is written, at the sequence
             // number from the layout, so the events continue from that point.
-            this.egSession.SubscriptToBookrevUpdate(this.BookRevId, this.SequenceNo, OnEventdDisconnect);
+            this.egSession.SubscribeToBookrevUpdate(this.BookRevId, this.SequenceNo, OnEventdDisconnect);
 
 
             this.UpdateRegion();

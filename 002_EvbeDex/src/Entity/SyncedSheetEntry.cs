@@ -820,7 +820,7 @@ namespace EvbeDex.Entity
             logger.Debug("Entry # " + this.configIndex + " Subscribing bookRev update :: " + BookRevId);
             // The subscription starts from the sequence number taken at layout checkout, so remote
             // edits made during the load are delivered afterwards.
-            egSession.SubscriptToBookrevUpdate(BookRevId, SequenceNo, OnEventdDisconnect);
+            egSession.SubscribeToBookrevUpdate(BookRevId, SequenceNo, OnEventdDisconnect);
 
             UpdateRegion();
             // The checker starts last, after UpdateRegion, so its baseline is the loaded content.

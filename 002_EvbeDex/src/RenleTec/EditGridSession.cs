@@ -280,14 +280,14 @@ namespace EvbeDex.RenleTec
             }
         }
 
-        public void SubscriptToBookrevUpdate(double bookRevId, long seq, Command.JsonHandler updateDelegate)
+        public void SubscribeToBookrevUpdate(double bookRevId, long seq, Command.JsonHandler updateDelegate)
         {
             AddListenerThreadIfThereIsNone(bookRevId, seq);
             DelegatePair pair = (DelegatePair)delegateTable[bookRevId];
             pair.Handler += updateDelegate;
         }
 
-        public void UnsubscriptToBookrevUpdate(double bookRevId, Command.JsonHandler updateDelegate)
+        public void UnsubscribeFromBookrevUpdate(double bookRevId, Command.JsonHandler updateDelegate)
         {
             if (delegateTable.Contains(bookRevId))
             {
