@@ -22,12 +22,12 @@ namespace EvbeDex.Entity
         public const int MAX_CELLS_COUNT = 200;
 
         /// <summary>
-        /// Hides the inherited tables. Keys are Excel row or column numbers; false marks a row or
+        /// Keys are Excel row or column numbers; false marks a row or
         /// column as being moved by a delete or insert event, so isRowStateAvailable and
         /// isColumnStateAvailable report it as unavailable until the move ends.
         /// </summary>
-        private new Hashtable ColumnState = new Hashtable();
-        private new Hashtable RowState = new Hashtable();
+        private Hashtable ColumnState = new Hashtable();
+        private Hashtable RowState = new Hashtable();
         private int selectedRowCount = 0;
         private int selectedColumnCount = 0;
 
@@ -746,7 +746,7 @@ namespace EvbeDex.Entity
         /// A row that has no entry counts as available. Only an explicit false, set while a move
         /// runs, blocks it. The range is inclusive.
         /// </summary>
-        private new bool isRowStateAvailable(int from, int to)
+        private bool isRowStateAvailable(int from, int to)
         {
             bool rowStateAvailable = true;
 
@@ -762,7 +762,7 @@ namespace EvbeDex.Entity
             return rowStateAvailable;
         }
 
-        private new bool isColumnStateAvailable(int from, int to)
+        private bool isColumnStateAvailable(int from, int to)
         {
             bool columnStateAvailable = true;
 
