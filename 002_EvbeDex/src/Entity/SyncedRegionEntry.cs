@@ -167,8 +167,8 @@ namespace EvbeDex.Entity
                                         // formulas pointing into the data sheet. Because they are
                                         // references, Excel shifts them when rows or columns move.
                                         // With column 3 and row 10 the formulas point at C10.
-                                        excelService.SetCellProperty(configSheet, configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
-                                        excelService.SetCellProperty(configSheet, configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, 4, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
+                                        excelService.SetCellProperty(configSheet, configIndex, 5, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + newBottomRight_CellName + ")");
 
                                         this.updateBottomRightReference(newBottomRight_Row, newBottomRight_Col);
                                     }
@@ -784,8 +784,8 @@ namespace EvbeDex.Entity
         /// </summary>
         private void updateBottomRightReference(int row, int col)
         {
-            this.BottomRight_Row = new CellInfo(row, this.excelService.GetCellProperty(this.configSheet, this.configIndex, 4, 4));
-            this.BottomRight_Col = new CellInfo(col, this.excelService.GetCellProperty(this.configSheet, this.configIndex, 5, 4));
+            this.BottomRight_Row = new CellInfo(row, this.excelService.GetCellProperty(this.configSheet, this.configIndex, 4, ExcelService.FORMULA));
+            this.BottomRight_Col = new CellInfo(col, this.excelService.GetCellProperty(this.configSheet, this.configIndex, 5, ExcelService.FORMULA));
         }
 
         /// <summary>
@@ -794,10 +794,10 @@ namespace EvbeDex.Entity
         /// </summary>
         private void resetAddressReferences()
         {
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Reference);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Reference);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Reference);
-            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 2, ExcelService.FORMULA, this.TopLeft_Row.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 3, ExcelService.FORMULA, this.TopLeft_Col.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 4, ExcelService.FORMULA, this.BottomRight_Row.Reference);
+            this.excelService.SetCellProperty(this.configSheet, this.configIndex, 5, ExcelService.FORMULA, this.BottomRight_Col.Reference);
 
         }
 

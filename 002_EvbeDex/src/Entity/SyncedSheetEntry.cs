@@ -78,10 +78,10 @@ namespace EvbeDex.Entity
                 {
                     Excel.Worksheet config = this.configSheet;
 
-                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 2, 5));
-                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 3, 5));
-                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 4, 5));
-                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 5, 5));
+                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 2, ExcelService.VALUE2));
+                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 3, ExcelService.VALUE2));
+                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 4, ExcelService.VALUE2));
+                    getConfigCellValue(excelService.GetCellProperty(config, this.configIndex, 5, ExcelService.VALUE2));
 
                     int key = (int)WORKSHEET_CHANGE_KEY.DATA_CHANGE;
                     // The switch value is fixed at 5, so only the case whose constant equals 5
@@ -350,8 +350,8 @@ namespace EvbeDex.Entity
 
                                             String BottomRight_Address = ExcelUtils.ConvertColumnNoToAB(New_BottomRight_Col) + New_BottomRight_Row;
 
-                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 5, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
-                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 5, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
+                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, ExcelService.VALUE2, "=CELL(\"row\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
+                                            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, ExcelService.VALUE2, "=CELL(\"col\", '" + Worksheet.Name.Replace("'", "''") + "'!" + BottomRight_Address + ")");
 
                                             this.updateBottomRightReference(New_BottomRight_Row, New_BottomRight_Col);
                                         }
@@ -905,15 +905,15 @@ namespace EvbeDex.Entity
         {
             // The new row and column numbers are paired with the formulas currently held in the
             // config cells, which track the corner as the sheet changes.
-            BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(this.configSheet, this.configIndex, 4, 4));
-            BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(this.configSheet, this.configIndex, 5, 4));
+            BottomRight_Row = new CellInfo(row, excelService.GetCellProperty(this.configSheet, this.configIndex, 4, ExcelService.FORMULA));
+            BottomRight_Col = new CellInfo(col, excelService.GetCellProperty(this.configSheet, this.configIndex, 5, ExcelService.FORMULA));
         }
 
         private void resetReferenceToA1()
         {
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 1, 4, "=CELL(\"address\", '" + SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, "=CELL(\"row\", '" + SheetName.Replace("'", "''") + "'!A1)");
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, "=CELL(\"col\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 1, ExcelService.FORMULA, "=CELL(\"address\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, ExcelService.FORMULA, "=CELL(\"row\", '" + SheetName.Replace("'", "''") + "'!A1)");
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, ExcelService.FORMULA, "=CELL(\"col\", '" + SheetName.Replace("'", "''") + "'!A1)");
         }
 
         /// <summary>
@@ -921,10 +921,10 @@ namespace EvbeDex.Entity
         /// </summary>
         private void resetAddressReferences()
         {
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, 4, this.TopLeft_Row.Reference);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, 4, this.TopLeft_Col.Reference);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, 4, this.BottomRight_Row.Reference);
-            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, 4, this.BottomRight_Col.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 2, ExcelService.FORMULA, this.TopLeft_Row.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 3, ExcelService.FORMULA, this.TopLeft_Col.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 4, ExcelService.FORMULA, this.BottomRight_Row.Reference);
+            excelService.SetCellProperty(this.configSheet, this.configIndex, 5, ExcelService.FORMULA, this.BottomRight_Col.Reference);
         }
 
         void handleLinkedSheet_CheckOutLayoutResponse(Newtonsoft.Json.JavaScriptObject jsonResponse)
