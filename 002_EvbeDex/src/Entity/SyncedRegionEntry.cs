@@ -737,9 +737,7 @@ namespace EvbeDex.Entity
             
             string B1onExcel = ExcelUtils.ConvertColumnNoToAB(BottomRight_Col.Value) + BottomRight_Row.Value;
             logger.Debug("SyncRange = " + A1onExcel + ":" + B1onExcel);
-            Excel.Range rangeOnExcel = excelService.Get_Range(this.GetWorksheet(), A1onExcel, B1onExcel);
-
-            return rangeOnExcel;
+            return excelService.Get_Range(this.GetWorksheet(), A1onExcel, B1onExcel);
         }
 
         /// <summary>
