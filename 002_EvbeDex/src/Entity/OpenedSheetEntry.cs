@@ -71,11 +71,10 @@ namespace EvbeDex.Entity
 
             try
             {
-                Excel.Worksheet worksheet = configSheet;
-                int configCurrentRow = getConfigCellValue(excelService.GetCellProperty(worksheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Value));
-                int configCurrentCol = getConfigCellValue(excelService.GetCellProperty(worksheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Value));
-                int configRightMostRow = getConfigCellValue(excelService.GetCellProperty(worksheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value));
-                int configRightMostCol = getConfigCellValue(excelService.GetCellProperty(worksheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value));
+                int configCurrentRow = getConfigCellValue(excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentRow, Constants.PropCol_Value));
+                int configCurrentCol = getConfigCellValue(excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_CurrentColumn, Constants.PropCol_Value));
+                int configRightMostRow = getConfigCellValue(excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostRow, Constants.PropCol_Value));
+                int configRightMostCol = getConfigCellValue(excelService.GetCellProperty(configSheet, configIndex, Constants.PropCol_RightMostColumn, Constants.PropCol_Value));
                 // The current and right-most cells are stored as formulas on the config sheet.
                 // Comparing them with the values Excel recalculates shows whether the user
                 // inserted or deleted rows or columns, or only edited values.
@@ -350,31 +349,31 @@ namespace EvbeDex.Entity
                                 // greater than to, rows to..from-1 are deleted. When from is less
                                 // than to, rows from..to-1 are inserted. For example, from 8 and
                                 // to 5 deletes 3 rows starting at row 5. Equal values do nothing.
-                                double editGridFromRow1 = convertRow_EditGridToExcel((long)subCmd["from"]);
-                                double editGridToRow1 = convertRow_EditGridToExcel((long)subCmd["to"]);
-                                if (editGridFromRow1 > editGridToRow1)
+                                double editGridFromRow = convertRow_EditGridToExcel((long)subCmd["from"]);
+                                double editGridToRow = convertRow_EditGridToExcel((long)subCmd["to"]);
+                                if (editGridFromRow > editGridToRow)
                                 {
                                     // While Excel shifts the rows, those rows are marked
                                     // unavailable so a local insert or delete over them is not
                                     // forwarded back to the service.
-                                    for (int i = (int)(editGridToRow1); i < (int)(editGridFromRow1); i++)
+                                    for (int i = (int)(editGridToRow); i < (int)(editGridFromRow); i++)
                                     {
                                         RowState[i] = false;
                                     }
-                                    excelService.DeleteRows(Worksheet, editGridToRow1, editGridFromRow1 - editGridToRow1, Excel.XlDeleteShiftDirection.xlShiftUp);
-                                    for (int i = (int)(editGridToRow1); i < (int)(editGridFromRow1); i++)
+                                    excelService.DeleteRows(Worksheet, editGridToRow, editGridFromRow - editGridToRow, Excel.XlDeleteShiftDirection.xlShiftUp);
+                                    for (int i = (int)(editGridToRow); i < (int)(editGridFromRow); i++)
                                     {
                                         RowState[i] = true;
                                     }
                                 }
-                                else if (editGridFromRow1 < editGridToRow1)
+                                else if (editGridFromRow < editGridToRow)
                                 {
-                                    for (int i = (int)(editGridFromRow1); i < (int)(editGridToRow1); i++)
+                                    for (int i = (int)(editGridFromRow); i < (int)(editGridToRow); i++)
                                     {
                                         RowState[i] = false;
                                     }
-                                    excelService.InsertRows(Worksheet, editGridFromRow1, editGridToRow1 - editGridFromRow1, Excel.XlInsertShiftDirection.xlShiftDown);
-                                    for (int i = (int)(editGridFromRow1); i < (int)(editGridToRow1); i++)
+                                    excelService.InsertRows(Worksheet, editGridFromRow, editGridToRow - editGridFromRow, Excel.XlInsertShiftDirection.xlShiftDown);
+                                    for (int i = (int)(editGridFromRow); i < (int)(editGridToRow); i++)
                                     {
                                         RowState[i] = true;
                                     }
