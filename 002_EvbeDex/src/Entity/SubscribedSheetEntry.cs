@@ -92,14 +92,14 @@ namespace EvbeDex.Entity
             {
                 int beginColRange, beginRowRange, endColRange, endRowRange;
                 long clearType;
-                foreach (JavaScriptObject obj in cmds)
+                foreach (JavaScriptObject subCmd in cmds)
                 {
                     // Commands without a "seq" reuse the current SequenceNo, so they are applied
                     // but never advance it.
                     long seq = this.SequenceNo;
-                    if (obj.ContainsKey("seq"))
+                    if (subCmd.ContainsKey("seq"))
                     {
-                        seq = (long)obj["seq"];
+                        seq = (long)subCmd["seq"];
                         if (seq <= this.SequenceNo)
                         {
                             continue;
@@ -107,15 +107,15 @@ namespace EvbeDex.Entity
                     }
                     string topLeftAddr = String.Empty;
                     string bottomRightAddr = String.Empty;
-                    switch (Convert.ToInt32(obj["type"]))
+                    switch (Convert.ToInt32(subCmd["type"]))
                     {
                         
                         case Constants.UpdateCell: //CellContentUpdate
                             
-                            if ((long)obj["sheetId"] == this.SheetId)
+                            if ((long)subCmd["sheetId"] == this.SheetId)
                             {
-                                int row = convertRow_EditGridToExcel((long)obj["row"]);
-                                int col = convertColumn_EditGridToExcel((long)obj["col"]);
+                                int row = convertRow_EditGridToExcel((long)subCmd["row"]);
+                                int col = convertColumn_EditGridToExcel((long)subCmd["col"]);
                                 
                                 if (containCell(row, col))
                                 {
@@ -136,40 +136,40 @@ namespace EvbeDex.Entity
                                     // that change handlers ignore this write; it is set back to
                                     // true afterwards.
                                     this.CellState[getCellStateKey(row,col)] = false;
-                                    string fomularValue = (string)obj["text"];
-                                    long valueType = obj.ContainsKey("vtype") ? (long)obj["vtype"] : -1;
+                                    string fomularValue = (string)subCmd["text"];
+                                    long valueType = subCmd.ContainsKey("vtype") ? (long)subCmd["vtype"] : -1;
                                     // The result is never used; writeJavaScriptObjToRegion
                                     // receives the raw object.
-                                    fomularValue = fomularValue != String.Empty && (fomularValue.Substring(0, 1) == "'" || valueType == 60) ? fomularValue : (string)obj["rtext"];
-                                    this.writeJavaScriptObjToRegion(obj, false);
+                                    fomularValue = fomularValue != String.Empty && (fomularValue.Substring(0, 1) == "'" || valueType == 60) ? fomularValue : (string)subCmd["rtext"];
+                                    this.writeJavaScriptObjToRegion(subCmd, false);
                                     this.CellState[getCellStateKey(row, col)] = true;
                                 }
                                 
                             }
                             break;
                         case Constants.ResizeCell:
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
-                                this.HandleCellSizeUpdate(obj);
+                                this.HandleCellSizeUpdate(subCmd);
                             }
                             break;
                         case Constants.ChgAttr://handle cell style update.
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
-                                this.HandleStyleUpdate(obj, this.getRangeOnExcel());
+                                this.HandleStyleUpdate(subCmd, this.getRangeOnExcel());
                             }
                             break;
                         case Constants.ClearRange://clear
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
                                 // Remote coordinates are converted before building A1-style
                                 // addresses; only clear types 1 (content) and 7 (content and
                                 // style) have an effect.
-                                beginColRange = convertColumn_EditGridToExcel((long)obj["startCol"]);
-                                beginRowRange = convertRow_EditGridToExcel((long)obj["startRow"]);
-                                endColRange = convertColumn_EditGridToExcel((long)obj["endCol"]);
-                                endRowRange = convertRow_EditGridToExcel((long)obj["endRow"]);
-                                clearType = (long)obj["clearType"];
+                                beginColRange = convertColumn_EditGridToExcel((long)subCmd["startCol"]);
+                                beginRowRange = convertRow_EditGridToExcel((long)subCmd["startRow"]);
+                                endColRange = convertColumn_EditGridToExcel((long)subCmd["endCol"]);
+                                endRowRange = convertRow_EditGridToExcel((long)subCmd["endRow"]);
+                                clearType = (long)subCmd["clearType"];
                                 topLeftAddr = ExcelUtils.ConvertColumnNoToAB(beginColRange) + beginRowRange;
                                 bottomRightAddr = ExcelUtils.ConvertColumnNoToAB(endColRange) + endRowRange;
                                 switch (clearType)
@@ -184,13 +184,13 @@ namespace EvbeDex.Entity
                             }
                             break;
                         case Constants.DelRow://HandleRowRangeUpdate
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
                                 // A from greater than to means rows were removed: rows to..from-1
                                 // are deleted; otherwise from..to-1 are inserted. Equal values do
                                 // nothing.
-                                double rowFrom = convertRow_EditGridToExcel((long)obj["from"]);
-                                double rowTo = convertRow_EditGridToExcel((long)obj["to"]);
+                                double rowFrom = convertRow_EditGridToExcel((long)subCmd["from"]);
+                                double rowTo = convertRow_EditGridToExcel((long)subCmd["to"]);
                                 if (rowFrom > rowTo)
                                 {
                                     for (int i = (int)rowTo; i < rowFrom; i++)
@@ -221,10 +221,10 @@ namespace EvbeDex.Entity
                             }
                             break;
                         case Constants.DelCol://HandleColRangeUpdate
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
-                                double colFrom = convertColumn_EditGridToExcel((long)obj["from"]);
-                                double colTo = convertColumn_EditGridToExcel((long)obj["to"]);
+                                double colFrom = convertColumn_EditGridToExcel((long)subCmd["from"]);
+                                double colTo = convertColumn_EditGridToExcel((long)subCmd["to"]);
                                 if (colFrom > colTo)
                                 {
                                     // Same scheme as rows: columns are flagged false during the
@@ -254,15 +254,15 @@ namespace EvbeDex.Entity
                             }
                             break;
                         case 17: //MERGE
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
-                                this.MergeExcelRange((JavaScriptArray)obj["list"], this.getRangeOnExcel());
+                                this.MergeExcelRange((JavaScriptArray)subCmd["list"], this.getRangeOnExcel());
                             }
                             break;
                         case 18: //UNMERGE
-                            if (this.SheetId == (long)obj["sheetId"])
+                            if (this.SheetId == (long)subCmd["sheetId"])
                             {
-                                this.UnmergeExcelRange((JavaScriptArray)obj["list"], this.getRangeOnExcel());
+                                this.UnmergeExcelRange((JavaScriptArray)subCmd["list"], this.getRangeOnExcel());
                             }
                             break;
                         case 4://HandleCellCommentUpdate
@@ -271,7 +271,7 @@ namespace EvbeDex.Entity
                             break;
                     }
                     // Only commands without a nonzero "nop" advance SequenceNo.
-                    if (!obj.ContainsKey("nop") || (long)obj["nop"] == 0)
+                    if (!subCmd.ContainsKey("nop") || (long)subCmd["nop"] == 0)
                     {
                         this.SequenceNo = seq;
                     }
@@ -514,24 +514,24 @@ namespace EvbeDex.Entity
         private void handleLinkedSheet_CheckOutLayoutResponse(JavaScriptObject jsonResponse)
         {
             JavaScriptArray cmds = (JavaScriptArray)jsonResponse["subCommands"];
-            foreach (JavaScriptObject obj in cmds)
+            foreach (JavaScriptObject subCmd in cmds)
             {
-                int type =Convert.ToInt32(obj["type"]);
+                int type =Convert.ToInt32(subCmd["type"]);
                 switch (type)
                 {
                     case Constants.ResizeCell://UpdateCellSize
-                        HandleCellSizeUpdate(obj);
+                        HandleCellSizeUpdate(subCmd);
                         break;
                     case Constants.UpdateLayout://UpdateReferList
-                        cmds = (JavaScriptArray)obj["sheets"];
+                        JavaScriptArray sheets = (JavaScriptArray)subCmd["sheets"];
                         Excel.Range sourceRange = null;
-                        foreach (JavaScriptObject jsObj in cmds)
+                        foreach (JavaScriptObject sheet in sheets)
                         {
-                            long id = Convert.ToInt64(jsObj["id"]);
+                            long id = Convert.ToInt64(sheet["id"]);
                             if (id == this.SheetId)
                             {
-                                int extendCol = Convert.ToInt32(jsObj["extentCol"]);
-                                int extendRow = Convert.ToInt32(jsObj["extentRow"]);
+                                int extendCol = Convert.ToInt32(sheet["extentCol"]);
+                                int extendRow = Convert.ToInt32(sheet["extentRow"]);
                                 if (extendCol < minExtendCol)
                                 {
                                     extendCol = minExtendCol;
