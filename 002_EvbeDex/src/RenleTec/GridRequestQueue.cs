@@ -149,20 +149,20 @@ namespace EvbeDex.RenleTec {
             logger.Debug("Process :: " + requestContent);
 
             this.network.Call(delegate() {
-                HttpWebRequest httWebRequest = (HttpWebRequest)WebRequest.Create(
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(
                     renletecURL.URL + "cmd/json");
 
-                httWebRequest.Accept = "";
-                httWebRequest.Method = "POST";
-                httWebRequest.ContentType = "";
-                httWebRequest.KeepAlive = false;
-                httWebRequest.PreAuthenticate = true;
-                httWebRequest.ProtocolVersion = HttpVersion.Version10;
+                httpWebRequest.Accept = "";
+                httpWebRequest.Method = "POST";
+                httpWebRequest.ContentType = "";
+                httpWebRequest.KeepAlive = false;
+                httpWebRequest.PreAuthenticate = true;
+                httpWebRequest.ProtocolVersion = HttpVersion.Version10;
                 // The length must be the UTF-8 byte count, not the character count, or the server
                 // would read a truncated or padded body.
-                httWebRequest.ContentLength = Encoding.UTF8.GetByteCount(requestContent);
-                httWebRequest.Credentials = renletecURL.GetNetworkCredential();
-                httWebRequest.Proxy = GlobalProxySelection.Select;
+                httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(requestContent);
+                httpWebRequest.Credentials = renletecURL.GetNetworkCredential();
+                httpWebRequest.Proxy = GlobalProxySelection.Select;
 
                 // The session cookie goes only on requests made after the server has issued an id,
                 // so the first request relies on the credentials alone.
@@ -171,14 +171,14 @@ namespace EvbeDex.RenleTec {
                     CookieContainer cookies = new CookieContainer();
                     string sessionInfo = "renletec_session=" + egSession.HttpSessionId + "; path=/";
                     cookies.SetCookies(url, sessionInfo);
-                    httWebRequest.CookieContainer = cookies;
+                    httpWebRequest.CookieContainer = cookies;
                 }
 
-                httWebRequest.GetRequestStream().Write(Encoding.UTF8.GetBytes(requestContent),
+                httpWebRequest.GetRequestStream().Write(Encoding.UTF8.GetBytes(requestContent),
                     0, Encoding.UTF8.GetByteCount(requestContent));
-                httWebRequest.GetRequestStream().Close();
+                httpWebRequest.GetRequestStream().Close();
 
-                HttpWebResponse response = (HttpWebResponse)httWebRequest.GetResponse();
+                HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
 
                 // Handle session information.
                 string setCookie = response.GetResponseHeader("Set-Cookie");
