@@ -63,7 +63,7 @@ namespace EvbeDex.Controller
                         using (System.IO.Stream s = System.IO.File.Open(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
                         using (System.IO.Stream editGridStream = spreadsheet.Export("application/vnd.ms-excel"))
                         {
-                            int size = 0x100;
+                            int size = 256;
                             byte[] bytes = new byte[size];
 
                             int numBytes = editGridStream.Read(bytes, 0, size);
